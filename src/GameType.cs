@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/**
+ * Тип игры
+ **/
+public enum GameType
+{
+   /**
+    * Выстрелы в ряд
+    **/   
+   Lines = 0,
+   
+   /**
+    * Фигуры из шариков
+    **/
+   Shapes = 1
+}

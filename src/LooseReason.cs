@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum LooseReason 
+{
+    /// <summary>
+    /// Unknown is 0, the default value.
+    /// </summary>
+    Unknown,
+    NoMoves,
+    NoSpace
+}
