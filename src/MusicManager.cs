@@ -2,14 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-public enum MusicState
-{
-    Silence,
-    Game,
-    Intro,
-    Win,
-    Loose
-}
 
 /// <summary>
 /// Plays one music AudioSource chosen by state. The outgoing track fades out while the new one
