@@ -712,7 +712,7 @@ public class BallView : MonoBehaviour
 		sp.z = m_localZ;
 		transform.localPosition = sp;
 
-		m_gameController.state = m_gameController.isTutorial ? GameState.TUTORIAL_MOVED : GameState.ACTIVE;
+		m_gameController.state = m_gameController.isTutorial ? GameState.TUTOR_MOVED : GameState.MOVED;
 	}
 	
 	protected virtual void EffectAppear()
@@ -1006,7 +1006,7 @@ public class BallView : MonoBehaviour
 	
 	protected Vector3 GetEndPosition() {
 		GameKind gameKind = m_gameController.boardData.kind;
-		if (gameKind == GameKind.Dwellers) {
+		if (gameKind == GameKind.Survival) {
 			int colorType = m_model.colorType;
 			Vector3 p = m_gameController.GetBallAvatarPosition(colorType);
 			return p;

@@ -855,3 +855,423 @@ public class BoardDataAsset : BoardDataFile
         return result;
 	}
 }
+
+/// <summary>
+/// The level model: type, kind, the grid of cells and walls, and the parameters.
+/// Text format (GetString writes it, FromString reads it; lines end with "\n"):
+///   type=Lines              GameType name
+///   kind=Survival           GameKind name
+///   rows=9                  grid size
+///   cols=9
+///   general=0               isGeneralView, 1 or 0
+///   cells                   then one line per board row, the top row (row rows-1) first,
+///                           one token per column separated by spaces (padding is free):
+///                             base: o active cell, x hole, L locking (modifier 3), B burning
+///                             (modifier 4), tN any other type N;
+///                             then any of: ^ > v &lt; direction Top/Right/Bottom/Left (none: moving
+///                             off), sN spawn point N, f flag (fN if not 1), p plate (pN if not 1),
+///                             iN info element N, mN a modifier the base letter does not give.
+///   walls                   then one line per board row, top row first, one two-character token
+///                           per column: left wall ('|' = 1, '.' = 0, else the digit), bottom wall
+///                           ('_' = 1, '.' = 0, else the digit).
+///   params                  then the BoardDataParams block as its GetString writes it
+///                           (key=value lines, a bare "monsterQueue" line, the queue, "end").
+/// The header keys do not collide with BoardDataParams keys and the cell and wall lines hold no
+/// "=", so the whole text can go to BoardDataParams.FromString.
+/// </summary>
+public class BoardData
+{
+	public const string KEY_TYPE = "type";
+	public const string KEY_KIND = "kind";
+	public const string KEY_ROWS = "rows";
+	public const string KEY_COLS = "cols";
+	public const string KEY_GENERAL = "general";
+	public const string SECTION_CELLS = "cells";
+	public const string SECTION_WALLS = "walls";
+	public const string SECTION_PARAMS = "params";
+	public const int DEFAULT_SIZE = 9;
+
+	private string m_name;
+	private GameType m_type;
+	private GameKind m_kind;
+	private int m_rows;
+	private int m_cols;
+	private EditorCellModel[,] m_cells;
+	private EditorRoomModel[,] m_rooms;
+	private BoardDataParams m_parameters;
+	private bool m_isGeneralView;
+	private bool m_saved;
+
+	public BoardData(string name)
+	{
+		m_name = name;
+		m_type = GameType.Lines;
+		m_kind = GameKind.Survival;
+		m_parameters = new BoardDataParams();
+		Resize(DEFAULT_SIZE, DEFAULT_SIZE);
+	}
+
+	public BoardData(GameType type, GameKind kind) : this("new")
+	{
+		m_type = type;
+		m_kind = kind;
+	}
+
+	public string name
+	{
+		get { return m_name; }
+		set { m_name = value; }
+	}
+
+	public GameType type
+	{
+		get { return m_type; }
+	}
+
+	public GameKind kind
+	{
+		get { return m_kind; }
+	}
+
+	public int rows
+	{
+		get { return m_rows; }
+		set { Resize(value, m_cols); }
+	}
+
+	public int cols
+	{
+		get { return m_cols; }
+		set { Resize(m_rows, value); }
+	}
+
+	public BoardDataParams parameters
+	{
+		get { return m_parameters; }
+	}
+
+	public bool isGeneralView
+	{
+		get { return m_isGeneralView; }
+		set { m_isGeneralView = value; }
+	}
+
+	public bool saved
+	{
+		get { return m_saved; }
+		set { m_saved = value; }
+	}
+
+	public string fullName
+	{
+		get { return typeKindShortString + "/" + m_name; }
+	}
+
+	/// <summary>
+	/// The first letters of the type and the kind, upper-cased, as BoardDataFile names the folders.
+	/// </summary>
+	public string typeKindShortString
+	{
+		get { return m_type.ToString().Substring(0, 1).ToUpper() + m_kind.ToString().Substring(0, 1).ToUpper(); }
+	}
+
+	public string typeKindString
+	{
+		get { return m_type.ToString() + " " + m_kind.ToString(); }
+	}
+
+	public EditorCellModel GetCell(int r, int c)
+	{
+		return m_cells[r, c];
+	}
+
+	public EditorRoomModel GetRoom(int r, int c)
+	{
+		return m_rooms[r, c];
+	}
+
+	public void SetCellModel(EditorCellModel m)
+	{
+		m_cells[m.row, m.col] = m.Clone();
+		m_saved = false;
+	}
+
+	public void SetRoomModel(EditorRoomModel m)
+	{
+		m_rooms[m.row, m.col] = m.Clone();
+		m_saved = false;
+	}
+
+	/// <summary>
+	/// Keeps the cells and rooms still in range; new ones are active cells without walls.
+	/// </summary>
+	private void Resize(int newRows, int newCols)
+	{
+		if (m_cells != null && newRows == m_rows && newCols == m_cols)
+			return;
+
+		EditorCellModel[,] cells = new EditorCellModel[newRows, newCols];
+		EditorRoomModel[,] rooms = new EditorRoomModel[newRows, newCols];
+		for (int r = 0; r < newRows; ++r)
+		{
+			for (int c = 0; c < newCols; ++c)
+			{
+				if (m_cells != null && r < m_rows && c < m_cols)
+				{
+					cells[r, c] = m_cells[r, c];
+					rooms[r, c] = m_rooms[r, c];
+				}
+				else
+				{
+					cells[r, c] = new EditorCellModel(r, c, 1, Direction.None, 0, 0, 0, 0);
+					rooms[r, c] = new EditorRoomModel(r, c, 0, 0);
+				}
+			}
+		}
+		m_cells = cells;
+		m_rooms = rooms;
+		m_rows = newRows;
+		m_cols = newCols;
+		m_saved = false;
+	}
+
+	public string GetString()
+	{
+		StringBuilder sb = new StringBuilder(4000);
+		sb.Append(KEY_TYPE).Append("=").Append(m_type.ToString()).Append("\n");
+		sb.Append(KEY_KIND).Append("=").Append(m_kind.ToString()).Append("\n");
+		sb.Append(KEY_ROWS).Append("=").Append(m_rows).Append("\n");
+		sb.Append(KEY_COLS).Append("=").Append(m_cols).Append("\n");
+		sb.Append(KEY_GENERAL).Append("=").Append(m_isGeneralView ? 1 : 0).Append("\n");
+
+		// Tokens are padded to their column's width so the columns line up.
+		string[,] tokens = new string[m_rows, m_cols];
+		int[] widths = new int[m_cols];
+		for (int r = 0; r < m_rows; ++r)
+		{
+			for (int c = 0; c < m_cols; ++c)
+			{
+				tokens[r, c] = CellToken(m_cells[r, c]);
+				widths[c] = Math.Max(widths[c], tokens[r, c].Length);
+			}
+		}
+		sb.Append(SECTION_CELLS).Append("\n");
+		for (int r = m_rows - 1; r >= 0; --r)
+		{
+			for (int c = 0; c < m_cols; ++c)
+			{
+				if (c > 0)
+					sb.Append(" ");
+				sb.Append(c < m_cols - 1 ? tokens[r, c].PadRight(widths[c]) : tokens[r, c]);
+			}
+			sb.Append("\n");
+		}
+
+		sb.Append(SECTION_WALLS).Append("\n");
+		for (int r = m_rows - 1; r >= 0; --r)
+		{
+			for (int c = 0; c < m_cols; ++c)
+			{
+				if (c > 0)
+					sb.Append(" ");
+				sb.Append(WallChar(m_rooms[r, c].leftWall, '|')).Append(WallChar(m_rooms[r, c].bottomWall, '_'));
+			}
+			sb.Append("\n");
+		}
+
+		sb.Append(SECTION_PARAMS).Append("\n");
+		sb.Append(m_parameters.GetString());
+		return sb.ToString();
+	}
+
+	public void FromString(string text)
+	{
+		text = text.Replace("\r", "");
+		string[] lines = text.Split('\n');
+		int rowsValue = m_rows;
+		int colsValue = m_cols;
+		int section = 0;
+		List<string> cellLines = new List<string>();
+		List<string> wallLines = new List<string>();
+		foreach (string raw in lines)
+		{
+			string line = raw.Trim();
+			if (line == SECTION_CELLS)
+			{
+				section = 1;
+			}
+			else if (line == SECTION_WALLS)
+			{
+				section = 2;
+			}
+			else if (line == SECTION_PARAMS)
+			{
+				break;
+			}
+			else if (section == 0)
+			{
+				int idx = line.IndexOf('=');
+				if (idx < 0)
+					continue;
+				string key = line.Substring(0, idx).Trim();
+				string val = line.Substring(idx + 1).Trim();
+				int iVal;
+				if (key == KEY_TYPE)
+					m_type = Helper.ToEnum<GameType>(val);
+				else if (key == KEY_KIND)
+					m_kind = Helper.ToEnum<GameKind>(val);
+				else if (key == KEY_ROWS && int.TryParse(val, out iVal))
+					rowsValue = iVal;
+				else if (key == KEY_COLS && int.TryParse(val, out iVal))
+					colsValue = iVal;
+				else if (key == KEY_GENERAL)
+					m_isGeneralView = val == "1";
+			}
+			else if (line.Length > 0)
+			{
+				if (section == 1)
+					cellLines.Add(line);
+				else
+					wallLines.Add(line);
+			}
+		}
+
+		m_cells = null;
+		Resize(rowsValue, colsValue);
+		// The first line is the top row.
+		for (int i = 0; i < cellLines.Count && i < m_rows; ++i)
+		{
+			int r = m_rows - 1 - i;
+			string[] tokens = cellLines[i].Split(new char[] {' ', '\t'}, StringSplitOptions.RemoveEmptyEntries);
+			for (int c = 0; c < tokens.Length && c < m_cols; ++c)
+				m_cells[r, c] = ParseCellToken(r, c, tokens[c]);
+		}
+		for (int i = 0; i < wallLines.Count && i < m_rows; ++i)
+		{
+			int r = m_rows - 1 - i;
+			string[] tokens = wallLines[i].Split(new char[] {' ', '\t'}, StringSplitOptions.RemoveEmptyEntries);
+			for (int c = 0; c < tokens.Length && c < m_cols; ++c)
+			{
+				string t = tokens[c];
+				m_rooms[r, c] = new EditorRoomModel(r, c, WallValue(t[0], '|'), t.Length > 1 ? WallValue(t[1], '_') : 0);
+			}
+		}
+
+		m_parameters = new BoardDataParams();
+		m_parameters.FromString(text);
+		m_saved = true;
+	}
+
+	private static string CellToken(EditorCellModel cm)
+	{
+		StringBuilder sb = new StringBuilder(8);
+		int modifier = cm.modifier;
+		if (cm.type == 0)
+		{
+			sb.Append('x');
+		}
+		else if (cm.type == 1 && modifier == 3)
+		{
+			sb.Append('L');
+			modifier = 0;
+		}
+		else if (cm.type == 1 && modifier == 4)
+		{
+			sb.Append('B');
+			modifier = 0;
+		}
+		else if (cm.type == 1)
+		{
+			sb.Append('o');
+		}
+		else
+		{
+			sb.Append('t').Append(cm.type);
+		}
+		switch (cm.direction)
+		{
+		case Direction.Top: sb.Append('^'); break;
+		case Direction.Right: sb.Append('>'); break;
+		case Direction.Bottom: sb.Append('v'); break;
+		case Direction.Left: sb.Append('<'); break;
+		}
+		if (cm.spawnPoint != 0)
+			sb.Append('s').Append(cm.spawnPoint);
+		if (cm.flag != 0)
+		{
+			sb.Append('f');
+			if (cm.flag != 1)
+				sb.Append(cm.flag);
+		}
+		if (cm.plate != 0)
+		{
+			sb.Append('p');
+			if (cm.plate != 1)
+				sb.Append(cm.plate);
+		}
+		if (cm.infoElement != 0)
+			sb.Append('i').Append(cm.infoElement);
+		if (modifier != 0)
+			sb.Append('m').Append(modifier);
+		return sb.ToString();
+	}
+
+	private static EditorCellModel ParseCellToken(int r, int c, string t)
+	{
+		int type = 1;
+		int modifier = 0;
+		Direction dir = Direction.None;
+		int spawnPoint = 0;
+		int flag = 0;
+		int plate = 0;
+		int infoElement = 0;
+		int i = 0;
+		while (i < t.Length)
+		{
+			char ch = t[i++];
+			int start = i;
+			while (i < t.Length && (char.IsDigit(t[i]) || (t[i] == '-' && i == start)))
+				++i;
+			int num;
+			bool hasNum = int.TryParse(t.Substring(start, i - start), out num);
+			switch (ch)
+			{
+			case 'x': type = 0; break;
+			case 'o': type = 1; break;
+			case 'L': type = 1; modifier = 3; break;
+			case 'B': type = 1; modifier = 4; break;
+			case 't': type = hasNum ? num : 1; break;
+			case '^': dir = Direction.Top; break;
+			case '>': dir = Direction.Right; break;
+			case 'v': dir = Direction.Bottom; break;
+			case '<': dir = Direction.Left; break;
+			case 's': spawnPoint = hasNum ? num : 0; break;
+			case 'f': flag = hasNum ? num : 1; break;
+			case 'p': plate = hasNum ? num : 1; break;
+			case 'i': infoElement = hasNum ? num : 0; break;
+			case 'm': modifier = hasNum ? num : 0; break;
+			}
+		}
+		EditorCellModel cm = new EditorCellModel(r, c, type, dir, spawnPoint, flag, plate, infoElement);
+		cm.modifier = modifier;
+		return cm;
+	}
+
+	private static char WallChar(int value, char wallChar)
+	{
+		if (value == 0)
+			return '.';
+		if (value == 1)
+			return wallChar;
+		return (char)('0' + Mathf.Clamp(value, 0, 9));
+	}
+
+	private static int WallValue(char ch, char wallChar)
+	{
+		if (ch == wallChar)
+			return 1;
+		if (ch >= '0' && ch <= '9')
+			return ch - '0';
+		return 0;
+	}
+}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using FeverShapes;
 
 public class Buy {
 	private Action<bool> m_onComplete;

@@ -235,8 +235,8 @@ public class DFBuy : MonoBehaviour {
         // Analytics are only sent when a level number is known, either from the game screen or the
         // map screen.
         if (num > 0) {
-          CommonSpace.instance.backOffice.GameAnalytics(m_isBuyLives ? GameState.BuyLife : GameState.BuyInventory, 
-            num, (int)m_inventoryType);
+          CommonSpace.instance.backOffice.GameAnalytics(m_isBuyLives ? GameState.BUY_LIFE : GameState.BUY_INVENTORY, 
+            num, (int)m_inventoryType, 0, 0.0f, false, false);
           TrackerAdX.instance.Sale();
         }
       }

@@ -292,7 +292,7 @@ public class GameController : MonoBehaviour
                         break;
 
                     case GameState.TUTOR_PLAYER_STEP_INFO:
-                        if (m_tutorial.currentStep.gameInfoElement == GameInfoElement.None)
+                        if (m_tutorial.currentStep.gameInfoElement == GameInfoElement.NoInfo)
                         {
                             m_state = GameState.TUTOR_PLAYER_STEP;
                         }

@@ -39,7 +39,7 @@ public class InAppOpenIAB : MonoBehaviour
 		OpenIABEventManager.consumePurchaseFailedEvent -= OnConsumePurchaseFailedEvent;
 	}
 
-	private void OnQueryInventorySucceededEvent(Inventory inventory)
+	private void OnQueryInventorySucceededEvent(OnePF.Inventory inventory)
 	{
 		Debug.Log( "OnQueryInventorySucceededEvent: " + inventory );
 		if(m_isConsuming)

@@ -118,7 +118,7 @@ public class InventoryShop : MonoBehaviour
 		Rect buttonRect = new Rect(itemRect.x + itemSpace, itemRect.y + itemRect.height - itemButtonH - itemSpace, 
 		                           (itemRect.width - itemSpace) * 0.5f - itemSpace, itemButtonH);
 		if (GUI.Button(buttonRect, "+1")) {
-			Inventory.instance.Add(type, 1);
+			Inventory.instance.Add(type, 1, true);
 			Inventory.instance.Save();
 		}
 		buttonRect.x += buttonRect.width + itemSpace;

@@ -590,7 +590,7 @@ public class MenuController : MonoBehaviour {
 			{
 				bool isLife = false;
 				bool isLesson = false;
-				InventoryType type = InventoryType.ColorBomb;
+				InventoryType type = InventoryType.Bomb;
 				int amount = 0;
 
 				ProductSKU.SKUToType(productSKU, out isLife, out isLesson, out type, out amount);
@@ -611,7 +611,7 @@ public class MenuController : MonoBehaviour {
 					// kept.
 					try
 					{												
-						GameState state = isLesson ? GameState.IN_BOMBS_COUNT : (isLife ? GameState.IN_LIFE_COUNT : GameState.IN_EXTRA_COUNT);
+						GameState state = isLife ? GameState.BUY_LIFE : (isLesson ? GameState.BUY_MOVES : GameState.BUY_INVENTORY);
 						CommonSpace.instance.backOffice.GameAnalytics(state, levelNumForAnalitics, (int)type, 0, 0.0f, false, false);
 					}
 					catch(Exception ex)

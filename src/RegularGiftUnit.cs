@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameSave;
 
 public class RegularGiftUnit {
 

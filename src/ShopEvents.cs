@@ -178,7 +178,7 @@ public class ShopEvents : MonoBehaviour
     void AddToInventory(dfControl control, dfMouseEventArgs args)
     {
         InventoryType type = (InventoryType)control.Tag;
-        Inventory.instance.AddAndSave(type, 1);
+        Inventory.instance.AddAndSave(type, 1, true);
         UpdateCount(type);
     }
 

@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using UnityEngine;
 using Facebook;
-using com.ootii.Messages;
 
 // ~ RU:
 // ключи - id пользователей Facebook (то что называют uid)

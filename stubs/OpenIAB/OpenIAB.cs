@@ -1,0 +1,130 @@
+// Stand-in for the OpenIAB Unity plugin (namespace OnePF, plus the global OpenIABEventManager): billing that is
+// never paid. init raises billingSupportedEvent, queryInventory raises queryInventorySucceededEvent with no purchases,
+// purchaseProduct raises purchaseFailedEvent ("unpaid"), consumeProduct raises consumePurchaseSucceededEvent; each
+// event is raised on a later frame, as on a device. Only a test may set OpenIAB.testSucceedNextPurchase, which makes
+// the next purchaseProduct raise purchaseSucceededEvent once.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace OnePF {
+	public class Options {
+		public Dictionary<string, string> storeKeys = new Dictionary<string, string>();
+	}
+
+	public class OpenIAB_Android {
+		public const string STORE_GOOGLE = "com.google.play";
+	}
+
+	public class Purchase {
+		public string Sku { get; private set; }
+		public string DeveloperPayload { get; private set; }
+
+		public static Purchase CreateFromSku(string sku, string developerPayload = "") {
+			Purchase p = new Purchase();
+			p.Sku = sku;
+			p.DeveloperPayload = developerPayload;
+			return p;
+		}
+
+		public override string ToString() {
+			return "SKU:" + Sku;
+		}
+	}
+
+	public class Inventory {
+		readonly List<Purchase> m_purchases = new List<Purchase>();
+
+		public List<Purchase> GetAllPurchases() {
+			return new List<Purchase>(m_purchases);
+		}
+
+		public override string ToString() {
+			return "{purchases: " + m_purchases.Count + "}";
+		}
+	}
+
+	public class OpenIAB {
+		// TEST ONLY: set by a test's own code (never by the game, host or data) to make the next purchase succeed.
+		public static bool testSucceedNextPurchase;
+
+		public static void init(Options options) {
+			Debug.Log("OpenIAB.init");
+			OpenIABEventManager.Raise(() => OpenIABEventManager.RaiseBillingSupported());
+		}
+
+		public static void queryInventory() {
+			Debug.Log("OpenIAB.queryInventory");
+			Inventory inventory = new Inventory();
+			OpenIABEventManager.Raise(() => OpenIABEventManager.RaiseQueryInventorySucceeded(inventory));
+		}
+
+		public static void purchaseProduct(string sku, string developerPayload = "") {
+			Debug.Log("OpenIAB.purchaseProduct " + sku);
+			if (testSucceedNextPurchase) {
+				testSucceedNextPurchase = false;
+				Purchase purchase = Purchase.CreateFromSku(sku, developerPayload);
+				OpenIABEventManager.Raise(() => OpenIABEventManager.RaisePurchaseSucceeded(purchase));
+			} else {
+				OpenIABEventManager.Raise(() => OpenIABEventManager.RaisePurchaseFailed("unpaid: billing is a stand-in, " + sku + " not bought"));
+			}
+		}
+
+		public static void consumeProduct(Purchase purchase) {
+			Debug.Log("OpenIAB.consumeProduct " + purchase);
+			OpenIABEventManager.Raise(() => OpenIABEventManager.RaiseConsumePurchaseSucceeded(purchase));
+		}
+
+		public static void unbindService() {
+			Debug.Log("OpenIAB.unbindService");
+		}
+	}
+}
+
+// Raises the billing events; lives on a hidden object that survives scene loads and raises queued events in Update.
+public class OpenIABEventManager : MonoBehaviour {
+	public static event Action billingSupportedEvent;
+	public static event Action<string> billingNotSupportedEvent;
+	public static event Action<OnePF.Inventory> queryInventorySucceededEvent;
+	public static event Action<string> queryInventoryFailedEvent;
+	public static event Action<OnePF.Purchase> purchaseSucceededEvent;
+	public static event Action<string> purchaseFailedEvent;
+	public static event Action<OnePF.Purchase> consumePurchaseSucceededEvent;
+	public static event Action<string> consumePurchaseFailedEvent;
+
+	static readonly Queue<Action> s_queue = new Queue<Action>();
+	static OpenIABEventManager s_instance;
+
+	internal static void Raise(Action raise) {
+		lock (s_queue) {
+			s_queue.Enqueue(raise);
+		}
+		if (s_instance == null) {
+			GameObject go = new GameObject("OpenIABEventManager");
+			go.hideFlags = HideFlags.HideAndDontSave;
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			s_instance = go.AddComponent<OpenIABEventManager>();
+		}
+	}
+
+	void Update() {
+		List<Action> now;
+		lock (s_queue) {
+			now = new List<Action>(s_queue);
+			s_queue.Clear();
+		}
+		foreach (Action a in now) {
+			try {
+				a();
+			} catch (Exception e) {
+				Debug.LogException(e);
+			}
+		}
+	}
+
+	internal static void RaiseBillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
+	internal static void RaiseQueryInventorySucceeded(OnePF.Inventory inventory) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(inventory); }
+	internal static void RaisePurchaseSucceeded(OnePF.Purchase purchase) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase); }
+	internal static void RaisePurchaseFailed(string error) { if (purchaseFailedEvent != null) purchaseFailedEvent(error); }
+	internal static void RaiseConsumePurchaseSucceeded(OnePF.Purchase purchase) { if (consumePurchaseSucceededEvent != null) consumePurchaseSucceededEvent(purchase); }
+}
