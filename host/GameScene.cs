@@ -1,0 +1,321 @@
+// GameScene: the objects the code looks up by tag and by "UI Root/..." path (JOBS.md §1.3, §1.4),
+// with blank placeholder prefabs for the inspector fields (§1.5). Creation order is Awake/Start order.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static readonly string[] s_sounds = {
+		"Beep", "Brush", "BrushSubmenu", "Click", "CollectFigure", "CollectPlate", "Emit", "FlyOut",
+		"Hammer", "Line", "LineCombo1", "LineCombo2", "Loose", "MapCheckPoint", "MapMonsterBite1",
+		"MapMonsterBite2", "MapMonsterDance", "MapMonsterShake", "MonsterRemoved", "MovingCells",
+		"NoLine", "Select", "SelectInventory", "SelectTerminator", "ShieldDisappear", "Star",
+		"StartLevel", "Win"
+	};
+
+	static void BuildGame()
+	{
+		RegisterResourcePrefabs();
+
+		// MenuController first: its Awake builds CommonSpace, which the others use.
+		GameObject menu = Go("MenuController", null, "MenuController");
+		menu.AddComponent<MenuController>();
+		menu.AddComponent<GameLog>();
+		menu.AddComponent<InAppOpenIAB>();
+
+		GameObject light = Go("MainLight", null, "MainLight");
+		light.AddComponent<MainLight>();
+
+		GameObject music = Go("AudioMusic", null, "AudioMusic");
+		music.AddComponent<AudioSource>();
+		music.AddComponent<MusicManager>();
+		foreach (string n in new string[] { "MusicGame", "MusicIntro", "MusicWin", "MusicLoose" }) {
+			Go(n, music.transform).AddComponent<AudioSource>();
+		}
+
+		GameObject sound = Go("AudioSound", null, "AudioSound");
+		sound.AddComponent<AudioSound>();
+		foreach (string n in s_sounds) {
+			Go(n, sound.transform).AddComponent<AudioSource>();
+		}
+
+		Go("LivesSystem", null, "LivesSystem").AddComponent<LivesSystem>();
+
+		BuildCameras();
+
+		Go("TrackerAdX", null).AddComponent<TrackerAdX>();
+		Go("SocialUpdater", null).AddComponent<SocialUpdater>();
+
+		BuildGameContainer();
+		Go("MainMenuContainer", null, "MainMenuContainer");
+		Go("LevelMenuContainer", null, "LevelMenuContainer");
+		Go("ShopContainer", null, "ShopContainer");
+		BuildEditorContainer();
+		// The map before the UI: MapController.Start must run before DFMapEvents.Start.
+		BuildMapContainer();
+
+		BuildUI();
+	}
+
+	static Camera s_uiCamera;
+
+	static void BuildCameras()
+	{
+		GameObject main = Go("Main Camera", null, "MainCamera");
+		main.transform.position = new Vector3(0, 0, -30);
+		Camera cam = main.AddComponent<Camera>();
+		cam.orthographic = true;
+		cam.orthographicSize = 12;
+		cam.farClipPlane = 100;
+
+		GameObject fx = Go("GameEffectCamera", null, "GameEffectCamera");
+		fx.transform.position = new Vector3(0, 0, -30);
+		Camera fxCam = fx.AddComponent<Camera>();
+		fxCam.orthographic = true;
+		fxCam.orthographicSize = 12;
+		fxCam.depth = 1;
+
+		GameObject intro = Go("MapIntroCamera", null, "MapIntroCamera");
+		intro.transform.position = new Vector3(0, 0, -30);
+		Camera introCam = intro.AddComponent<Camera>();
+		introCam.orthographic = true;
+		introCam.orthographicSize = 12;
+		introCam.depth = 2;
+
+		GameObject ui = Go("UI Camera", null);
+		ui.transform.position = new Vector3(0, 0, -10);
+		s_uiCamera = ui.AddComponent<Camera>();
+		s_uiCamera.orthographic = true;
+		s_uiCamera.orthographicSize = 1;
+		s_uiCamera.depth = 3;
+	}
+
+	// ------------------------------------------------------------------ game
+
+	static void BuildGameContainer()
+	{
+		GameObject container = Go("GameContainer", null, "GameContainer");
+
+		GameObject gc = Go("GameController", container.transform, "GameController");
+		GameController game = gc.AddComponent<GameController>();
+		game.avatarMonsterPrefab = Avatar("avatar_monster");
+		game.avatarPlatePrefab = Avatar("avatar_plate", "AvatarSwordTile", "AvatarSwordTileFull");
+		game.avatarDwellerSoulPrefab = Avatar("avatar_dweller_soul");
+		game.avatarBallPrefabs = new GameObject[7];
+		for (int i = 0; i < 7; i++) {
+			game.avatarBallPrefabs[i] = Avatar("avatar_ball_" + (i + 1), "v_flag", "dweller");
+		}
+		game.avatarDiggerBwPrefab = Avatar("avatar_digger_bw");
+		game.avatarDiggerColoredPrefab = Avatar("avatar_digger_colored");
+		game.avatarJellyfishBwPrefab = Avatar("avatar_jellyfish_bw");
+		game.avatarJellyfishColoredPrefab = Avatar("avatar_jellyfish_colored");
+		game.avatarMonster1BwPrefab = Avatar("avatar_monster1_bw");
+		game.avatarMonster1ColoredPrefab = Avatar("avatar_monster1_colored");
+		game.avatarStonePrefab = Avatar("avatar_stone");
+		game.shieldEffectPrefab = Blank("shield_effect");
+
+		GameObject board = Go("Board", container.transform, "Board");
+		BoardCells cells = board.AddComponent<BoardCells>();
+		cells.prefabCell = CellPrefab();
+		cells.prefabWall = Blank("wall");
+		GameObject systems = Go("CellObjectSystem", board.transform);
+		CellObjectSystem cos = systems.AddComponent<CellObjectSystem>();
+		cos.cellBase = Blanks("cell_base", 2);
+		cos.cellDecorMain = new GameObject[0];
+		cos.cellDecorRare = new GameObject[0];
+		cells.cellObjectSystems = new CellObjectSystem[] { cos };
+		board.AddComponent<BoardBalls>();
+		board.AddComponent<BoardEffects>();
+		board.AddComponent<PathRenderer>();
+		Go("fx_magic", board.transform).AddComponent<ParticleSystem>();
+		Go("FireSoundEffect", board.transform).AddComponent<AudioSource>();
+		Go("fx_fireworks", board.transform).AddComponent<ParticleSystem>();
+
+		foreach (string bg in new string[] { "GameBgTop", "GameBgCenter", "GameBgBottom" }) {
+			GameObject go = Go(bg, container.transform, bg);
+			go.AddComponent<MeshRenderer>();
+		}
+	}
+
+	static GameObject Avatar(string name, params string[] children)
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<MeshRenderer>();
+		go.AddComponent<Animator>();
+		foreach (string c in children) {
+			Child(go, c);
+		}
+		return Asset(go);
+	}
+
+	static CellView CellPrefab()
+	{
+		GameObject go = new GameObject("cell");
+		go.AddComponent<MeshRenderer>();
+		CellView cell = go.AddComponent<CellView>();
+		go.AddComponent<BoxCollider>();
+		Asset(go);
+		return cell;
+	}
+
+	// ------------------------------------------------------------------ editor
+
+	static void BuildEditorContainer()
+	{
+		GameObject container = Go("EditorContainer", null, "EditorContainer");
+		GameObject ec = Go("EditorController", container.transform, "EditorController");
+		ec.AddComponent<EditorController>();
+		GUIMain main = ec.AddComponent<GUIMain>();
+		main.toolbarTextures = new Texture[16];
+		for (int i = 0; i < main.toolbarTextures.Length; i++) {
+			main.toolbarTextures[i] = new Texture2D(32, 32);
+		}
+		ec.AddComponent<GUIParams>();
+		ec.AddComponent<GUIBoards>();
+		ec.AddComponent<GUITutorial>();
+
+		GameObject eb = Go("EditorBoard", container.transform, "EditorBoard");
+		EditorBoardBalls balls = eb.AddComponent<EditorBoardBalls>();
+		EditorBoardCells cells = eb.AddComponent<EditorBoardCells>();
+
+		GameObject cell = new GameObject("editor_cell");
+		cell.AddComponent<MeshRenderer>();
+		cells.prefabCell = cell.AddComponent<EditorCellView>();
+		cell.AddComponent<BoxCollider>();
+		Asset(cell);
+		GameObject wall = new GameObject("editor_wall");
+		wall.AddComponent<MeshRenderer>();
+		cells.prefabWall = wall.AddComponent<EditorWallView>();
+		wall.AddComponent<BoxCollider>();
+		Asset(wall);
+
+		// every ball/artefact/monster prefab field of the editor: a blank view object
+		foreach (System.Reflection.FieldInfo f in typeof(EditorBoardBalls).GetFields()) {
+			if (f.FieldType == typeof(GameObject) && f.Name.StartsWith("prefab")) {
+				f.SetValue(balls, EditorBallPrefab(f.Name.Substring(6)));
+			}
+		}
+	}
+
+	static GameObject EditorBallPrefab(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<MeshRenderer>();
+		go.AddComponent<Animator>();
+		foreach (string c in new string[] { "Paint", "tail" }) {
+			Child(go, c);
+		}
+		return Asset(go);
+	}
+
+	// ------------------------------------------------------------------ map
+
+	const float MAP_RADIUS = 10f;
+	const int MAP_POINTS = 24;
+
+	static void BuildMapContainer()
+	{
+		GameObject container = Go("MapContainer", null, "MapContainer");
+		GameObject map = Go("Map", container.transform);
+		MapController mc = map.AddComponent<MapController>();
+		map.AddComponent<MapDecorator>();
+		MapGUI gui = map.AddComponent<MapGUI>();
+		gui.enabled = false;
+		Go("fx_map_dust", container.transform).AddComponent<ParticleSystem>();
+
+		mc.roadPrefab = RoadPrefab("map_road", true);
+
+		GameObject cp = new GameObject("checkpoint");
+		cp.AddComponent<MeshRenderer>();
+		mc.checkPointPrefab = Asset(cp);
+
+		GameObject col = new GameObject("checkpoint_collider");
+		BoxCollider box = col.AddComponent<BoxCollider>();
+		box.size = new Vector3(1.2f, 1.2f, 1.2f);
+		mc.checkPointColliderPrefab = Asset(col);
+
+		GameObject num = new GameObject("LevelNum");
+		num.AddComponent<MeshRenderer>();
+		num.AddComponent<TextMesh>();
+		mc.levelNumPrefab = Asset(num);
+
+		GameObject stars = new GameObject("LevelStars");
+		stars.AddComponent<LevelStars>();
+		for (int i = 1; i <= 4; i++) {
+			Child(stars, "Star" + i);
+		}
+		mc.levelStarsPrefab = Asset(stars);
+
+		GameObject wizard = new GameObject("map_wizard");
+		GameObject wizardBody = Child(wizard, "wizard");
+		wizardBody.AddComponent<Animator>();
+		wizardBody.AddComponent<MapWizardInteractive>();
+		BoxCollider wbox = wizardBody.AddComponent<BoxCollider>();
+		wbox.size = new Vector3(1.2f, 1.2f, 1.2f);
+		mc.mapWizardPrefab = Asset(wizard);
+
+		mc.mapCurrentEffectPrefab = Blank("map_current_effect");
+		mc.currentMaterial = new Material(Shader.Find("Diffuse"));
+		mc.unlockedMaterial = new Material(Shader.Find("Diffuse"));
+		mc.lockedMaterial = new Material(Shader.Find("Diffuse"));
+		mc.unlockedRoadMaterial = new Material(Shader.Find("Diffuse"));
+		mc.lockedRoadMaterial = new Material(Shader.Find("Diffuse"));
+	}
+
+	// The road with its numbered points laid out flat, as MapDeformer expects: flat z = -R*angle
+	// bends a point onto the ring at that angle about the x axis (world z = R sin(angle); the
+	// points at angles 180..360 face the camera, which looks along +z).
+	static GameObject RoadPrefab(string name, bool withLegs)
+	{
+		GameObject root = new GameObject(name);
+		GameObject road = Go("road", root.transform);
+		MeshFilter mf = road.AddComponent<MeshFilter>();
+		road.AddComponent<MeshRenderer>();
+		Mesh mesh = new Mesh();
+		List<Vector3> verts = new List<Vector3>();
+		for (int i = 0; i <= MAP_POINTS; i++) {
+			float z = -MAP_RADIUS * (i * 2f * Mathf.PI / MAP_POINTS);
+			verts.Add(new Vector3(-0.3f, 0, z));
+			verts.Add(new Vector3(0.3f, 0, z));
+		}
+		mesh.vertices = verts.ToArray();
+		mf.mesh = mesh;
+		for (int i = 0; i < MAP_POINTS; i++) {
+			float a = (i + 0.5f) * 2f * Mathf.PI / MAP_POINTS;
+			float x = (i % 2 == 0 ? -1f : 1f) * 1.5f;
+			Go("point_" + (i + 1), root.transform, new Vector3(x, 0, -MAP_RADIUS * a));
+			if (withLegs) {
+				GameObject leg = Go("leg_" + (i + 1), root.transform, new Vector3(x * 0.5f, 0, -MAP_RADIUS * (a + Mathf.PI / MAP_POINTS)));
+				leg.AddComponent<MeshRenderer>();
+			}
+		}
+		return Asset(root);
+	}
+
+	static void RegisterResourcePrefabs()
+	{
+		// the map ground: start point (its distance is the globe radius), a road and points that
+		// MapUpdater replaces with roadPrefab's
+		GameObject ground = RoadPrefab("map_forest", false);
+		ground.tag = "MapGround";
+		Go("map_start_point", ground.transform, new Vector3(0, 0, MAP_RADIUS));
+		Asset("Prefabs/map_forest", ground);
+
+		// ball views loaded by Factories
+		GameObject ball = new GameObject("ball");
+		ball.AddComponent<BallView>();
+		Asset(Factories.PREFAB_BALL, ball);
+		foreach (string path in new string[] { Factories.PREFAB_BALL_DWELLER_STATIC, Factories.PREFAB_BALL_WARRIOR_STATIC }) {
+			GameObject v = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+			v.AddComponent<MeshRenderer>();
+			Asset(path, v);
+		}
+		foreach (string path in new string[] { Factories.PREFAB_BALL_DWELLER_ANIM, Factories.PREFAB_BALL_WARRIOR_ANIM }) {
+			GameObject v = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+			v.AddComponent<MeshRenderer>();
+			v.AddComponent<Animation>();
+			Asset(path, v);
+		}
+	}
+}

@@ -1,0 +1,330 @@
+// The start: a console program that does the engine's part. It registers the scenes (Scenes.cs),
+// loads the first one, runs frames and takes typed commands from standard input, one a line.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string first = Scenes.PRELOAD;
+		for (int i = 0; i < args.Length; i++) {
+			if (args[i] == "--scene" && i + 1 < args.Length) {
+				first = args[++i];
+			}
+		}
+		// the device locale: the code parses numbers and dates with the current culture
+		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Scenes.Register();
+		Engine.LoadScene(first);
+
+		string line;
+		while (!Engine.quitRequested && (line = Console.In.ReadLine()) != null) {
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) {
+				continue;
+			}
+			Console.WriteLine("> " + line);
+			if (line == "quit") {
+				break;
+			}
+			try {
+				Run(line);
+			} catch (Exception e) {
+				Console.WriteLine("host: " + e.GetType().Name + ": " + e.Message);
+			}
+			Console.Out.Flush();
+		}
+		if (Engine.quitRequested) {
+			Console.WriteLine("host: the program quit");
+		}
+		return 0;
+	}
+
+	static string Word(string line, out string rest)
+	{
+		int i = line.IndexOf(' ');
+		if (i < 0) {
+			rest = string.Empty;
+			return line;
+		}
+		rest = line.Substring(i + 1).Trim();
+		return line.Substring(0, i);
+	}
+
+	static float Num(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n && !Engine.quitRequested; i++) {
+			Engine.Frame();
+		}
+	}
+
+	public static void Run(string line)
+	{
+		string rest;
+		string cmd = Word(line, out rest);
+		string[] a = rest.Length > 0 ? rest.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+		switch (cmd) {
+		case "wait":
+			Frames(Mathf.Max(1, Mathf.RoundToInt(Num(a[0]) / Engine.frameTime)));
+			break;
+		case "click": {
+			dfControl c = FindControl(rest, true);
+			if (c == null) {
+				return;
+			}
+			c.DoClick();
+			Frames(1);
+			break;
+		}
+		case "tap": {
+			Vector3 p = new Vector3(Num(a[0]), Num(a[1]), 0);
+			Engine.SetMouse(p, true);
+			Frames(1);
+			Engine.SetMouse(p, false);
+			Frames(1);
+			break;
+		}
+		case "drag": {
+			Vector3 p1 = new Vector3(Num(a[0]), Num(a[1]), 0);
+			Vector3 p2 = new Vector3(Num(a[2]), Num(a[3]), 0);
+			Engine.SetMouse(p1, true);
+			Frames(1);
+			const int steps = 5;
+			for (int i = 1; i <= steps; i++) {
+				Engine.SetMouse(p1 + (p2 - p1) * (i / (float)steps), true);
+				Frames(1);
+			}
+			Engine.SetMouse(p2, false);
+			Frames(1);
+			break;
+		}
+		case "key":
+			Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+			Frames(2);
+			break;
+		case "gui":
+			Engine.PressGui(rest);
+			Frames(1);
+			break;
+		case "type": {
+			string text;
+			string name = Word(rest, out text);
+			dfControl c = FindControl(name, true);
+			if (c == null) {
+				return;
+			}
+			dfTextbox box = c as dfTextbox;
+			if (box == null) {
+				box = c.GetComponent<dfTextbox>();
+			}
+			if (box == null) {
+				Console.WriteLine("host: " + name + " is no text box");
+				return;
+			}
+			box.Text = text;
+			break;
+		}
+		case "pause":
+			Engine.SetPaused(true);
+			break;
+		case "resume":
+			Engine.SetPaused(false);
+			break;
+		case "show":
+			Show();
+			break;
+		case "prefs":
+			Console.WriteLine(Prefs(rest));
+			break;
+		default:
+			Console.WriteLine("host: unknown command " + cmd);
+			break;
+		}
+	}
+
+	// ------------------------------------------------------------------ UI controls
+
+	static GameObject UIRoot()
+	{
+		foreach (GameObject go in Engine.allObjects) {
+			if (go.name == "UI Root" && go.transform.parent == null) {
+				return go;
+			}
+		}
+		return null;
+	}
+
+	static bool IsShown(dfControl c)
+	{
+		if (!c.gameObject.activeInHierarchy) {
+			return false;
+		}
+		for (Transform t = c.transform; t != null; t = t.parent) {
+			dfControl p = t.GetComponent<dfControl>();
+			if (p != null && !p.IsVisible) {
+				return false;
+			}
+		}
+		return true;
+	}
+
+	static string PathOf(Transform t, Transform root)
+	{
+		string s = t.name;
+		for (Transform p = t.parent; p != null && p != root; p = p.parent) {
+			s = p.name + "/" + s;
+		}
+		return s;
+	}
+
+	static void Collect(Transform t, List<dfControl> all)
+	{
+		for (int i = 0; i < t.childCount; i++) {
+			Transform c = t.GetChild(i);
+			dfControl ctl = c.GetComponent<dfControl>();
+			if (ctl != null) {
+				all.Add(ctl);
+			}
+			Collect(c, all);
+		}
+	}
+
+	// A path under "UI Root" (MapMenu/ButtonPlay), or the name of one visible control.
+	public static dfControl FindControl(string name, bool report)
+	{
+		GameObject root = UIRoot();
+		if (root == null) {
+			if (report) Console.WriteLine("host: no UI Root");
+			return null;
+		}
+		List<dfControl> all = new List<dfControl>();
+		Collect(root.transform, all);
+		if (name.Contains("/")) {
+			foreach (dfControl c in all) {
+				if (PathOf(c.transform, root.transform) == name) {
+					return c;
+				}
+			}
+			if (report) Console.WriteLine("host: no control " + name);
+			return null;
+		}
+		List<dfControl> found = new List<dfControl>();
+		foreach (dfControl c in all) {
+			if (c.name == name && IsShown(c)) {
+				found.Add(c);
+			}
+		}
+		if (found.Count == 1) {
+			return found[0];
+		}
+		if (report) {
+			if (found.Count == 0) {
+				Console.WriteLine("host: no visible control " + name);
+			} else {
+				StringBuilder sb = new StringBuilder("host: " + found.Count + " visible controls named " + name + ":");
+				foreach (dfControl c in found) {
+					sb.Append(" " + PathOf(c.transform, root.transform));
+				}
+				Console.WriteLine(sb.ToString());
+			}
+		}
+		return null;
+	}
+
+	static string TextOf(dfControl c)
+	{
+		if (c is dfLabel) return ((dfLabel)c).Text;
+		if (c is dfButton) return ((dfButton)c).Text;
+		if (c is dfTextbox) return ((dfTextbox)c).Text;
+		return null;
+	}
+
+	static void ShowControls(Transform t, Transform root, string indent)
+	{
+		for (int i = 0; i < t.childCount; i++) {
+			Transform ct = t.GetChild(i);
+			if (!ct.gameObject.activeSelf) {
+				continue;
+			}
+			dfControl c = ct.GetComponent<dfControl>();
+			if (c != null && !c.IsVisible) {
+				continue;
+			}
+			if (c != null) {
+				string text = TextOf(c);
+				Console.WriteLine(indent + PathOf(ct, root) + " [" + c.GetType().Name + "]" + (text != null ? " \"" + text.Replace("\n", "\\n") + "\"" : ""));
+			}
+			ShowControls(ct, root, indent);
+		}
+	}
+
+	static void Show()
+	{
+		GameObject root = UIRoot();
+		Console.WriteLine("UI:");
+		if (root != null && root.activeInHierarchy) {
+			ShowControls(root.transform, root.transform, "  ");
+		}
+		Console.WriteLine("GUI:");
+		foreach (string s in Engine.guiTexts) {
+			Console.WriteLine("  \"" + s.Replace("\n", "\\n") + "\"");
+		}
+		Console.WriteLine("TAP:");
+		Camera cam = Camera.main;
+		if (cam == null) {
+			return;
+		}
+		foreach (GameObject go in Engine.allObjects) {
+			if (!go.activeInHierarchy) {
+				continue;
+			}
+			Collider col = go.GetComponent<Collider>();
+			if (col == null || !col.enabled) {
+				continue;
+			}
+			Vector3 p = cam.WorldToScreenPoint(go.transform.position);
+			if (p.z <= 0 || p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height) {
+				continue;
+			}
+			// one hit by a ray at that point first (another collider may cover it)
+			RaycastHit hit;
+			if (Physics.Raycast(cam.ScreenPointToRay(p), out hit, float.PositiveInfinity) && hit.collider != col) {
+				continue;
+			}
+			string name = go.name;
+			if (go.transform.parent != null) {
+				name = go.transform.parent.name + "/" + name;
+			}
+			CellView cell = go.GetComponent<CellView>();
+			if (cell != null && cell.model != null) {
+				name += " r" + cell.model.row + " c" + cell.model.col;
+			}
+			Console.WriteLine("  " + name + " " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y)
+				+ " z=" + go.transform.position.z.ToString("0.0", CultureInfo.InvariantCulture));
+		}
+	}
+
+	static string Prefs(string key)
+	{
+		// PlayerPrefs keeps ints and strings apart: a key is one or the other
+		string s = PlayerPrefs.GetString(key, null);
+		if (s != null) {
+			return key + ": " + s;
+		}
+		int i = PlayerPrefs.GetInt(key, int.MinValue);
+		if (i != int.MinValue || PlayerPrefs.GetInt(key, 0) == int.MinValue) {
+			return key + ": " + i;
+		}
+		return key + ": (none)";
+	}
+}

@@ -1,0 +1,167 @@
+// The scene composition: the preload scenes and GameScene as JOBS.md §1 gives it, built in code
+// (no scene file). Objects are created in the order their Awake and Start must run.
+using System;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	public const string PRELOAD = "Preload";
+	public const string SPLASH = "Splash";
+	public const string GAME = "GameScene";
+
+	public static void Register()
+	{
+		Engine.RegisterScene(PRELOAD, BuildPreload);
+		Engine.RegisterScene(SPLASH, BuildSplash);
+		Engine.RegisterScene(GAME, BuildGame);
+	}
+
+	static void BuildPreload()
+	{
+		GameObject cam = Go("Main Camera", null, "MainCamera");
+		cam.AddComponent<Camera>();
+		GameObject go = Go("Preloader", null);
+		go.AddComponent<Preloader>().loadTexture = new Texture2D(64, 64);
+	}
+
+	static void BuildSplash()
+	{
+		GameObject cam = Go("Main Camera", null, "MainCamera");
+		cam.AddComponent<Camera>();
+		Go("Splash", null).AddComponent<Splash>();
+	}
+
+	// ------------------------------------------------------------------ helpers
+
+	static GameObject Go(string name, Transform parent)
+	{
+		return Go(name, parent, null);
+	}
+
+	static GameObject Go(string name, Transform parent, string tag)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) {
+			go.transform.parent = parent;
+			go.transform.localPosition = Vector3.zero;
+		}
+		if (tag != null) {
+			go.tag = tag;
+		}
+		return go;
+	}
+
+	static GameObject Go(string name, Transform parent, Vector3 localPos)
+	{
+		GameObject go = Go(name, parent, null);
+		go.transform.localPosition = localPos;
+		return go;
+	}
+
+	// A prefab: an object outside the scene (no Awake, not found by Find); Instantiate gives an
+	// active clone that wakes up.
+	static GameObject Asset(GameObject go)
+	{
+		Engine.RegisterPrefab(null, go);
+		return go;
+	}
+
+	static GameObject Asset(string path, GameObject go)
+	{
+		Engine.RegisterPrefab(path, go);
+		return go;
+	}
+
+	static GameObject Blank(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<MeshRenderer>();
+		return Asset(go);
+	}
+
+	static GameObject[] Blanks(string name, int n)
+	{
+		GameObject[] a = new GameObject[n];
+		for (int i = 0; i < n; i++) {
+			a[i] = Blank(name + "_" + (i + 1));
+		}
+		return a;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject go = Go(name, parent.transform);
+		go.AddComponent<MeshRenderer>();
+		return go;
+	}
+
+	// ---------- UI
+
+	static T Ui<T>(Transform parent, string name, float x, float y, float w, float h) where T : dfControl
+	{
+		GameObject go = Go(name, parent);
+		T c = go.AddComponent<T>();
+		c.Size = new Vector2(w, h);
+		c.RelativePosition = new Vector3(x, y, 0);
+		return c;
+	}
+
+	static T Ui<T>(Component parent, string name, float x, float y, float w, float h) where T : dfControl
+	{
+		return Ui<T>(parent.transform, name, x, y, w, h);
+	}
+
+	static dfPanel Panel(Component parent, string name, float x, float y, float w, float h)
+	{
+		return Ui<dfPanel>(parent, name, x, y, w, h);
+	}
+
+	static dfPanel Hidden(dfPanel p)
+	{
+		p.IsVisible = false;
+		return p;
+	}
+
+	static dfButton Button(Component parent, string name, string text, float x, float y, float w, float h)
+	{
+		dfButton b = Ui<dfButton>(parent, name, x, y, w, h);
+		b.Text = text;
+		return b;
+	}
+
+	static dfButton Button(Component parent, string name, string text)
+	{
+		return Button(parent, name, text, 0, 0, 120, 40);
+	}
+
+	static dfLabel Label(Component parent, string name, string text, float x, float y, float w, float h)
+	{
+		dfLabel l = Ui<dfLabel>(parent, name, x, y, w, h);
+		l.Text = text;
+		return l;
+	}
+
+	static dfLabel Label(Component parent, string name, string text)
+	{
+		return Label(parent, name, text, 0, 0, 200, 30);
+	}
+
+	static dfSprite Sprite(Component parent, string name)
+	{
+		return Ui<dfSprite>(parent, name, 0, 0, 64, 64);
+	}
+
+	static dfCheckbox Checkbox(Component parent, string name)
+	{
+		return Ui<dfCheckbox>(parent, name, 0, 0, 200, 30);
+	}
+
+	// A UI prefab (for AddPrefab): a root control, kept out of the scene.
+	static T UiAsset<T>(string name, float w, float h) where T : dfControl
+	{
+		GameObject go = new GameObject(name);
+		T c = go.AddComponent<T>();
+		c.Size = new Vector2(w, h);
+		return c;
+	}
+}

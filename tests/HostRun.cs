@@ -1,0 +1,61 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+// Runs the program from its start, as a user would: the host in its own process, with its own data folder,
+// typed commands on standard input; returns what it printed.
+public class HostRun
+{
+	public readonly string dataDir;
+
+	public HostRun()
+	{
+		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataDir);
+	}
+
+	public static string root
+	{
+		get
+		{
+			string dir = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "Resources"))) {
+				dir = Path.GetDirectoryName(dir);
+			}
+			return dir;
+		}
+	}
+
+	public string Run(params string[] commands)
+	{
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\"");
+		info.RedirectStandardInput = true;
+		info.RedirectStandardOutput = true;
+		info.UseShellExecute = false;
+		info.WorkingDirectory = dataDir;
+		info.Environment["GAME_DATA_DIR"] = dataDir;
+		info.Environment["GAME_RESOURCES_DIR"] = Path.Combine(root, "Resources");
+		using (Process process = Process.Start(info)) {
+			var output = process.StandardOutput.ReadToEndAsync();
+			foreach (string command in commands) {
+				process.StandardInput.WriteLine(command);
+			}
+			process.StandardInput.Close();
+			if (!process.WaitForExit(120000)) {
+				process.Kill();
+			}
+			return output.Result;
+		}
+	}
+
+	// The part of the output that a command printed: from its echo to the next command's.
+	public static string After(string output, string command)
+	{
+		int i = output.LastIndexOf("> " + command);
+		if (i < 0) {
+			return string.Empty;
+		}
+		int j = output.IndexOf("\n> ", i + 1);
+		return j < 0 ? output.Substring(i) : output.Substring(i, j - i);
+	}
+}
