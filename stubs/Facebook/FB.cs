@@ -31,7 +31,7 @@ public class FBResult {
 }
 
 public sealed class FB {
-	public const string LOCAL_USER_FILE = "fb_user.json";
+	const string LOCAL_USER_FILE = "fb_user.json";
 
 	static bool s_isLoggedIn;
 	static string s_userId = "";

@@ -18,12 +18,10 @@ namespace OnePF {
 
 	public class Purchase {
 		public string Sku { get; private set; }
-		public string DeveloperPayload { get; private set; }
 
 		public static Purchase CreateFromSku(string sku, string developerPayload = "") {
 			Purchase p = new Purchase();
 			p.Sku = sku;
-			p.DeveloperPayload = developerPayload;
 			return p;
 		}
 

@@ -22,9 +22,6 @@ namespace Parse {
 			m_className = className;
 		}
 
-		public string ClassName { get { return m_className; } }
-		public string ObjectId { get { return m_objectId; } }
-
 		public object this[string key] {
 			get { lock (ParseStore.sync) { return m_data[key]; } }
 			set { lock (ParseStore.sync) { m_data[key] = value; } }

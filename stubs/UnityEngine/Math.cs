@@ -298,7 +298,8 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static System.Random s_rnd = new System.Random();
+		// env GAME_RANDOM_SEED (an int) makes a run repeatable
+		static System.Random s_rnd = System.Environment.GetEnvironmentVariable("GAME_RANDOM_SEED") != null ? new System.Random(int.Parse(System.Environment.GetEnvironmentVariable("GAME_RANDOM_SEED"))) : new System.Random();
 		public static float value { get { return (float)s_rnd.NextDouble(); } }
 		public static int Range(int min, int max) { return max <= min ? min : s_rnd.Next(min, max); }
 		public static float Range(float min, float max) { return min + (float)s_rnd.NextDouble() * (max - min); }
