@@ -206,7 +206,12 @@ public static partial class Scenes
 		Hide(Sprite(bottomMain, "SpriteFBError"));
 		bottomMain.gameObject.AddComponent<DFBottomBarMain>();
 
-		dfPanel bottom = Hidden(Panel(p, "PanelBottomBar", 0, 740, W, 60));
+		// the developer bar (DFBottomBar): nothing in the code shows it, so it is shown from the
+		// start in the full version (FULL_V set) and stays hidden in the player version
+		dfPanel bottom = Panel(p, "PanelBottomBar", 0, 740, W, 60);
+		if (PlayerPrefs.GetInt(Backup.FULL_VERSION, 0) == 0) {
+			Hide(bottom);
+		}
 		Label(bottom, "LabelInfo", "", 0, 0, W, 20);
 		dfPanel buttons = Panel(bottom, "PanelButtons", 0, 20, W, 40);
 		string[] bb = { "ButtonBack", "Back", "ButtonEdit", "Edit", "ButtonHelp", "?", "ButtonPlay", "Play", "ButtonShop", "Shop", "ButtonOptions", "Options" };
@@ -314,7 +319,7 @@ public static partial class Scenes
 		Button(wo, "ButtonMusic", "", 20, 80, 360, 50);
 		Button(wo, "ButtonSound", "", 20, 140, 360, 50);
 		Button(wo, "ButtonFB", "", 20, 200, 360, 50);
-		Label(wo, "LabelFBError", "", 20, 260, 360, 40);
+		Label(wo, "LabelFBError", "Facebook login failed", 20, 260, 360, 40);
 		Button(wo, "ButtonClose", "X", 350, 0, 50, 50);
 		options.gameObject.AddComponent<DFOptions>();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -7,6 +8,8 @@ using System.IO;
 public class HostRun
 {
 	public readonly string dataDir;
+	// More environment for the program, e.g. PARSE_STORE for two players sharing one store.
+	public readonly Dictionary<string, string> environment = new Dictionary<string, string>();
 
 	public HostRun()
 	{
@@ -18,12 +21,16 @@ public class HostRun
 	{
 		get
 		{
-			string dir = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "Resources"))) {
-				dir = Path.GetDirectoryName(dir);
-			}
-			return dir;
+			return Up(AppContext.BaseDirectory) ?? Up(Directory.GetCurrentDirectory());
 		}
+	}
+
+	static string Up(string dir)
+	{
+		while (dir != null && !Directory.Exists(Path.Combine(dir, "Resources"))) {
+			dir = Path.GetDirectoryName(dir);
+		}
+		return dir;
 	}
 
 	public string Run(params string[] commands)
@@ -35,6 +42,9 @@ public class HostRun
 		info.WorkingDirectory = dataDir;
 		info.Environment["GAME_DATA_DIR"] = dataDir;
 		info.Environment["GAME_RESOURCES_DIR"] = Path.Combine(root, "Resources");
+		foreach (KeyValuePair<string, string> pair in environment) {
+			info.Environment[pair.Key] = pair.Value;
+		}
 		using (Process process = Process.Start(info)) {
 			var output = process.StandardOutput.ReadToEndAsync();
 			foreach (string command in commands) {
