@@ -167,13 +167,40 @@ public static partial class Scenes
 		GameObject ec = Go("EditorController", container.transform, "EditorController");
 		ec.AddComponent<EditorController>();
 		GUIMain main = ec.AddComponent<GUIMain>();
-		main.toolbarTextures = new Texture[16];
+		// the tool palette (GUIMain's slots 0..11 give cell types 0, 1, 20, 21, 3, 4, 5, 30..34);
+		// `gui NAME` presses a texture button by its texture's name
+		string[] tools = { "tool_hole", "tool_cell", "tool_wall", "tool_no_wall", "tool_locking", "tool_burning",
+			"tool_direction", "tool_spawn_balls", "tool_spawn_monsters", "tool_spawn_plates", "tool_spawn_diggers",
+			"tool_spawn_dragons", "tool_12", "tool_13", "tool_14", "tool_15" };
+		main.toolbarTextures = new Texture[tools.Length];
 		for (int i = 0; i < main.toolbarTextures.Length; i++) {
 			main.toolbarTextures[i] = new Texture2D(32, 32);
+			main.toolbarTextures[i].name = tools[i];
 		}
-		ec.AddComponent<GUIParams>();
+		GUIParams guiParams = ec.AddComponent<GUIParams>();
 		ec.AddComponent<GUIBoards>();
-		ec.AddComponent<GUITutorial>();
+		GUITutorial guiTutorial = ec.AddComponent<GUITutorial>();
+		// the editor's texture buttons, named after their fields (`gui add`, `gui ok`, `gui color_3`)
+		foreach (MonoBehaviour gui in new MonoBehaviour[] { guiParams, guiTutorial }) {
+			foreach (System.Reflection.FieldInfo f in gui.GetType().GetFields()) {
+				if (f.FieldType == typeof(Texture)) {
+					Texture2D t = new Texture2D(32, 32);
+					t.name = f.Name.Replace("Texture", "");
+					f.SetValue(gui, t);
+				}
+			}
+		}
+		guiTutorial.colorTextures = new Texture[7];
+		for (int i = 0; i < 7; i++) {
+			guiTutorial.colorTextures[i] = new Texture2D(32, 32);
+			guiTutorial.colorTextures[i].name = "color_" + (i + 1);
+		}
+		string[] textTypes = Enum.GetNames(typeof(TutorTextType));
+		guiTutorial.textTypeTextures = new Texture[textTypes.Length];
+		for (int i = 0; i < textTypes.Length; i++) {
+			guiTutorial.textTypeTextures[i] = new Texture2D(32, 32);
+			guiTutorial.textTypeTextures[i].name = "text_" + textTypes[i];
+		}
 
 		GameObject eb = Go("EditorBoard", container.transform, "EditorBoard");
 		EditorBoardBalls balls = eb.AddComponent<EditorBoardBalls>();
@@ -217,6 +244,9 @@ public static partial class Scenes
 	static void BuildMapContainer()
 	{
 		GameObject container = Go("MapContainer", null, "MapContainer");
+		// turned half round, as MapController expects: it measures the globe's tilt in this frame
+		// but turns the globe (LeanTween.rotateAround) about the world x axis, this frame's -x
+		container.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 		GameObject map = Go("Map", container.transform);
 		MapController mc = map.AddComponent<MapController>();
 		map.AddComponent<MapDecorator>();
@@ -224,6 +254,9 @@ public static partial class Scenes
 		gui.enabled = false;
 		Go("fx_map_dust", container.transform).AddComponent<ParticleSystem>();
 
+		// the inspector's tap reach: from the main camera to the points at the globe's front (world
+		// z -10 .. -4)
+		mc.tapMaxDistance = 27f;
 		mc.roadPrefab = RoadPrefab("map_road", true);
 
 		GameObject cp = new GameObject("checkpoint");
@@ -299,6 +332,11 @@ public static partial class Scenes
 		// MapUpdater replaces with roadPrefab's
 		GameObject ground = RoadPrefab("map_forest", false);
 		ground.tag = "MapGround";
+		// its turn is the map's reference rotation: MapController turns the current point to
+		// (0, 31.8, 13.4) of it (22.8 degrees past the top), which this turn brings to the front of
+		// the globe, facing the camera (world z < -4 is tappable); its x axis is the world's -x, so
+		// that the globe follows a drag
+		ground.transform.rotation = Quaternion.Euler(67.2f, 180f, 0f);
 		Go("map_start_point", ground.transform, new Vector3(0, 0, MAP_RADIUS));
 		Asset("Prefabs/map_forest", ground);
 

@@ -88,6 +88,9 @@ public static class Program
 		}
 		case "tap": {
 			Vector3 p = new Vector3(Num(a[0]), Num(a[1]), 0);
+			// the pointer comes over the point first, then presses (OnMouseEnter before OnMouseDown)
+			Engine.SetMouse(p, false);
+			Frames(1);
 			Engine.SetMouse(p, true);
 			Frames(1);
 			Engine.SetMouse(p, false);
@@ -97,6 +100,8 @@ public static class Program
 		case "drag": {
 			Vector3 p1 = new Vector3(Num(a[0]), Num(a[1]), 0);
 			Vector3 p2 = new Vector3(Num(a[2]), Num(a[3]), 0);
+			Engine.SetMouse(p1, false);
+			Frames(1);
 			Engine.SetMouse(p1, true);
 			Frames(1);
 			const int steps = 5;
@@ -132,6 +137,19 @@ public static class Program
 				return;
 			}
 			box.Text = text;
+			break;
+		}
+		case "select": {
+			// clicks the item TEXT (or number N) of the list box NAME
+			string item;
+			dfListbox list = FindControl(Word(rest, out item), true) as dfListbox;
+			if (list == null) {
+				return;
+			}
+			int index = Array.IndexOf(list.Items, item);
+			list.SelectedIndex = index >= 0 ? index : int.Parse(item);
+			list.DoClick();
+			Frames(1);
 			break;
 		}
 		case "pause":
@@ -210,8 +228,15 @@ public static class Program
 		List<dfControl> all = new List<dfControl>();
 		Collect(root.transform, all);
 		if (name.Contains("/")) {
+			// PATH#N: the N-th control (from 1, in `show` order) of several with the same path
+			int nth = 1;
+			int hash = name.LastIndexOf('#');
+			if (hash > 0) {
+				nth = int.Parse(name.Substring(hash + 1));
+				name = name.Substring(0, hash);
+			}
 			foreach (dfControl c in all) {
-				if (PathOf(c.transform, root.transform) == name) {
+				if (PathOf(c.transform, root.transform) == name && --nth == 0) {
 					return c;
 				}
 			}
@@ -246,6 +271,7 @@ public static class Program
 		if (c is dfLabel) return ((dfLabel)c).Text;
 		if (c is dfButton) return ((dfButton)c).Text;
 		if (c is dfTextbox) return ((dfTextbox)c).Text;
+		if (c is dfListbox) return string.Join(" | ", ((dfListbox)c).Items);
 		return null;
 	}
 
@@ -308,6 +334,36 @@ public static class Program
 			CellView cell = go.GetComponent<CellView>();
 			if (cell != null && cell.model != null) {
 				name += " r" + cell.model.row + " c" + cell.model.col;
+				// what the cell holds: a ball's colour, or an artefact's type and colour
+				BoardBalls bb = go.transform.parent != null ? go.transform.parent.GetComponent<BoardBalls>() : null;
+				BallModel bm = bb != null ? bb.GetBallModel(cell.model.row, cell.model.col) : null;
+				if (bm != null) {
+					name += (bm is ArtefactModel ? " " + ((ArtefactModel)bm).type + ":" : " ball:") + bm.colorType;
+				}
+			}
+			// the level editor's cells and walls
+			EditorCellView ecell = go.GetComponent<EditorCellView>();
+			if (ecell != null && ecell.model != null) {
+				EditorCellModel m = ecell.model;
+				name += " r" + m.row + " c" + m.col + " type:" + m.type + " mod:" + m.modifier + " spawn:" + m.spawnPoint + " dir:" + m.direction;
+			}
+			EditorWallView ewall = go.GetComponent<EditorWallView>();
+			if (ewall != null) {
+				name += " " + ewall;
+			}
+			// a map point: its level number, and the stars of a level played (LevelStars.ShowStars(n)
+			// hides Star1..Star4 up to n; n = 100, all four hidden, is a level not played)
+			TextMesh num = go.transform.parent != null ? go.transform.parent.GetComponentInChildren<TextMesh>() : null;
+			if (num != null && num.text.Trim().Length > 0) {
+				name += " level " + num.text;
+			}
+			LevelStars stars = go.transform.parent != null ? go.transform.parent.GetComponentInChildren<LevelStars>() : null;
+			if (stars != null && stars.transform.childCount == 4 && stars.transform.GetChild(3).gameObject.activeSelf) {
+				int n = 0;
+				while (n < 3 && !stars.transform.GetChild(n).gameObject.activeSelf) {
+					n++;
+				}
+				name += " stars " + n;
 			}
 			Console.WriteLine("  " + name + " " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y)
 				+ " z=" + go.transform.position.z.ToString("0.0", CultureInfo.InvariantCulture));

@@ -71,9 +71,10 @@ public class DFPanelLoose : MonoBehaviour {
 
     // Use this for initialization
 	void Start () {
-		// Child controls are resolved lazily in InitControls on the first visibility change, not
-		// here.
+		// Child controls are resolved here, before the handler is attached: InitControls hides the
+		// panel, which on the first real show would hide the dialog and subscribe its buttons twice.
 		m_panel = GetComponent<dfPanel>();
+		InitControls();
 		m_panel.IsVisibleChanged += new PropertyChangedEventHandler <bool> (HandleIsVisibleChanged);
 	}
 

@@ -15,6 +15,8 @@ public class HostRun
 	{
 		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataDir);
+		// A fixed seed, so the opponent's balls, and so the taps of a test, repeat.
+		environment["GAME_RANDOM_SEED"] = "1";
 	}
 
 	public static string root

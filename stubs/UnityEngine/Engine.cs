@@ -103,7 +103,8 @@ namespace UnityEngine
 			s_guiTexts.Clear();
 			Event.current = new Event();
 			foreach (MonoBehaviour mb in Behaviours("OnGUI")) {
-				if (!mb.m_enabledSent || mb.m_destroyed) continue;
+				// one enabled during this frame gets its Start (next frame) before its first OnGUI
+				if (!mb.m_enabledSent || !mb.m_started || mb.m_destroyed) continue;
 				GUI.BeginOnGUI();
 				CallMessage(mb, "OnGUI");
 			}
@@ -131,7 +132,19 @@ namespace UnityEngine
 
 		public static void SetMouse(Vector3 screenPos, bool held) { Input.SetMouse(screenPos, held); }
 		public static void PressKey(KeyCode key) { Input.PressKey(key); }
-		public static void PressGui(string text) { s_guiPress = text; }
+		// "TEXT#N" presses the N-th (from 1) button drawn with TEXT in that frame
+		public static void PressGui(string text)
+		{
+			int n, i = text.LastIndexOf('#');
+			if (i > 0 && int.TryParse(text.Substring(i + 1), out n) && n > 0) {
+				s_guiPress = text.Substring(0, i);
+				s_guiPressSkip = n - 1;
+			} else {
+				s_guiPress = text;
+				s_guiPressSkip = 0;
+			}
+		}
+		static int s_guiPressSkip;
 		public static IList<string> guiTexts { get { return s_guiTexts.AsReadOnly(); } }
 
 		public static void SetPaused(bool paused)
@@ -196,6 +209,7 @@ namespace UnityEngine
 		internal static bool ConsumeGuiPress(string text)
 		{
 			if (s_guiPress == null || text == null || s_guiPress != text) return false;
+			if (s_guiPressSkip > 0) { s_guiPressSkip--; return false; }
 			s_guiPress = null;
 			return true;
 		}

@@ -151,7 +151,7 @@ namespace UnityEngine
 			changed = false;
 		}
 
-		internal static void Draw(GUIContent c) { if (c != null) Engine.RecordGuiText(c.text); }
+		internal static void Draw(GUIContent c) { if (c != null) Engine.RecordGuiText(string.IsNullOrEmpty(c.text) && c.image != null ? c.image.name : c.text); }
 		internal static bool Pressed(GUIContent c)
 		{
 			if (c == null) return false;

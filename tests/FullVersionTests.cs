@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The full ("developer") version: main menu, level lists, shop, help mode, the level editor,
+// and the level text round trip (issue 8).
+public class FullVersionTests
+{
+	// A run that starts in the full version: FULL_V=1 in the data folder's PlayerPrefs file.
+	static HostRun FullRun()
+	{
+		HostRun run = new HostRun();
+		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), "{\"ints\":{\"FULL_V\":1},\"strings\":{}}");
+		return run;
+	}
+
+	static readonly string[] s_toLevelList = {
+		"wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1", "click ButtonLinesMonsters", "wait 1"
+	};
+
+	// what the n-th (from 0) echo of `command` printed, up to the next command
+	static string Part(string output, string command, int n)
+	{
+		int i = -1;
+		for (int k = 0; k <= n; k++) {
+			i = output.IndexOf("> " + command + "\n", i + 1);
+		}
+		int j = output.IndexOf("\n> ", i + 1);
+		return j < 0 ? output.Substring(i) : output.Substring(i, j - i);
+	}
+
+	static string[] Concat(string[] a, params string[] b)
+	{
+		string[] r = new string[a.Length + b.Length];
+		a.CopyTo(r, 0);
+		b.CopyTo(r, a.Length);
+		return r;
+	}
+
+	[Fact]
+	public void MainMenuLevelListPlaysTheChosenLevel()
+	{
+		string output = FullRun().Run(Concat(s_toLevelList, "show", "select ListboxMainLevels level_07", "wait 3", "show"));
+		string list = Part(output, "show", 0);
+		Assert.Contains("LevelsMenu/LabelGameType [dfLabel] \"Lines Terminator\"", list);
+		Assert.Contains("\"level_03 | level_07\"", list);
+		string game = Part(output, "show", 1);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", game);
+		Assert.Contains("Board/cell(Clone) r8 c8", game);
+	}
+
+	[Fact]
+	public void ShopChangesBoostersAndHelpModeDescribesThem()
+	{
+		string output = FullRun().Run(Concat(s_toLevelList, "select ListboxMainLevels level_03", "wait 3",
+			"click Game/LevelIntro/ButtonPlay", "wait 5",
+			"click Game/PanelBottomBar/PanelButtons/ButtonShop", "wait 2",
+			"click Shop/ScrollPanel/dfPanel/dfButton#3", "click Shop/ScrollPanel/dfPanel/dfButton#3",
+			"prefs INVENTORY", "click Shop/ButtonPlay", "wait 2",
+			"click Game/PanelBottomBar/PanelButtons/ButtonPlay", "wait 1",
+			"click Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)#1", "wait 1", "show"));
+		// the third button is Bomb's +1 (Hammer +1, Hammer 0, Bomb +1)
+		Assert.Contains("\"Bomb\":2", HostRun.After(output, "prefs INVENTORY"));
+		string show = HostRun.After(output, "show");
+		Assert.Contains("Game/PanelBottomBar/LabelInfo [dfLabel] \"Click on some item to get help\"", show);
+		Assert.Contains("Game/LabelHelp [dfLabel] \"Smash one ball\"", show);
+	}
+
+	[Fact]
+	public void EditorMakesPaintsAndSavesALevelThatPlays()
+	{
+		HostRun run = FullRun();
+		string output = run.Run(Concat(s_toLevelList, "click ButtonEditor", "wait 1",
+			// rows 6, cols 5 (the first "9" is the rows box), then Create
+			"gui 9", "gui 6", "gui 9", "gui 5", "gui Create", "wait 1",
+			// top row (row 5): hole, monster spawn point, direction, locking
+			"tap 136 631",
+			"gui tool_hole", "gui tool_spawn_monsters", "tap 188 631",
+			"gui tool_spawn_monsters", "gui tool_direction", "tap 240 631",
+			"gui tool_direction", "gui tool_locking", "tap 292 631",
+			// walls left and below row 1, col 1
+			"gui tool_locking", "gui tool_wall", "tap 162 422", "tap 188 396",
+			"gui Save", "wait 0.2",
+			// a second save asks before replacing
+			"gui Save", "wait 0.2", "show", "gui Ok", "wait 0.2",
+			"gui Load", "wait 0.2", "show", "gui new", "wait 0.2",
+			"gui Save and Play", "wait 3", "show"));
+		string file = Path.Combine(run.dataDir, "ColorLines", "bd", "LT", "new.txt");
+		Assert.True(File.Exists(file));
+		BoardData bd = new BoardData("new");
+		bd.FromString(File.ReadAllText(file));
+		Assert.Equal(GameKind.Terminator, bd.kind);
+		Assert.Equal(6, bd.rows);
+		Assert.Equal(5, bd.cols);
+		Assert.Equal(0, bd.GetCell(5, 0).type);
+		Assert.Equal(2, bd.GetCell(5, 1).spawnPoint);
+		Assert.Equal(Direction.Top, bd.GetCell(5, 2).direction);
+		Assert.Equal(3, bd.GetCell(5, 3).modifier);
+		Assert.Equal(1, bd.GetRoom(1, 1).leftWall);
+		Assert.Equal(1, bd.GetRoom(1, 1).bottomWall);
+		Assert.Contains("\"File exists. Replace?\"", Part(output, "show", 0));
+		Assert.Contains("/ColorLines/bd/LT\"\n  \"new\"", Part(output, "show", 1));
+		string game = Part(output, "show", 2);
+		Assert.Contains("Board/cell(Clone) r4 c4", game);
+		Assert.DoesNotContain("Board/cell(Clone) r5 c0 ", game);
+	}
+
+	// ------------------------------------------------------------------ issue 8, in-process
+
+	class DirFile : BoardDataFile
+	{
+		readonly string m_dir;
+		public DirFile(GameType type, GameKind kind, string dir) : base(type, kind) { m_dir = dir; }
+		public override string GetBoardDataDir() { return m_dir; }
+	}
+
+	[Fact]
+	public void SavedLevelLoadsBackEqualFromFileAndAsset()
+	{
+		BoardData bd = new BoardData(GameType.Lines, GameKind.Terminator);
+		bd.name = "rt_" + Guid.NewGuid().ToString("N");
+		bd.rows = 6;
+		bd.cols = 5;
+		EditorCellModel c = bd.GetCell(0, 0).Clone(); c.type = 0; bd.SetCellModel(c);
+		c = bd.GetCell(1, 1).Clone(); c.modifier = 3; c.direction = Direction.Right; bd.SetCellModel(c);
+		c = bd.GetCell(2, 2).Clone(); c.modifier = 4; c.spawnPoint = 2; bd.SetCellModel(c);
+		c = bd.GetCell(5, 4).Clone(); c.flag = 1; c.plate = 1; c.infoElement = 2; bd.SetCellModel(c);
+		EditorRoomModel r = bd.GetRoom(3, 2).Clone(); r.leftWall = 1; r.bottomWall = 1; bd.SetRoomModel(r);
+		r = bd.GetRoom(4, 1).Clone(); r.bottomWall = 1; bd.SetRoomModel(r);
+		bd.isGeneralView = true;
+		bd.parameters.monsterQueue.Add(new MonsterParam(ArtefactType.Python, 1, 3));
+		bd.parameters.monsterQueue.Add(new MonsterParam(ArtefactType.Digger, 2, 1));
+
+		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		DirFile file = new DirFile(GameType.Lines, GameKind.Terminator, dir);
+		file.boardData = bd;
+		file.Save();
+		Assert.True(bd.saved);
+
+		DirFile reader = new DirFile(GameType.Lines, GameKind.Terminator, dir);
+		Assert.True(reader.LoadBoardData(bd.name));
+		AssertSame(bd, reader.boardData);
+
+		// the same text as a bundled asset (Resources.Load finds a registered object first)
+		string text = File.ReadAllText(Path.Combine(dir, bd.name + BoardDataFile.FILE_EXTENSION));
+		ConstructorInfo ctor = typeof(TextAsset).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(string), typeof(string) }, null);
+		Engine.RegisterPrefab("bd/LT/" + bd.name, (TextAsset)ctor.Invoke(new object[] { bd.name, text }));
+		BoardDataAsset asset = new BoardDataAsset(GameType.Lines, GameKind.Terminator);
+		Assert.True(asset.LoadBoardData(bd.name));
+		AssertSame(bd, asset.boardData);
+		Directory.Delete(dir, true);
+	}
+
+	static void AssertSame(BoardData expected, BoardData actual)
+	{
+		Assert.Equal(expected.type, actual.type);
+		Assert.Equal(expected.kind, actual.kind);
+		Assert.Equal(expected.rows, actual.rows);
+		Assert.Equal(expected.cols, actual.cols);
+		Assert.Equal(expected.isGeneralView, actual.isGeneralView);
+		for (int i = 0; i < expected.rows; i++) {
+			for (int j = 0; j < expected.cols; j++) {
+				EditorCellModel e = expected.GetCell(i, j), a = actual.GetCell(i, j);
+				Assert.Equal(new object[] { e.type, e.modifier, e.direction, e.spawnPoint, e.flag, e.plate, e.infoElement },
+					new object[] { a.type, a.modifier, a.direction, a.spawnPoint, a.flag, a.plate, a.infoElement });
+				Assert.Equal(expected.GetRoom(i, j).leftWall, actual.GetRoom(i, j).leftWall);
+				Assert.Equal(expected.GetRoom(i, j).bottomWall, actual.GetRoom(i, j).bottomWall);
+			}
+		}
+		Assert.Equal(expected.parameters.monsterQueue.GetString(), actual.parameters.monsterQueue.GetString());
+		Assert.Equal(expected.parameters.GetString(), actual.parameters.GetString());
+	}
+}

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Playing a level from the map (win, loss, boosters, buying) and the rules under it (figures, stars).
+public class PlayTests
+{
+	// A data folder where the levels before `level` are passed (level 1 is the tutorial).
+	static HostRun AtLevel(int level, int full, string inventory)
+	{
+		HostRun run = new HostRun();
+		JsonObject prefs = new JsonObject {
+			["ints"] = new JsonObject { ["PASSED_LEVEL"] = level - 1, ["FULL_V"] = full },
+			["strings"] = inventory == null ? new JsonObject() : new JsonObject { ["INVENTORY"] = inventory },
+		};
+		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), prefs.ToJsonString());
+		return run;
+	}
+
+	static readonly string[] StartLevel = { "wait 3", "click MapMenu/ButtonPlay", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5" };
+
+	static string[] With(string[] first, params string[] more)
+	{
+		List<string> all = new List<string>(first);
+		all.AddRange(more);
+		return all.ToArray();
+	}
+
+	// Level 2 (Shapes, Survival: 6 balls, 2 of colour 0 and 2 of colour 1) won with 17 moves.
+	[Fact]
+	public void WinStoresScoreAndMovesTheMapOn()
+	{
+		string moves = "240 251,106 430;151 340,240 430;151 385,285 474;374 296,285 430;374 296,151 251;374 296,285 340;"
+			+ "151 251,285 430;151 251,329 340;151 251,329 385;151 251,240 340;151 251,240 385;285 296,151 251;"
+			+ "151 251,329 385;195 430,329 385;151 251,285 385;106 340,151 385;106 430,195 430";
+		List<string> cmds = new List<string>(StartLevel);
+		foreach (string move in moves.Split(';')) {
+			string[] ab = move.Split(',');
+			cmds.AddRange(new string[] { "tap " + ab[0], "wait 0.6", "tap " + ab[1], "wait 3" });
+		}
+		cmds.AddRange(new string[] { "show", "prefs PASSED_LEVEL", "prefs LEVELS_SCORES", "click Game/PanelWin/ButtonMap", "wait 3", "show" });
+		HostRun run = AtLevel(2, 0, null);
+		string output = run.Run(cmds.ToArray());
+
+		string win = output.Split("> show")[1];
+		Assert.Contains("Game/PanelScore/LabelScore0 [dfLabel] \"6/6\"", output);
+		Assert.Contains("Game/PanelWin/ButtonNext", win);
+		string score = Regex.Match(win, "PanelWin/PanelScore/LabelScore \\[dfLabel\\] \"(\\d+)\"").Groups[1].Value;
+		Assert.True(int.Parse(score) > 0);
+		Assert.Contains("PASSED_LEVEL: 2", output);
+		Assert.Contains("{\"n\":2,\"sc\":" + score + ",", HostRun.After(output, "prefs LEVELS_SCORES"));
+		Assert.Contains("MapMenu/LabelProgress [dfLabel] \"2/6\"", output.Substring(output.LastIndexOf("> show")));
+	}
+
+	// Out of moves: the lose panel shows (once, not hidden by its own first show), Give up, then Retry
+	// starts the level again. The saved game is left with 1 move between the two runs.
+	[Fact]
+	public void LossShowsLosePanelThenGiveUpAndRetry()
+	{
+		HostRun run = AtLevel(3, 0, null);
+		run.Run(With(StartLevel, "tap 240 251", "wait 0.6", "tap 106 430", "wait 3"));
+		string file = Path.Combine(run.dataDir, "playerprefs.json");
+		JsonNode prefs = JsonNode.Parse(File.ReadAllText(file));
+		string saved = (string)prefs["strings"]["DATA_MAP"];
+		prefs["strings"]["DATA_MAP"] = Regex.Replace(saved, "\"p\":\\d+,\"pa\":\\d+", "\"p\":1,\"pa\":1");
+		File.WriteAllText(file, prefs.ToJsonString());
+
+		string output = run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "tap 262 541", "wait 0.6", "tap 173 407", "wait 4", "show",
+			"click Game/PanelLoose/WindowLoose/ButtonGiveUp", "wait 1", "show",
+			"click Game/PanelLoose/WindowRetry/ButtonRetry", "wait 3", "show");
+		string[] shows = output.Split("> show");
+		Assert.Contains("Game/PanelLoose/WindowLoose/LabelReason [dfLabel] \"OUT OF MOVES\"", shows[1]);
+		Assert.Contains("Game/PanelLoose/WindowLoose/ButtonGiveUp", shows[1]);
+		Assert.Contains("Game/PanelLoose/WindowRetry/ButtonRetry", shows[2]);
+		string again = shows[3];
+		Assert.DoesNotContain("PanelLoose", again);
+		Assert.Contains("Game/LevelIntro/PanelTargets/PanelMovesTarget/LabelAttemptsTarget [dfLabel] \"30\"", again);
+	}
+
+	// The hammer: selected in the bar, used on a ball; its flight (a 0.54 s LeanTween move whose
+	// completion sets INVENTORY_MOVED) must end before the ball goes and the count drops.
+	[Fact]
+	public void HammerFliesThenSmashesTheBallAndCountsDown()
+	{
+		HostRun run = AtLevel(2, 0, "{\"Hammer\":3}");
+		string output = run.Run(With(StartLevel, "show", "click Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)", "wait 1",
+			"show", "tap 240 251", "wait 0.3", "prefs INVENTORY", "wait 1.5", "prefs INVENTORY", "show"));
+		string[] shows = output.Split("> show");
+		Assert.Contains("Board/cell(Clone) r0 c3 ball:", shows[1]);
+		Assert.Contains("Game/PanelInventory/PanelSelectedInventory/LabelCount [dfLabel] \"3\"", shows[2]);
+		string[] counts = output.Split("> prefs INVENTORY");
+		Assert.Contains("\"Hammer\":3", counts[1]);
+		Assert.Contains("\"Hammer\":2", counts[2]);
+		Assert.Contains("Board/cell(Clone) r0 c3 240 251", shows[3]);
+	}
+
+	// A booster at 0 opens Buy: the player version goes to billing, which refuses, and nothing is
+	// added; the full version adds 3 without billing.
+	[Fact]
+	public void BuyingABoosterIsRefusedUnpaidAndFreeInFullVersion()
+	{
+		string[] cmds = With(StartLevel, "click Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)", "wait 1",
+			"click Buy/WindowBuy/ButtonBuy", "wait 2", "show", "prefs INVENTORY");
+		string player = AtLevel(2, 0, null).Run(cmds);
+		Assert.Contains("OnPurchaseFailedEvent", player);
+		Assert.Contains("INVENTORY: (none)", player);
+		Assert.Contains("Buy/WindowBuy/ButtonBuy", HostRun.After(player, "show"));
+
+		string full = AtLevel(2, 1, null).Run(cmds);
+		Assert.DoesNotContain("OpenIAB.purchaseProduct", full);
+		Assert.Contains("\"Hammer\":3", HostRun.After(full, "prefs INVENTORY"));
+	}
+
+	// Balls at the cells of a figure as the figure view shows it (view rows grow downward, board rows upward).
+	static List<BallModel> Balls(FMatrix m, int baseRow, int baseCol)
+	{
+		List<BallModel> balls = new List<BallModel>();
+		for (int i = 0; i < m.count; i++) {
+			int r, c;
+			m.GetPos(i, out r, out c);
+			balls.Add(new BallModel(baseRow - r, baseCol + c, 0));
+		}
+		return balls;
+	}
+
+	static bool Found(FMatrix figure, List<BallModel> balls, bool strict)
+	{
+		FigureResolver resolver = new FigureResolver();
+		resolver.Init(figure, balls, strict);
+		return resolver.Process();
+	}
+
+	[Fact]
+	public void FigureMatchesAsShownAndTurnedOnlyWhenNotStrict()
+	{
+		FMatrix figure = new FMatrix(FType.L4, 0, 0);
+		Assert.True(Found(figure, Balls(figure, 6, 2), true));
+		FMatrix turned = new FMatrix(FType.L4, 1, 0);
+		Assert.False(Found(figure, Balls(turned, 6, 2), true));
+		Assert.True(Found(figure, Balls(turned, 6, 2), false));
+		// three of four balls form nothing
+		List<BallModel> three = Balls(figure, 6, 2);
+		three.RemoveAt(3);
+		Assert.False(Found(figure, three, false));
+	}
+
+	[Fact]
+	public void StarsComeAtTheirThresholds()
+	{
+		RubyScoreSystem stars = new RubyScoreSystem();
+		stars.Init(1000, 10, 20, 0.3f, 0.6f, 0.9f, 1.2f, 1f, 0);
+		stars.enable = true;
+		Assert.Equal(200, stars.Add(2, 1));
+		Assert.False(stars.isRubyAdded);
+		Assert.Equal(0, stars.rubies);
+		stars.Add(1, 2);
+		Assert.True(stars.isRubyAdded);
+		Assert.Equal(1, stars.rubies);
+		stars.Add(6, 3);
+		Assert.Equal(3, stars.rubies);
+		Assert.Equal(900, stars.score);
+	}
+}
