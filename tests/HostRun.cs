@@ -19,11 +19,13 @@ public class HostRun
 		environment["GAME_RANDOM_SEED"] = "1";
 	}
 
-	public static string root
+	// The Resources/ folder: GAME_RESOURCES_DIR, else found above the build output or the current folder.
+	public static string resources
 	{
 		get
 		{
-			return Up(AppContext.BaseDirectory) ?? Up(Directory.GetCurrentDirectory());
+			string dir = Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR");
+			return dir ?? Path.Combine(Up(AppContext.BaseDirectory) ?? Up(Directory.GetCurrentDirectory()), "Resources");
 		}
 	}
 
@@ -43,7 +45,7 @@ public class HostRun
 		info.UseShellExecute = false;
 		info.WorkingDirectory = dataDir;
 		info.Environment["GAME_DATA_DIR"] = dataDir;
-		info.Environment["GAME_RESOURCES_DIR"] = Path.Combine(root, "Resources");
+		info.Environment["GAME_RESOURCES_DIR"] = resources;
 		foreach (KeyValuePair<string, string> pair in environment) {
 			info.Environment[pair.Key] = pair.Value;
 		}
