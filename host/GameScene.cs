@@ -154,6 +154,8 @@ public static partial class Scenes
 		GameObject go = new GameObject("cell");
 		go.AddComponent<MeshRenderer>();
 		CellView cell = go.AddComponent<CellView>();
+		// the cells marked around a bomb (DrawHighlight needs it)
+		cell.highlightPrefab = Blank("cell_highlight");
 		go.AddComponent<BoxCollider>();
 		Asset(go);
 		return cell;
