@@ -158,6 +158,10 @@ public static class Program
 		case "resume":
 			Engine.SetPaused(false);
 			break;
+		case "sleep":
+			// real time passes with no frames (e.g. while in the background)
+			System.Threading.Thread.Sleep((int)(Num(a[0]) * 1000));
+			break;
 		case "show":
 			Show();
 			break;

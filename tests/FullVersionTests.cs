@@ -51,6 +51,49 @@ public class FullVersionTests
 		Assert.Contains("Board/cell(Clone) r8 c8", game);
 	}
 
+	// The main menu's buttons and checkboxes, their stored effects, then Demo: back to the player
+	// version's map, where the opened map levels let level 5 start although none is passed.
+	[Fact]
+	public void MainMenuButtonsStoreTheirEffectsAndDemoOpensThePlayerMap()
+	{
+		HostRun run = FullRun();
+		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), "{\"ints\":{\"FULL_V\":1,\"PASSED_LEVEL\":2,\"PASSED_EDIT_LEVEL\":3},\"strings\":{}}");
+		string output = run.Run("wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1",
+			"click MainMenu/ButtonAll10Shop", "prefs INVENTORY", "click MainMenu/ButtonEmptyShop", "click MainMenu/ButtonNoLives", "prefs LIVES",
+			"click MainMenu/CheckboxStrictFigures", "click MainMenu/CheckboxEarlyTutorialPath", "click MainMenu/ButtonResetEditorMap",
+			"click MainMenu/ButtonResetNormalMap", "click MainMenu/CheckboxOpenedMapLevels", "click MainMenu/ButtonDemo", "wait 3",
+			"prefs INVENTORY", "prefs STRICT_FIGURES", "prefs EARLY_TUT_PATH", "prefs PASSED_EDIT_LEVEL", "prefs PASSED_LEVEL", "prefs FULL_V",
+			"show", "tap 290 560", "wait 3", "show");
+		Assert.Contains("\"Hammer\":10,\"Bomb\":10,", Part(output, "prefs INVENTORY", 0));
+		Assert.Contains("\"Hammer\":0,\"Bomb\":0,", Part(output, "prefs INVENTORY", 1));
+		Assert.Contains("LIVES: {\"l\":0,", output);
+		foreach (string stored in new string[] { "STRICT_FIGURES: 1", "EARLY_TUT_PATH: 0", "PASSED_EDIT_LEVEL: 0", "PASSED_LEVEL: 0", "FULL_V: 0" }) {
+			Assert.Contains(stored, output);
+		}
+		string map = Part(output, "show", 0);
+		Assert.Contains("MapMenu/ButtonPlay", map);
+		Assert.DoesNotContain("PanelEdit", map);
+		Assert.Contains("point_5/checkpoint_collider(Clone) level 5 290 560", map);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 5\"", Part(output, "show", 1));
+	}
+
+	// A saved list game (Lines Terminator, level_03, one monster left) resumes from its type button,
+	// is won, and Next goes down the list to level_07.
+	[Fact]
+	public void SavedListGameResumesAndWinNextGoesDownTheList()
+	{
+		HostRun run = FullRun();
+		string game = "{\"group\":1,\"name\":\"level_03\",\"type\":\"Lines\",\"kind\":\"Terminator\",\"balls\":{\"b\":[{\"r\":6,\"c\":3,\"ct\":-1,\"at\":\"Monster1\"},"
+			+ "{\"r\":5,\"c\":1,\"ct\":0},{\"r\":5,\"c\":2,\"ct\":0},{\"r\":2,\"c\":6,\"ct\":1},{\"r\":0,\"c\":6,\"ct\":0}],\"em\":4},\"p\":10,\"pa\":10}";
+		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"),
+			"{\"ints\":{\"FULL_V\":1},\"strings\":{\"DATA_LT\":" + System.Text.Json.JsonSerializer.Serialize(game) + "}}");
+		string output = run.Run("wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1", "click ButtonLinesMonsters", "wait 3", "show",
+			"tap 352 229", "wait 0.6", "tap 218 452", "wait 4", "click Game/PanelWin/ButtonNext", "wait 3", "show");
+		Assert.Contains("Game/PanelScore/LabelScore0 [dfLabel] \"3/4\"", Part(output, "show", 0));
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", Part(output, "show", 1));
+		Assert.DoesNotContain("host: ", output);
+	}
+
 	[Fact]
 	public void ShopChangesBoostersAndHelpModeDescribesThem()
 	{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -167,6 +168,39 @@ public class MapTests
 		string grown = run.Run("wait 3", "show", "prefs LIVES");
 		Assert.Contains("MapMenu/PanelLives/LabelLives [dfLabel] \"3\"", grown);
 		Assert.StartsWith("{\"l\":3,", Prefs(grown, "LIVES"));
+	}
+
+	// Giving up: the life held since the first move is lost and only then starts to grow back.
+	// As in PlayTests, the saved game of level 3 is left with 1 move between two runs.
+	[Fact]
+	public void GiveUpLosesTheLifeOfTheFirstMoveAndStartsTheRegrowTimer()
+	{
+		HostRun run = Stored("\"PASSED_LEVEL\":2", "");
+		run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5");
+		string file = Path.Combine(run.dataDir, "playerprefs.json");
+		JsonNode prefs = JsonNode.Parse(File.ReadAllText(file));
+		prefs["strings"]["DATA_MAP"] = Regex.Replace((string)prefs["strings"]["DATA_MAP"], "\"p\":\\d+,\"pa\":\\d+", "\"p\":1,\"pa\":1");
+		File.WriteAllText(file, prefs.ToJsonString());
+		string output = run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "tap 262 541", "wait 0.6", "tap 173 407", "wait 4",
+			"prefs LIVES", "click Game/PanelLoose/WindowLoose/ButtonGiveUp", "wait 1", "show", "prefs LIVES");
+		string[] lives = output.Split("> prefs LIVES");
+		// held, not growing: the cap went down with it
+		Assert.StartsWith("{\"l\":2,\"i\":0,\"d\":\"01/01/0001", Prefs(lives[1], "LIVES"));
+		Assert.Contains("Game/PanelLoose/WindowRetry/ButtonRetry", HostRun.After(output, "show"));
+		Assert.StartsWith("{\"l\":2,\"i\":300,", Prefs(lives[2], "LIVES"));
+		Assert.DoesNotContain("0001", Prefs(lives[2], "LIVES"));
+	}
+
+	// In the background: the stored time passes while paused, and resuming credits the life.
+	[Fact]
+	public void LivesGrowBackWhileInTheBackground()
+	{
+		string due = DateTime.UtcNow.AddSeconds(5).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+		string output = Stored("\"PASSED_LEVEL\":2", "\"LIVES\":" + Json("{\"l\":2,\"i\":300,\"d\":\"" + due + "\",\"lvl\":3}"))
+			.Run("wait 3", "prefs LIVES", "pause", "sleep 6", "resume", "prefs LIVES");
+		string[] lives = output.Split("> prefs LIVES");
+		Assert.StartsWith("{\"l\":2,", Prefs(lives[1], "LIVES").Replace(" ", ""));
+		Assert.StartsWith("{\"l\":3,", Prefs(lives[2], "LIVES"));
 	}
 
 	[Fact]

@@ -160,6 +160,28 @@ public class SocialTests
 		File.Delete(store);
 	}
 
+	// SocialUpdater's 11th pass (300 s) sends a score left pending while logged out, once a save of this
+	// session went through (DBParse's "score updated" flag): win logged in, log out, reset the map
+	// (code 1414, score 0 pending), log in again.
+	[Fact]
+	public void ScorePendingWhileLoggedOutIsSentAgainAfterLogin()
+	{
+		string store = Store();
+		string[] login = { "click MapMenu/ButtonFB", "wait 2", "click Friends/WindowFriends/ButtonCancel", "wait 1" };
+		string output = Run(Player(ANN, null), store, Concat("wait 3", login, INTRO, TUTORIAL,
+			"click Game/PanelWin/ButtonMap", "wait 3", "click MapMenu/ButtonMenu", "wait 1", "click Options/WindowOptions/ButtonFB", "key Escape", "wait 1",
+			"tap 460 780", "tap 460 780", "tap 460 780", "wait 1", "click MapMenu/PanelCode/dfButton#2", "click MapMenu/PanelCode/dfButton#5",
+			"click MapMenu/PanelCode/dfButton#2", "click MapMenu/PanelCode/dfButton#5", "wait 2",
+			login, "prefs FB_LEVEL_FOR_UPDATE", "wait 270", "prefs FB_LEVEL_FOR_UPDATE"));
+		string[] parts = output.Split("> prefs FB_LEVEL_FOR_UPDATE");
+		Assert.Contains("DBParse.SaveLevel OK: 100, 1, ", parts[0]);
+		Assert.Contains("FB_LEVEL_FOR_UPDATE: 0", parts[1]);
+		Assert.Contains("DBParse.SaveLevel OK: 100, 0, 0", HostRun.After(output, "wait 270"));
+		Assert.Contains("FB_LEVEL_FOR_UPDATE: -1", parts[2]);
+		Assert.Contains("\"lvl\":0,", File.ReadAllText(store));
+		File.Delete(store);
+	}
+
 	[Fact]
 	public void OptionsShowTheLoginErrorWithoutALocalUserAndLogOut()
 	{
