@@ -82,6 +82,10 @@ public static class Program
 			if (c == null) {
 				return;
 			}
+			if (!IsShown(c)) {
+				Console.WriteLine("host: " + rest + " is not visible");
+				return;
+			}
 			c.DoClick();
 			Frames(1);
 			break;

@@ -1427,7 +1427,9 @@ public class BoardBalls : MonoBehaviour
 	// artefacts and monsters ********************************************************************
 
 	/// <summary>
-	/// A monster eats the ball. In Survival the ball is taken off the player's score.
+	/// A monster eats the ball. In Survival the ball is taken off the player's score. The view
+	/// keeps its model to play the delete effect (a view dropped by Delete has no model for its
+	/// idle animation).
 	/// </summary>
 	public void EatBall(BallModel bm)
 	{
@@ -1441,7 +1443,7 @@ public class BoardBalls : MonoBehaviour
 			gameController.DecreasePlayerScore(1, colorTypes);
 			gameController.ShowSoul(bm, true);
 		}
-		Kill(bm, true);
+		Kill(bm, false);
 	}
 
 	public void BurnBall(BallModel bm)
