@@ -62,33 +62,21 @@ public static partial class Scenes
 
 	static void BuildCameras()
 	{
-		GameObject main = Go("Main Camera", null, "MainCamera");
-		main.transform.position = new Vector3(0, 0, -30);
-		Camera cam = main.AddComponent<Camera>();
+		OrthoCamera("Main Camera", "MainCamera", -30, 12, 0).farClipPlane = 100;
+		OrthoCamera("GameEffectCamera", "GameEffectCamera", -30, 12, 1);
+		OrthoCamera("MapIntroCamera", "MapIntroCamera", -30, 12, 2);
+		s_uiCamera = OrthoCamera("UI Camera", null, -10, 1, 3);
+	}
+
+	static Camera OrthoCamera(string name, string tag, float z, float size, float depth)
+	{
+		GameObject go = Go(name, null, tag);
+		go.transform.position = new Vector3(0, 0, z);
+		Camera cam = go.AddComponent<Camera>();
 		cam.orthographic = true;
-		cam.orthographicSize = 12;
-		cam.farClipPlane = 100;
-
-		GameObject fx = Go("GameEffectCamera", null, "GameEffectCamera");
-		fx.transform.position = new Vector3(0, 0, -30);
-		Camera fxCam = fx.AddComponent<Camera>();
-		fxCam.orthographic = true;
-		fxCam.orthographicSize = 12;
-		fxCam.depth = 1;
-
-		GameObject intro = Go("MapIntroCamera", null, "MapIntroCamera");
-		intro.transform.position = new Vector3(0, 0, -30);
-		Camera introCam = intro.AddComponent<Camera>();
-		introCam.orthographic = true;
-		introCam.orthographicSize = 12;
-		introCam.depth = 2;
-
-		GameObject ui = Go("UI Camera", null);
-		ui.transform.position = new Vector3(0, 0, -10);
-		s_uiCamera = ui.AddComponent<Camera>();
-		s_uiCamera.orthographic = true;
-		s_uiCamera.orthographicSize = 1;
-		s_uiCamera.depth = 3;
+		cam.orthographicSize = size;
+		cam.depth = depth;
+		return cam;
 	}
 
 	// ------------------------------------------------------------------ game
@@ -151,14 +139,21 @@ public static partial class Scenes
 
 	static CellView CellPrefab()
 	{
-		GameObject go = new GameObject("cell");
-		go.AddComponent<MeshRenderer>();
-		CellView cell = go.AddComponent<CellView>();
+		CellView cell = TapPrefab<CellView>("cell");
 		// the cells marked around a bomb (DrawHighlight needs it)
 		cell.highlightPrefab = Blank("cell_highlight");
+		return cell;
+	}
+
+	// a prefab with a renderer, the view T and a collider to tap
+	static T TapPrefab<T>(string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<MeshRenderer>();
+		T view = go.AddComponent<T>();
 		go.AddComponent<BoxCollider>();
 		Asset(go);
-		return cell;
+		return view;
 	}
 
 	// ------------------------------------------------------------------ editor
@@ -175,9 +170,8 @@ public static partial class Scenes
 			"tool_direction", "tool_spawn_balls", "tool_spawn_monsters", "tool_spawn_plates", "tool_spawn_diggers",
 			"tool_spawn_dragons", "tool_12", "tool_13", "tool_14", "tool_15" };
 		main.toolbarTextures = new Texture[tools.Length];
-		for (int i = 0; i < main.toolbarTextures.Length; i++) {
-			main.toolbarTextures[i] = new Texture2D(32, 32);
-			main.toolbarTextures[i].name = tools[i];
+		for (int i = 0; i < tools.Length; i++) {
+			main.toolbarTextures[i] = Tex(tools[i]);
 		}
 		GUIParams guiParams = ec.AddComponent<GUIParams>();
 		ec.AddComponent<GUIBoards>();
@@ -186,56 +180,41 @@ public static partial class Scenes
 		foreach (MonoBehaviour gui in new MonoBehaviour[] { guiParams, guiTutorial }) {
 			foreach (System.Reflection.FieldInfo f in gui.GetType().GetFields()) {
 				if (f.FieldType == typeof(Texture)) {
-					Texture2D t = new Texture2D(32, 32);
-					t.name = f.Name.Replace("Texture", "");
-					f.SetValue(gui, t);
+					f.SetValue(gui, Tex(f.Name.Replace("Texture", "")));
 				}
 			}
 		}
 		guiTutorial.colorTextures = new Texture[7];
 		for (int i = 0; i < 7; i++) {
-			guiTutorial.colorTextures[i] = new Texture2D(32, 32);
-			guiTutorial.colorTextures[i].name = "color_" + (i + 1);
+			guiTutorial.colorTextures[i] = Tex("color_" + (i + 1));
 		}
 		string[] textTypes = Enum.GetNames(typeof(TutorTextType));
 		guiTutorial.textTypeTextures = new Texture[textTypes.Length];
 		for (int i = 0; i < textTypes.Length; i++) {
-			guiTutorial.textTypeTextures[i] = new Texture2D(32, 32);
-			guiTutorial.textTypeTextures[i].name = "text_" + textTypes[i];
+			guiTutorial.textTypeTextures[i] = Tex("text_" + textTypes[i]);
 		}
 
 		GameObject eb = Go("EditorBoard", container.transform, "EditorBoard");
 		EditorBoardBalls balls = eb.AddComponent<EditorBoardBalls>();
 		EditorBoardCells cells = eb.AddComponent<EditorBoardCells>();
 
-		GameObject cell = new GameObject("editor_cell");
-		cell.AddComponent<MeshRenderer>();
-		cells.prefabCell = cell.AddComponent<EditorCellView>();
-		cell.AddComponent<BoxCollider>();
-		Asset(cell);
-		GameObject wall = new GameObject("editor_wall");
-		wall.AddComponent<MeshRenderer>();
-		cells.prefabWall = wall.AddComponent<EditorWallView>();
-		wall.AddComponent<BoxCollider>();
-		Asset(wall);
+		cells.prefabCell = TapPrefab<EditorCellView>("editor_cell");
+		cells.prefabWall = TapPrefab<EditorWallView>("editor_wall");
 
 		// every ball/artefact/monster prefab field of the editor: a blank view object
 		foreach (System.Reflection.FieldInfo f in typeof(EditorBoardBalls).GetFields()) {
 			if (f.FieldType == typeof(GameObject) && f.Name.StartsWith("prefab")) {
-				f.SetValue(balls, EditorBallPrefab(f.Name.Substring(6)));
+				f.SetValue(balls, Avatar(f.Name.Substring(6), "Paint", "tail"));
 			}
 		}
 	}
 
-	static GameObject EditorBallPrefab(string name)
+	// a texture named for the `gui NAME` command
+	static Texture2D Tex(string name)
 	{
-		GameObject go = new GameObject(name);
-		go.AddComponent<MeshRenderer>();
-		go.AddComponent<Animator>();
-		foreach (string c in new string[] { "Paint", "tail" }) {
-			Child(go, c);
-		}
-		return Asset(go);
+		Texture2D t = new Texture2D(32, 32);
+		t.name = name;
+		return t;
 	}
 
 	// ------------------------------------------------------------------ map
@@ -346,15 +325,13 @@ public static partial class Scenes
 		GameObject ball = new GameObject("ball");
 		ball.AddComponent<BallView>();
 		Asset(Factories.PREFAB_BALL, ball);
-		foreach (string path in new string[] { Factories.PREFAB_BALL_DWELLER_STATIC, Factories.PREFAB_BALL_WARRIOR_STATIC }) {
+		foreach (string path in new string[] { Factories.PREFAB_BALL_DWELLER_STATIC, Factories.PREFAB_BALL_WARRIOR_STATIC,
+			Factories.PREFAB_BALL_DWELLER_ANIM, Factories.PREFAB_BALL_WARRIOR_ANIM }) {
 			GameObject v = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
 			v.AddComponent<MeshRenderer>();
-			Asset(path, v);
-		}
-		foreach (string path in new string[] { Factories.PREFAB_BALL_DWELLER_ANIM, Factories.PREFAB_BALL_WARRIOR_ANIM }) {
-			GameObject v = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
-			v.AddComponent<MeshRenderer>();
-			v.AddComponent<Animation>();
+			if (path.EndsWith("_anim")) {
+				v.AddComponent<Animation>();
+			}
 			Asset(path, v);
 		}
 	}

@@ -31,11 +31,6 @@ public static partial class Scenes
 		Label(root.transform, "LabelDebug", "", 0, 20, 300, 20);
 	}
 
-	static dfPanel Panel(Transform parent, string name, float x, float y, float w, float h)
-	{
-		return Ui<dfPanel>(parent, name, x, y, w, h);
-	}
-
 	// ------------------------------------------------------------------ MainMenu [F]
 
 	static void BuildMainMenu(Transform root)
@@ -110,7 +105,7 @@ public static partial class Scenes
 		Button(p, "ButtonPlay", "Play", 165, 690, 150, 70);
 		Button(p, "ButtonMenu", "Menu", 10, 710, 80, 60);
 		Button(p, "ButtonFB", "Friends", 390, 710, 80, 60);
-		Hide(Sprite(p, "SpriteFBError"));
+		Hidden(Sprite(p, "SpriteFBError"));
 
 		dfPanel edit = Hidden(Panel(p, "PanelEdit", 0, 90, W, 120));
 		string[] editButtons = {
@@ -131,11 +126,11 @@ public static partial class Scenes
 		dfPanel code = Hidden(Panel(p, "PanelCode", 40, 250, 400, 300));
 		code.gameObject.AddComponent<MapCode>();
 
-		dfPanel shield = Panel(p, "PanelIntroShield", 0, 0, W, H);
+		Panel(p, "PanelIntroShield", 0, 0, W, H);
 
 		TutorText(p, 20, 560);
 
-		Hide(Panel(p, "DialogBg", 0, 0, W, H));
+		Hidden(Panel(p, "DialogBg", 0, 0, W, H));
 		dfPanel exit = Panel(p, "WindowExit", 40, 250, 400, 260);
 		Label(exit, "LabelTitle", "Quit the game?", 20, 20, 360, 40);
 		Button(exit, "ButtonYes", "Yes", 40, 180, 140, 60);
@@ -144,11 +139,6 @@ public static partial class Scenes
 		exit.gameObject.AddComponent<DFWindowExit>();
 
 		p.gameObject.AddComponent<DFMapEvents>();
-	}
-
-	static void Hide(dfControl c)
-	{
-		c.IsVisible = false;
 	}
 
 	static dfPanel TutorText(Component parent, float x, float y)
@@ -168,8 +158,8 @@ public static partial class Scenes
 	{
 		dfPanel p = Panel(root, "Game", 0, 0, W, H);
 
-		Hide(Sprite(p, "SpriteArrowDown"));
-		Hide(Sprite(p, "SpriteCircles"));
+		Hidden(Sprite(p, "SpriteArrowDown"));
+		Hidden(Sprite(p, "SpriteCircles"));
 
 		// the score counters: one common target and seven colours
 		dfPanel score = Panel(p, "PanelScore", 0, 0, W, 60);
@@ -179,7 +169,7 @@ public static partial class Scenes
 		Label(p, "LabelAttempts", "", 400, 70, 70, 40);
 		dfPanel shield = Panel(p, "PanelShield", 330, 70, 70, 40);
 		Label(shield, "LabelShield", "", 0, 0, 70, 40);
-		Hide(Panel(p, "PanelFutureCombo", 200, 70, 120, 40));
+		Hidden(Panel(p, "PanelFutureCombo", 200, 70, 120, 40));
 		Label(p, "LabelHelp", "", 20, 120, 440, 60);
 
 		TutorText(p, 20, 520);
@@ -203,14 +193,14 @@ public static partial class Scenes
 		Button(bottomMain, "ButtonFB", "Friends", 390, 5, 80, 50);
 		Label(bottomMain, "LabelInfo", "", 100, 5, 200, 50);
 		Label(bottomMain, "LabelTime", "", 300, 5, 80, 50);
-		Hide(Sprite(bottomMain, "SpriteFBError"));
+		Hidden(Sprite(bottomMain, "SpriteFBError"));
 		bottomMain.gameObject.AddComponent<DFBottomBarMain>();
 
 		// the developer bar (DFBottomBar): nothing in the code shows it, so it is shown from the
 		// start in the full version (FULL_V set) and stays hidden in the player version
 		dfPanel bottom = Panel(p, "PanelBottomBar", 0, 740, W, 60);
 		if (PlayerPrefs.GetInt(Backup.FULL_VERSION, 0) == 0) {
-			Hide(bottom);
+			Hidden(bottom);
 		}
 		Label(bottom, "LabelInfo", "", 0, 0, W, 20);
 		dfPanel buttons = Panel(bottom, "PanelButtons", 0, 20, W, 40);
@@ -236,7 +226,7 @@ public static partial class Scenes
 		Ui<dfHSprite>(mask, "HSprite", 0, 0, W, H);
 		mask.gameObject.AddComponent<DFPanelMask>();
 
-		Hide(Panel(p, "DialogBg", 0, 0, W, H));
+		Hidden(Panel(p, "DialogBg", 0, 0, W, H));
 
 		DFGameEvents events = p.gameObject.AddComponent<DFGameEvents>();
 		p.gameObject.AddComponent<DFSpriteArrowDown>();

@@ -68,6 +68,13 @@ public static class Program
 		}
 	}
 
+	// one frame with the pointer at p, the button held or not
+	static void MouseFrame(Vector3 p, bool held)
+	{
+		Engine.SetMouse(p, held);
+		Frames(1);
+	}
+
 	public static void Run(string line)
 	{
 		string rest;
@@ -93,28 +100,21 @@ public static class Program
 		case "tap": {
 			Vector3 p = new Vector3(Num(a[0]), Num(a[1]), 0);
 			// the pointer comes over the point first, then presses (OnMouseEnter before OnMouseDown)
-			Engine.SetMouse(p, false);
-			Frames(1);
-			Engine.SetMouse(p, true);
-			Frames(1);
-			Engine.SetMouse(p, false);
-			Frames(1);
+			MouseFrame(p, false);
+			MouseFrame(p, true);
+			MouseFrame(p, false);
 			break;
 		}
 		case "drag": {
 			Vector3 p1 = new Vector3(Num(a[0]), Num(a[1]), 0);
 			Vector3 p2 = new Vector3(Num(a[2]), Num(a[3]), 0);
-			Engine.SetMouse(p1, false);
-			Frames(1);
-			Engine.SetMouse(p1, true);
-			Frames(1);
+			MouseFrame(p1, false);
+			MouseFrame(p1, true);
 			const int steps = 5;
 			for (int i = 1; i <= steps; i++) {
-				Engine.SetMouse(p1 + (p2 - p1) * (i / (float)steps), true);
-				Frames(1);
+				MouseFrame(p1 + (p2 - p1) * (i / (float)steps), true);
 			}
-			Engine.SetMouse(p2, false);
-			Frames(1);
+			MouseFrame(p2, false);
 			break;
 		}
 		case "key":

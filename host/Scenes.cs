@@ -97,18 +97,13 @@ public static partial class Scenes
 
 	// ---------- UI
 
-	static T Ui<T>(Transform parent, string name, float x, float y, float w, float h) where T : dfControl
+	static T Ui<T>(Component parent, string name, float x, float y, float w, float h) where T : dfControl
 	{
-		GameObject go = Go(name, parent);
+		GameObject go = Go(name, parent.transform);
 		T c = go.AddComponent<T>();
 		c.Size = new Vector2(w, h);
 		c.RelativePosition = new Vector3(x, y, 0);
 		return c;
-	}
-
-	static T Ui<T>(Component parent, string name, float x, float y, float w, float h) where T : dfControl
-	{
-		return Ui<T>(parent.transform, name, x, y, w, h);
 	}
 
 	static dfPanel Panel(Component parent, string name, float x, float y, float w, float h)
@@ -116,10 +111,10 @@ public static partial class Scenes
 		return Ui<dfPanel>(parent, name, x, y, w, h);
 	}
 
-	static dfPanel Hidden(dfPanel p)
+	static T Hidden<T>(T c) where T : dfControl
 	{
-		p.IsVisible = false;
-		return p;
+		c.IsVisible = false;
+		return c;
 	}
 
 	static dfButton Button(Component parent, string name, string text, float x, float y, float w, float h)
@@ -129,21 +124,11 @@ public static partial class Scenes
 		return b;
 	}
 
-	static dfButton Button(Component parent, string name, string text)
-	{
-		return Button(parent, name, text, 0, 0, 120, 40);
-	}
-
 	static dfLabel Label(Component parent, string name, string text, float x, float y, float w, float h)
 	{
 		dfLabel l = Ui<dfLabel>(parent, name, x, y, w, h);
 		l.Text = text;
 		return l;
-	}
-
-	static dfLabel Label(Component parent, string name, string text)
-	{
-		return Label(parent, name, text, 0, 0, 200, 30);
 	}
 
 	static dfSprite Sprite(Component parent, string name)

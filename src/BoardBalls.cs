@@ -1226,24 +1226,18 @@ public class BoardBalls : MonoBehaviour
 	/// </summary>
 	public bool EmitMonsters()
 	{
-		if (boardData.kind != GameKind.Terminator)
-		{
-			return false;
-		}
-		BoardDataParams p = boardData.parameters;
-		int alive = CountMonstersOnBoard();
-		if (p.isWave && alive > 0)
-		{
-			return false;
-		}
-		int count = p.isLimit ? p.monstersOnBoard - alive : p.monstersOnBoard;
-		return EmitFromQueue(count) > 0;
+		return EmitTerminatorMonsters(false);
 	}
 
 	/// <summary>
 	/// After kills: tops the board up to monstersOnBoard (in wave mode only once it is empty).
 	/// </summary>
 	public bool EmitAdditionalMonsters()
+	{
+		return EmitTerminatorMonsters(true);
+	}
+
+	bool EmitTerminatorMonsters(bool topUp)
 	{
 		if (boardData.kind != GameKind.Terminator)
 		{
@@ -1255,7 +1249,8 @@ public class BoardBalls : MonoBehaviour
 		{
 			return false;
 		}
-		return EmitFromQueue(p.monstersOnBoard - alive) > 0;
+		int count = (topUp || p.isLimit) ? p.monstersOnBoard - alive : p.monstersOnBoard;
+		return EmitFromQueue(count) > 0;
 	}
 
 	int EmitFromQueue(int count)
@@ -1540,11 +1535,7 @@ public class BoardBalls : MonoBehaviour
 		bool isWarrior = boardData.kind == GameKind.Terminator;
 		GameObject go = CommonSpace.instance.factories.Get(FactoryType.BALL);
 		go.tag = Tags.Ball;
-		BallView view = go.GetComponent<BallView>();
-		if (view == null)
-		{
-			view = go.AddComponent<BallView>();
-		}
+		BallView view = GetOrAddComponent<BallView>(go);
 		view.SetWarrior(isWarrior);
 		GameObject staticObject = CommonSpace.instance.factories.Get(isWarrior ? FactoryType.BALL_WARRIOR_STATIC : FactoryType.BALL_DWELLER_STATIC);
 		if (staticObject != null)
@@ -1650,16 +1641,22 @@ public class BoardBalls : MonoBehaviour
 		return go;
 	}
 
+	static T GetOrAddComponent<T>(GameObject go) where T : Component
+	{
+		T c = go.GetComponent<T>();
+		if (c == null)
+		{
+			c = go.AddComponent<T>();
+		}
+		return c;
+	}
+
 	ArtefactView MakeArtefactView(ArtefactModel am)
 	{
 		GameObject prefab = GetArtefactPrefab(am);
 		GameObject go = prefab != null ? Instantiate(prefab) as GameObject : MakePlainObject(am.type.ToString(), s_viewChildNames);
 		go.tag = Tags.Artefact;
-		ArtefactView view = go.GetComponent<ArtefactView>();
-		if (view == null)
-		{
-			view = go.AddComponent<ArtefactView>();
-		}
+		ArtefactView view = GetOrAddComponent<ArtefactView>(go);
 		view.SetViewObject(go);
 		if (am.isPython && m_pythons.IsHead(am))
 		{
@@ -1698,11 +1695,7 @@ public class BoardBalls : MonoBehaviour
 		Vector3 start = Camera.main.ViewportToWorldPoint(new Vector3(vp.x, vp.y, 0));
 		start.z = end.z;
 		GameObject go = prefabInventory != null ? Instantiate(prefabInventory) as GameObject : MakePlainObject("Inventory", new string[] { "paint" });
-		InventoryView view = go.GetComponent<InventoryView>();
-		if (view == null)
-		{
-			view = go.AddComponent<InventoryView>();
-		}
+		InventoryView view = GetOrAddComponent<InventoryView>(go);
 		go.transform.parent = transform.parent;
 		view.SetViewObject(go);
 		view.Init(gameController, item, start, end);

@@ -121,10 +121,7 @@ public class DFLevelIntro : MonoBehaviour {
 	}
 
 	public void GoToMap(){
-		if (m_isClosing){
-			return;
-		}
-		if (MenuController.instance.fader.isTransition){
+		if (m_isClosing || MenuController.instance.fader.isTransition){
 			return;
 		}
 

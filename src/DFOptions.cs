@@ -115,13 +115,9 @@ public class DFOptions : MonoBehaviour
 		if (m_isClosing) {
 			return;
 		}
-		if (CommonSpace.instance.isSoundMuted) {
-			CommonSpace.instance.isSoundMuted = false;
-			Backup.instance.sound = true;
-		} else {
-			CommonSpace.instance.isSoundMuted = true;
-			Backup.instance.sound = false;
-		}
+		bool wasMuted = CommonSpace.instance.isSoundMuted;
+		CommonSpace.instance.isSoundMuted = !wasMuted;
+		Backup.instance.sound = wasMuted;
 		CommonSpace.instance.audioSound.Click();
 		UpdateView();
 	}
@@ -132,13 +128,9 @@ public class DFOptions : MonoBehaviour
 			return;
 		}
 		CommonSpace.instance.audioSound.Click();
-		if (m_musicManager.isMusic) {
-			m_musicManager.isMusic = false;
-			Backup.instance.music = false;
-		} else {
-			m_musicManager.isMusic = true;
-			Backup.instance.music = true;
-		}
+		bool music = !m_musicManager.isMusic;
+		m_musicManager.isMusic = music;
+		Backup.instance.music = music;
 		UpdateView();
 	}
 

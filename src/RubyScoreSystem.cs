@@ -28,10 +28,6 @@ public class RubyScoreSystem
 	private int m_pendingFirstIndex;
 	private int m_delayedEffects;
 
-	public RubyScoreSystem()
-	{
-	}
-
 	public void Init(int maxScore, int unitsToCollect, int playerMoves, float f1, float f2, float f3, float f4, float percentFull, int prevStars)
 	{
 		m_maxScore = Mathf.Max(1, maxScore);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 
 /// <summary>
-/// Values of RoomModel.leftWall and bottomWall: no wall, or the wall the editor puts.
+/// Values of RoomModel.leftWall and bottomWall: None is no wall; the editor writes Normal for a wall.
 /// </summary>
 public static class Wall
 {

@@ -8,47 +8,24 @@ using Xunit;
 // and the level text round trip (issue 8).
 public class FullVersionTests
 {
-	// A run that starts in the full version: FULL_V=1 in the data folder's PlayerPrefs file.
 	static HostRun FullRun()
 	{
-		HostRun run = new HostRun();
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), "{\"ints\":{\"FULL_V\":1},\"strings\":{}}");
-		return run;
+		return HostRun.WithPrefs("\"FULL_V\":1", "");
 	}
 
 	static readonly string[] s_toLevelList = {
 		"wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1", "click ButtonLinesMonsters", "wait 1"
 	};
 
-	// what the n-th (from 0) echo of `command` printed, up to the next command
-	static string Part(string output, string command, int n)
-	{
-		int i = -1;
-		for (int k = 0; k <= n; k++) {
-			i = output.IndexOf("> " + command + "\n", i + 1);
-		}
-		int j = output.IndexOf("\n> ", i + 1);
-		return j < 0 ? output.Substring(i) : output.Substring(i, j - i);
-	}
-
-	static string[] Concat(string[] a, params string[] b)
-	{
-		string[] r = new string[a.Length + b.Length];
-		a.CopyTo(r, 0);
-		b.CopyTo(r, a.Length);
-		return r;
-	}
-
 	[Fact]
 	public void MainMenuLevelListPlaysTheChosenLevel()
 	{
-		string output = FullRun().Run(Concat(s_toLevelList, "show", "select ListboxMainLevels level_07", "wait 3", "show"));
-		string list = Part(output, "show", 0);
-		Assert.Contains("LevelsMenu/LabelGameType [dfLabel] \"Lines Terminator\"", list);
-		Assert.Contains("\"level_03 | level_07\"", list);
-		string game = Part(output, "show", 1);
-		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", game);
-		Assert.Contains("Board/cell(Clone) r8 c8", game);
+		string output = FullRun().Run(s_toLevelList, "show", "select ListboxMainLevels level_07", "wait 3", "show");
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("LevelsMenu/LabelGameType [dfLabel] \"Lines Terminator\"", shows[0]);
+		Assert.Contains("\"level_03 | level_07\"", shows[0]);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", shows[1]);
+		Assert.Contains("Board/cell(Clone) r8 c8", shows[1]);
 	}
 
 	// The main menu's buttons and checkboxes, their stored effects, then Demo: back to the player
@@ -56,25 +33,25 @@ public class FullVersionTests
 	[Fact]
 	public void MainMenuButtonsStoreTheirEffectsAndDemoOpensThePlayerMap()
 	{
-		HostRun run = FullRun();
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), "{\"ints\":{\"FULL_V\":1,\"PASSED_LEVEL\":2,\"PASSED_EDIT_LEVEL\":3},\"strings\":{}}");
+		HostRun run = HostRun.WithPrefs("\"FULL_V\":1,\"PASSED_LEVEL\":2,\"PASSED_EDIT_LEVEL\":3", "");
 		string output = run.Run("wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1",
 			"click MainMenu/ButtonAll10Shop", "prefs INVENTORY", "click MainMenu/ButtonEmptyShop", "click MainMenu/ButtonNoLives", "prefs LIVES",
 			"click MainMenu/CheckboxStrictFigures", "click MainMenu/CheckboxEarlyTutorialPath", "click MainMenu/ButtonResetEditorMap",
 			"click MainMenu/ButtonResetNormalMap", "click MainMenu/CheckboxOpenedMapLevels", "click MainMenu/ButtonDemo", "wait 3",
 			"prefs INVENTORY", "prefs STRICT_FIGURES", "prefs EARLY_TUT_PATH", "prefs PASSED_EDIT_LEVEL", "prefs PASSED_LEVEL", "prefs FULL_V",
 			"show", "tap 290 560", "wait 3", "show");
-		Assert.Contains("\"Hammer\":10,\"Bomb\":10,", Part(output, "prefs INVENTORY", 0));
-		Assert.Contains("\"Hammer\":0,\"Bomb\":0,", Part(output, "prefs INVENTORY", 1));
+		string[] inventory = HostRun.Parts(output, "prefs INVENTORY");
+		Assert.Contains("\"Hammer\":10,\"Bomb\":10,", inventory[0]);
+		Assert.Contains("\"Hammer\":0,\"Bomb\":0,", inventory[1]);
 		Assert.Contains("LIVES: {\"l\":0,", output);
 		foreach (string stored in new string[] { "STRICT_FIGURES: 1", "EARLY_TUT_PATH: 0", "PASSED_EDIT_LEVEL: 0", "PASSED_LEVEL: 0", "FULL_V: 0" }) {
 			Assert.Contains(stored, output);
 		}
-		string map = Part(output, "show", 0);
-		Assert.Contains("MapMenu/ButtonPlay", map);
-		Assert.DoesNotContain("PanelEdit", map);
-		Assert.Contains("point_5/checkpoint_collider(Clone) level 5 290 560", map);
-		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 5\"", Part(output, "show", 1));
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("MapMenu/ButtonPlay", shows[0]);
+		Assert.DoesNotContain("PanelEdit", shows[0]);
+		Assert.Contains("point_5/checkpoint_collider(Clone) level 5 290 560", shows[0]);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 5\"", shows[1]);
 	}
 
 	// A saved list game (Lines Terminator, level_03, one monster left) resumes from its type button,
@@ -82,28 +59,26 @@ public class FullVersionTests
 	[Fact]
 	public void SavedListGameResumesAndWinNextGoesDownTheList()
 	{
-		HostRun run = FullRun();
-		string game = "{\"group\":1,\"name\":\"level_03\",\"type\":\"Lines\",\"kind\":\"Terminator\",\"balls\":{\"b\":[{\"r\":6,\"c\":3,\"ct\":-1,\"at\":\"Monster1\"},"
-			+ "{\"r\":5,\"c\":1,\"ct\":0},{\"r\":5,\"c\":2,\"ct\":0},{\"r\":2,\"c\":6,\"ct\":1},{\"r\":0,\"c\":6,\"ct\":0}],\"em\":4},\"p\":10,\"pa\":10}";
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"),
-			"{\"ints\":{\"FULL_V\":1},\"strings\":{\"DATA_LT\":" + System.Text.Json.JsonSerializer.Serialize(game) + "}}");
-		string output = run.Run("wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1", "click ButtonLinesMonsters", "wait 3", "show",
-			"tap 352 229", "wait 0.6", "tap 218 452", "wait 4", "click Game/PanelWin/ButtonNext", "wait 3", "show");
-		Assert.Contains("Game/PanelScore/LabelScore0 [dfLabel] \"3/4\"", Part(output, "show", 0));
-		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", Part(output, "show", 1));
+		string balls = HostRun.Balls("........", "...M....", ".00.....", "........", "........", "......1.", "........", "......0.");
+		string game = HostRun.Game("level_03", "Lines", "Terminator", balls, "\"em\":4", "\"p\":10,\"pa\":10");
+		string output = HostRun.WithPrefs("\"FULL_V\":1", "\"DATA_LT\":" + HostRun.Json(game)).Run(s_toLevelList, "wait 2", "show",
+			HostRun.Move(HostRun.Cell(8, 0, 6), HostRun.Cell(8, 5, 3)), "click Game/PanelWin/ButtonNext", "wait 3", "show");
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("Game/PanelScore/LabelScore0 [dfLabel] \"3/4\"", shows[0]);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", shows[1]);
 		Assert.DoesNotContain("host: ", output);
 	}
 
 	[Fact]
 	public void ShopChangesBoostersAndHelpModeDescribesThem()
 	{
-		string output = FullRun().Run(Concat(s_toLevelList, "select ListboxMainLevels level_03", "wait 3",
+		string output = FullRun().Run(s_toLevelList, "select ListboxMainLevels level_03", "wait 3",
 			"click Game/LevelIntro/ButtonPlay", "wait 5",
 			"click Game/PanelBottomBar/PanelButtons/ButtonShop", "wait 2",
 			"click Shop/ScrollPanel/dfPanel/dfButton#3", "click Shop/ScrollPanel/dfPanel/dfButton#3",
 			"prefs INVENTORY", "click Shop/ButtonPlay", "wait 2",
 			"click Game/PanelBottomBar/PanelButtons/ButtonPlay", "wait 1",
-			"click Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)#1", "wait 1", "show"));
+			HostRun.BarItem(1), "wait 1", "show");
 		// the third button is Bomb's +1 (Hammer +1, Hammer 0, Bomb +1)
 		Assert.Contains("\"Bomb\":2", HostRun.After(output, "prefs INVENTORY"));
 		string show = HostRun.After(output, "show");
@@ -115,7 +90,7 @@ public class FullVersionTests
 	public void EditorMakesPaintsAndSavesALevelThatPlays()
 	{
 		HostRun run = FullRun();
-		string output = run.Run(Concat(s_toLevelList, "click ButtonEditor", "wait 1",
+		string output = run.Run(s_toLevelList, "click ButtonEditor", "wait 1",
 			// rows 6, cols 5 (the first "9" is the rows box), then Create
 			"gui 9", "gui 6", "gui 9", "gui 5", "gui Create", "wait 1",
 			// top row (row 5): hole, monster spawn point, direction, locking
@@ -129,7 +104,7 @@ public class FullVersionTests
 			// a second save asks before replacing
 			"gui Save", "wait 0.2", "show", "gui Ok", "wait 0.2",
 			"gui Load", "wait 0.2", "show", "gui new", "wait 0.2",
-			"gui Save and Play", "wait 3", "show"));
+			"gui Save and Play", "wait 3", "show");
 		string file = Path.Combine(run.dataDir, "ColorLines", "bd", "LT", "new.txt");
 		Assert.True(File.Exists(file));
 		BoardData bd = new BoardData("new");
@@ -143,11 +118,11 @@ public class FullVersionTests
 		Assert.Equal(3, bd.GetCell(5, 3).modifier);
 		Assert.Equal(1, bd.GetRoom(1, 1).leftWall);
 		Assert.Equal(1, bd.GetRoom(1, 1).bottomWall);
-		Assert.Contains("\"File exists. Replace?\"", Part(output, "show", 0));
-		Assert.Contains("/ColorLines/bd/LT\"\n  \"new\"", Part(output, "show", 1));
-		string game = Part(output, "show", 2);
-		Assert.Contains("Board/cell(Clone) r4 c4", game);
-		Assert.DoesNotContain("Board/cell(Clone) r5 c0 ", game);
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("\"File exists. Replace?\"", shows[0]);
+		Assert.Contains("/ColorLines/bd/LT\"\n  \"new\"", shows[1]);
+		Assert.Contains("Board/cell(Clone) r4 c4", shows[2]);
+		Assert.DoesNotContain("Board/cell(Clone) r5 c0 ", shows[2]);
 	}
 
 	// ------------------------------------------------------------------ issue 8, in-process

@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // The map editor of the full version (issue 22): the editable map's playlist in the data folder
@@ -12,9 +10,7 @@ public class MapEditorTests
 	// ColorLines/bd/LT and this playlist (null: none).
 	static HostRun Editor(string playlist, params string[] levels)
 	{
-		HostRun run = new HostRun();
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"),
-			"{\"ints\":{\"FULL_V\":1,\"PASSED_LEVEL\":3},\"strings\":{}}");
+		HostRun run = HostRun.AtLevel(4, 1);
 		string bd = Path.Combine(run.dataDir, "ColorLines", "bd", "LT");
 		Directory.CreateDirectory(bd);
 		foreach (string level in levels) {
@@ -41,14 +37,7 @@ public class MapEditorTests
 		if (s_map == null) {
 			s_map = HostRun.After(Editor(null).Run("wait 3", "show"), "show");
 		}
-		Match m = Regex.Match(s_map, @"point_" + point + @"/checkpoint_collider\(Clone\)[^\n]*? (\d+ \d+) z=");
-		Assert.True(m.Success, "point_" + point + " not on the screen:\n" + s_map);
-		return "tap " + m.Groups[1].Value;
-	}
-
-	static string[] Shows(string output)
-	{
-		return output.Split("> show");
+		return "tap " + HostRun.Checkpoint(s_map, point);
 	}
 
 	[Fact]
@@ -59,17 +48,17 @@ public class MapEditorTests
 			Tap(4), "wait 2", "show", "gui Set", "wait 1", "gui Lines Terminator", "wait 1", "show",
 			"gui LT/mine", "wait 1", Tap(1), "wait 2", "show",
 			"gui Play", "wait 3", "show", "click Game/LevelIntro/ButtonPlay", "wait 4", "show");
-		string[] shows = Shows(output);
+		string[] shows = HostRun.Parts(output, "show");
 		// an empty checkpoint offers Set, not Play
-		Assert.Contains("\"point_4:\"\n  \"Delete\"\n  \"Set\"\n  \"Cancel\"", shows[1]);
-		Assert.Contains("\"SET: point_4: \"\n  \"Lines Survival\"\n  \"Lines Terminator\"\n  \"LT/mine\"\n  \"Lines Plates\"", shows[2]);
+		Assert.Contains("\"point_4:\"\n  \"Delete\"\n  \"Set\"\n  \"Cancel\"", shows[0]);
+		Assert.Contains("\"SET: point_4: \"\n  \"Lines Survival\"\n  \"Lines Terminator\"\n  \"LT/mine\"\n  \"Lines Plates\"", shows[1]);
 		// set on an empty playlist, the level is appended: it becomes level 1, at point_1
 		Assert.Equal("LT/mine\n", File.ReadAllText(PlaylistFile(run)));
-		Assert.Contains("\"point_1:\"\n  \"LT/mine\"\n  \"Play\"\n  \"Delete\"\n  \"Replace\"\n  \"Insert\"", shows[3]);
-		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 1\"", shows[4]);
-		Assert.Contains("Game/LevelIntro/PanelTargets/PanelMovesTarget/LabelAttemptsTarget [dfLabel] \"40\"", shows[4]);
-		Assert.DoesNotContain("Game/LevelIntro", shows[5]);
-		Assert.Contains("ball:", shows[5]);
+		Assert.Contains("\"point_1:\"\n  \"LT/mine\"\n  \"Play\"\n  \"Delete\"\n  \"Replace\"\n  \"Insert\"", shows[2]);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 1\"", shows[3]);
+		Assert.Contains("Game/LevelIntro/PanelTargets/PanelMovesTarget/LabelAttemptsTarget [dfLabel] \"40\"", shows[3]);
+		Assert.DoesNotContain("Game/LevelIntro", shows[4]);
+		Assert.Contains("ball:", shows[4]);
 	}
 
 	[Fact]
@@ -88,19 +77,19 @@ public class MapEditorTests
 			Tap(1), "wait 2", "gui Replace", "wait 1", "gui ~ LT/b", "wait 1",
 			Tap(2), "wait 2", "show", "gui Delete", "wait 1", "show", "gui OK", "wait 1",
 			Tap(2), "wait 2", "show");
-		string[] shows = Shows(output);
+		string[] shows = HostRun.Parts(output, "show");
 		// levels on the map are marked "~ ", levels with a tutorial "<T> "
-		Assert.Contains("\"INSERT: point_2: LT/b\"", shows[1]);
-		Assert.Contains("\"~ LT/a\"", shows[1]);
-		Assert.Contains("\"~ LT/b\"", shows[1]);
-		Assert.Contains("\"<T> LT/c\"", shows[1]);
-		Assert.Contains("\"point_3:\"\n  \"LT/b\"", shows[2]);
+		Assert.Contains("\"INSERT: point_2: LT/b\"", shows[0]);
+		Assert.Contains("\"~ LT/a\"", shows[0]);
+		Assert.Contains("\"~ LT/b\"", shows[0]);
+		Assert.Contains("\"<T> LT/c\"", shows[0]);
+		Assert.Contains("\"point_3:\"\n  \"LT/b\"", shows[1]);
 		// Escape closes the menu, and only the menu
-		Assert.DoesNotContain("\"point_3:\"", shows[3]);
-		Assert.DoesNotContain("WindowExit", shows[3]);
-		Assert.Contains("\"point_2:\"\n  \"LT/c\"", shows[4]);
-		Assert.Contains("\"Delete LT/c?\"", shows[5]);
-		Assert.Contains("\"point_2:\"\n  \"Delete\"\n  \"Set\"", shows[6]);
+		Assert.DoesNotContain("\"point_3:\"", shows[2]);
+		Assert.DoesNotContain("WindowExit", shows[2]);
+		Assert.Contains("\"point_2:\"\n  \"LT/c\"", shows[3]);
+		Assert.Contains("\"Delete LT/c?\"", shows[4]);
+		Assert.Contains("\"point_2:\"\n  \"Delete\"\n  \"Set\"", shows[5]);
 		Assert.Equal("LT/b\n", File.ReadAllText(PlaylistFile(run)));
 	}
 
@@ -111,11 +100,11 @@ public class MapEditorTests
 		string output = run.Run("wait 3", "click MapMenu/PanelEdit/ButtonMap", "wait 3",
 			"click MapMenu/PanelEdit/ButtonBuildMap", "wait 1", "show", Tap(1), "wait 3", "show",
 			"prefs PASSED_EDIT_LEVEL", "prefs PASSED_LEVEL");
-		string[] shows = Shows(output);
-		Assert.Contains("MapMenu/PanelEdit/ButtonPlayMap [dfButton]", shows[1]);
-		Assert.DoesNotContain("MapMenu/PanelEdit/ButtonBuildMap", shows[1]);
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("MapMenu/PanelEdit/ButtonPlayMap [dfButton]", shows[0]);
+		Assert.DoesNotContain("MapMenu/PanelEdit/ButtonBuildMap", shows[0]);
 		// level 1's file is missing: it counts as passed and level 2 opens
-		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 2\"", shows[2]);
+		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 2\"", shows[1]);
 		Assert.Contains("PASSED_EDIT_LEVEL: 1", output);
 		Assert.Contains("PASSED_LEVEL: 3", output);
 	}

@@ -1,34 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // Playing a level from the map (win, loss, boosters, buying) and the rules under it (figures, stars).
 public class PlayTests
 {
-	// A data folder where the levels before `level` are passed (level 1 is the tutorial).
-	static HostRun AtLevel(int level, int full, string inventory)
-	{
-		HostRun run = new HostRun();
-		JsonObject prefs = new JsonObject {
-			["ints"] = new JsonObject { ["PASSED_LEVEL"] = level - 1, ["FULL_V"] = full },
-			["strings"] = inventory == null ? new JsonObject() : new JsonObject { ["INVENTORY"] = inventory },
-		};
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), prefs.ToJsonString());
-		return run;
-	}
-
-	static readonly string[] StartLevel = { "wait 3", "click MapMenu/ButtonPlay", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5" };
-
-	static string[] With(string[] first, params string[] more)
-	{
-		List<string> all = new List<string>(first);
-		all.AddRange(more);
-		return all.ToArray();
-	}
-
 	// Level 2 (Shapes, Survival: 6 balls, 2 of colour 0 and 2 of colour 1) won with 17 moves.
 	[Fact]
 	public void WinStoresScoreAndMovesTheMapOn()
@@ -36,48 +11,41 @@ public class PlayTests
 		string moves = "240 251,106 430;151 340,240 430;151 385,285 474;374 296,285 430;374 296,151 251;374 296,285 340;"
 			+ "151 251,285 430;151 251,329 340;151 251,329 385;151 251,240 340;151 251,240 385;285 296,151 251;"
 			+ "151 251,329 385;195 430,329 385;151 251,285 385;106 340,151 385;106 430,195 430";
-		List<string> cmds = new List<string>(StartLevel);
+		List<string> cmds = new List<string>(HostRun.StartLevel);
 		foreach (string move in moves.Split(';')) {
 			string[] ab = move.Split(',');
 			cmds.AddRange(new string[] { "tap " + ab[0], "wait 0.6", "tap " + ab[1], "wait 3" });
 		}
-		cmds.AddRange(new string[] { "show", "prefs PASSED_LEVEL", "prefs LEVELS_SCORES", "click Game/PanelWin/ButtonMap", "wait 3", "show" });
-		HostRun run = AtLevel(2, 0, null);
-		string output = run.Run(cmds.ToArray());
-
-		string win = output.Split("> show")[1];
-		Assert.Contains("Game/PanelScore/LabelScore0 [dfLabel] \"6/6\"", output);
-		Assert.Contains("Game/PanelWin/ButtonNext", win);
-		string score = Regex.Match(win, "PanelWin/PanelScore/LabelScore \\[dfLabel\\] \"(\\d+)\"").Groups[1].Value;
+		string output = HostRun.AtLevel(2).Run(cmds, "show", "prefs PASSED_LEVEL", "prefs LEVELS_SCORES", "click Game/PanelWin/ButtonMap", "wait 3", "show");
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Equal("6/6", HostRun.Text(shows[0], "Game/PanelScore/LabelScore0"));
+		Assert.Contains("Game/PanelWin/ButtonNext", shows[0]);
+		string score = HostRun.Text(shows[0], "Game/PanelWin/PanelScore/LabelScore");
 		Assert.True(int.Parse(score) > 0);
 		Assert.Contains("PASSED_LEVEL: 2", output);
 		Assert.Contains("{\"n\":2,\"sc\":" + score + ",", HostRun.After(output, "prefs LEVELS_SCORES"));
-		Assert.Contains("MapMenu/LabelProgress [dfLabel] \"2/6\"", output.Substring(output.LastIndexOf("> show")));
+		Assert.Contains("MapMenu/LabelProgress [dfLabel] \"2/6\"", shows[1]);
 	}
 
 	// Out of moves: the lose panel shows (once, not hidden by its own first show), Give up, then Retry
-	// starts the level again. The saved game is left with 1 move between the two runs.
+	// starts the level again. The life the first move holds is lost by giving up, and only then starts to grow back.
 	[Fact]
-	public void LossShowsLosePanelThenGiveUpAndRetry()
+	public void LossShowsLosePanelThenGiveUpLosesTheLifeAndRetry()
 	{
-		HostRun run = AtLevel(3, 0, null);
-		run.Run(With(StartLevel, "tap 240 251", "wait 0.6", "tap 106 430", "wait 3"));
-		string file = Path.Combine(run.dataDir, "playerprefs.json");
-		JsonNode prefs = JsonNode.Parse(File.ReadAllText(file));
-		string saved = (string)prefs["strings"]["DATA_MAP"];
-		prefs["strings"]["DATA_MAP"] = Regex.Replace(saved, "\"p\":\\d+,\"pa\":\\d+", "\"p\":1,\"pa\":1");
-		File.WriteAllText(file, prefs.ToJsonString());
-
-		string output = run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "tap 262 541", "wait 0.6", "tap 173 407", "wait 4", "show",
-			"click Game/PanelLoose/WindowLoose/ButtonGiveUp", "wait 1", "show",
+		string output = HostRun.OneMoveLeft(0).Run(HostRun.LastMove, "show", "prefs LIVES",
+			"click Game/PanelLoose/WindowLoose/ButtonGiveUp", "wait 1", "show", "prefs LIVES",
 			"click Game/PanelLoose/WindowRetry/ButtonRetry", "wait 3", "show");
-		string[] shows = output.Split("> show");
-		Assert.Contains("Game/PanelLoose/WindowLoose/LabelReason [dfLabel] \"OUT OF MOVES\"", shows[1]);
-		Assert.Contains("Game/PanelLoose/WindowLoose/ButtonGiveUp", shows[1]);
-		Assert.Contains("Game/PanelLoose/WindowRetry/ButtonRetry", shows[2]);
-		string again = shows[3];
-		Assert.DoesNotContain("PanelLoose", again);
-		Assert.Contains("Game/LevelIntro/PanelTargets/PanelMovesTarget/LabelAttemptsTarget [dfLabel] \"30\"", again);
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("Game/PanelLoose/WindowLoose/LabelReason [dfLabel] \"OUT OF MOVES\"", shows[0]);
+		Assert.Contains("Game/PanelLoose/WindowLoose/ButtonGiveUp", shows[0]);
+		Assert.Contains("Game/PanelLoose/WindowRetry/ButtonRetry", shows[1]);
+		Assert.DoesNotContain("PanelLoose", shows[2]);
+		Assert.Contains("Game/LevelIntro/PanelTargets/PanelMovesTarget/LabelAttemptsTarget [dfLabel] \"30\"", shows[2]);
+		// held, not growing (the cap went down with it); then lost, with its timer
+		string[] lives = HostRun.Parts(output, "prefs LIVES");
+		Assert.StartsWith("{\"l\":2,\"i\":0,\"d\":\"01/01/0001", HostRun.Pref(lives[0], "LIVES"));
+		Assert.StartsWith("{\"l\":2,\"i\":300,", HostRun.Pref(lives[1], "LIVES"));
+		Assert.DoesNotContain("0001", HostRun.Pref(lives[1], "LIVES"));
 	}
 
 	// The hammer: selected in the bar, used on a ball; its flight (a 0.54 s LeanTween move whose
@@ -85,16 +53,15 @@ public class PlayTests
 	[Fact]
 	public void HammerFliesThenSmashesTheBallAndCountsDown()
 	{
-		HostRun run = AtLevel(2, 0, "{\"Hammer\":3}");
-		string output = run.Run(With(StartLevel, "show", "click Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)", "wait 1",
-			"show", "tap 240 251", "wait 0.3", "prefs INVENTORY", "wait 1.5", "prefs INVENTORY", "show"));
-		string[] shows = output.Split("> show");
-		Assert.Contains("Board/cell(Clone) r0 c3 ball:", shows[1]);
-		Assert.Contains("Game/PanelInventory/PanelSelectedInventory/LabelCount [dfLabel] \"3\"", shows[2]);
-		string[] counts = output.Split("> prefs INVENTORY");
-		Assert.Contains("\"Hammer\":3", counts[1]);
-		Assert.Contains("\"Hammer\":2", counts[2]);
-		Assert.Contains("Board/cell(Clone) r0 c3 240 251", shows[3]);
+		string output = HostRun.AtLevel(2, 0, "{\"Hammer\":3}").Run(HostRun.StartLevel, "show", HostRun.BarItem(1), "wait 1",
+			"show", "tap " + HostRun.Cell(7, 0, 3), "wait 0.3", "prefs INVENTORY", "wait 1.5", "prefs INVENTORY", "show");
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Contains("Board/cell(Clone) r0 c3 ball:", shows[0]);
+		Assert.Contains("Game/PanelInventory/PanelSelectedInventory/LabelCount [dfLabel] \"3\"", shows[1]);
+		string[] counts = HostRun.Parts(output, "prefs INVENTORY");
+		Assert.Contains("\"Hammer\":3", counts[0]);
+		Assert.Contains("\"Hammer\":2", counts[1]);
+		Assert.Contains("Board/cell(Clone) r0 c3 240 251", shows[2]);
 	}
 
 	// A booster at 0 opens Buy: the player version goes to billing, which refuses, and nothing is
@@ -102,14 +69,13 @@ public class PlayTests
 	[Fact]
 	public void BuyingABoosterIsRefusedUnpaidAndFreeInFullVersion()
 	{
-		string[] cmds = With(StartLevel, "click Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)", "wait 1",
-			"click Buy/WindowBuy/ButtonBuy", "wait 2", "show", "prefs INVENTORY");
-		string player = AtLevel(2, 0, null).Run(cmds);
+		object[] cmds = { HostRun.StartLevel, HostRun.BarItem(1), "wait 1", "click Buy/WindowBuy/ButtonBuy", "wait 2", "show", "prefs INVENTORY" };
+		string player = HostRun.AtLevel(2).Run(cmds);
 		Assert.Contains("OnPurchaseFailedEvent", player);
 		Assert.Contains("INVENTORY: (none)", player);
 		Assert.Contains("Buy/WindowBuy/ButtonBuy", HostRun.After(player, "show"));
 
-		string full = AtLevel(2, 1, null).Run(cmds);
+		string full = HostRun.AtLevel(2, 1).Run(cmds);
 		Assert.DoesNotContain("OpenIAB.purchaseProduct", full);
 		Assert.Contains("\"Hammer\":3", HostRun.After(full, "prefs INVENTORY"));
 	}

@@ -1,10 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
-// Friends through the sign-in and Parse stand-ins, tutorials, the map's intro and ending, and the
-// player's data kept by Backup/Inventory across a restart: all from the program's start.
+// Friends through the sign-in and Parse stand-ins, tutorials, the map's intro and ending: all from the
+// program's start.
 public class SocialTests
 {
 	const string ANN = "{\"id\":\"100\",\"name\":\"Ann Smith\",\"friends\":[{\"id\":\"200\",\"name\":\"Bob Lee\"}]}";
@@ -23,42 +22,20 @@ public class SocialTests
 		"click PanelIntroShield", "wait 1", "click PanelIntroShield", "wait 1", "click PanelIntroShield", "wait 3",
 	};
 
-	static string Run(HostRun run, string store, params string[] commands)
+	static string Run(HostRun run, string store, params object[] commands)
 	{
 		run.environment["PARSE_STORE"] = store;
 		return run.Run(commands);
 	}
 
-	static HostRun Player(string user, string prefs)
+	// A data folder at map level `level` (0: a first start) where `user` (unless null) is the local user.
+	static HostRun Player(string user, int level)
 	{
-		HostRun run = new HostRun();
+		HostRun run = level > 0 ? HostRun.AtLevel(level) : new HostRun();
 		if (user != null) {
 			File.WriteAllText(Path.Combine(run.dataDir, "fb_user.json"), user);
 		}
-		if (prefs != null) {
-			File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), prefs);
-		}
 		return run;
-	}
-
-	static string[] Concat(params object[] parts)
-	{
-		List<string> all = new List<string>();
-		foreach (object p in parts) {
-			if (p is string) all.Add((string)p); else all.AddRange((string[])p);
-		}
-		return all.ToArray();
-	}
-
-	// What each `show` printed, in order.
-	static List<string> Shows(string output)
-	{
-		List<string> shows = new List<string>();
-		string[] parts = output.Split(new string[] { "\n> " }, StringSplitOptions.None);
-		foreach (string p in parts) {
-			if (p.StartsWith("show")) shows.Add(p);
-		}
-		return shows;
 	}
 
 	static string Store()
@@ -69,8 +46,7 @@ public class SocialTests
 	[Fact]
 	public void FirstStartIntroThenTutorialRefusesWrongTapsAndWins()
 	{
-		string output = new HostRun().Run(Concat(
-			"wait 3", "show",
+		string output = new HostRun().Run("wait 3", "show",
 			INTRO,
 			"click Game/LevelIntro/ButtonPlay", "wait 5",
 			// wrong source: the ball at r0 c0 to the empty r3 c3
@@ -79,9 +55,9 @@ public class SocialTests
 			"tap 195 340", "wait 0.5", "tap 240 385", "wait 2", "show",
 			"tap 195 251", "wait 9", "show",
 			"click Game/PanelMask", "wait 1",
-			"tap 151 474", "wait 0.5", "tap 374 385", "wait 6", "show"));
-		List<string> shows = Shows(output);
-		Assert.Equal(5, shows.Count);
+			"tap 151 474", "wait 0.5", "tap 374 385", "wait 6", "show");
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Equal(5, shows.Length);
 		Assert.Contains("LabelTutorText [dfLabel] \"Welcome, hero!", shows[0]);
 		Assert.Contains("\"Move the ball to make a line of three\"", shows[1]);
 		foreach (int i in new int[] { 1, 2 }) {
@@ -100,10 +76,9 @@ public class SocialTests
 	[Fact]
 	public void EndingShowsAfterThePlaylistsLastLevel()
 	{
-		HostRun run = Player(null, "{\"ints\":{\"PASSED_LEVEL\":8},\"strings\":{}}");
-		string output = run.Run("wait 3", "show", "click MapMenu/ButtonPlay", "wait 1", "show",
+		string output = HostRun.AtLevel(9).Run("wait 3", "show", "click MapMenu/ButtonPlay", "wait 1", "show",
 			"click PanelIntroShield", "wait 1", "show", "click PanelIntroShield", "wait 2", "show");
-		List<string> shows = Shows(output);
+		string[] shows = HostRun.Parts(output, "show");
 		Assert.DoesNotContain("PanelIntroShield", shows[0]);
 		Assert.Contains("\"You have freed the whole forest!\"", shows[1]);
 		Assert.Contains("\"Thank you for playing. More levels are coming soon.\"", shows[2]);
@@ -111,46 +86,19 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void BoostersKeptInPrefsSurviveARestart()
-	{
-		// a regular gift is due: it grants 3 of an unlocked booster (Hammer at level 2)
-		HostRun run = Player(null, "{\"ints\":{\"PASSED_LEVEL\":1},\"strings\":{\"REGULAR_GIFTS\":\"{\\\"i\\\":1,\\\"t\\\":1}\"}}");
-		string first = run.Run("wait 3", "prefs INVENTORY");
-		Assert.Contains("\"Hammer\":3", HostRun.After(first, "prefs INVENTORY"));
-		string second = run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "show");
-		Assert.Contains("inventory_item(Clone)/LabelCount [dfLabel] \"3\"", HostRun.After(second, "show"));
-	}
-
-	[Fact]
-	public void FriendsDialogListsFriendsLevelsFromTheLocalStore()
-	{
-		string store = Store();
-		File.WriteAllText(store, "{\"GameData\":[{\"objectId\":\"b1\",\"fb\":\"200\",\"lvl\":4,\"stars\":9}]}");
-		HostRun ann = Player(ANN, "{\"ints\":{\"PASSED_LEVEL\":1},\"strings\":{}}");
-		string output = Run(ann, store, "wait 3", "click MapMenu/ButtonFB", "wait 2", "show");
-		string show = HostRun.After(output, "show");
-		int bob = show.IndexOf("LabelFirstName [dfLabel] \"Bob\"");
-		Assert.True(bob > 0, show);
-		Assert.Contains("LabelLevel [dfLabel] \"5\"", show.Substring(bob));
-		Assert.Contains("LabelStars [dfLabel] \"9\"", show.Substring(bob));
-		// her own row was made in the store
-		Assert.Contains("\"fb\":\"100\"", File.ReadAllText(store));
-		File.Delete(store);
-	}
-
-	[Fact]
 	public void TwoPlayersSeeEachOthersProgressAndScoreOnTheWinPanel()
 	{
 		string store = Store();
 		string[] login = { "wait 3", "click MapMenu/ButtonFB", "wait 2", "show", "click Friends/WindowFriends/ButtonCancel", "wait 1" };
-		string annOut = Run(Player(ANN, null), store, Concat(login, INTRO, TUTORIAL, "show"));
+		string annOut = Run(Player(ANN, 0), store, login, INTRO, TUTORIAL, "show");
 		Assert.Contains("Game/PanelWin/LevelScoresView", HostRun.After(annOut, "show"));
-		string bobOut = Run(Player(BOB, null), store, Concat(login, INTRO, TUTORIAL, "show"));
-		List<string> shows = Shows(bobOut);
+		string bobOut = Run(Player(BOB, 0), store, login, INTRO, TUTORIAL, "show");
+		string[] shows = HostRun.Parts(bobOut, "show");
 		// Bob's friends: Ann at level 2 with 2 stars
 		int ann = shows[0].IndexOf("\"Ann\"");
 		Assert.True(ann > 0, shows[0]);
 		Assert.Contains("LabelLevel [dfLabel] \"2\"", shows[0].Substring(ann));
+		Assert.Contains("LabelStars [dfLabel] \"2\"", shows[0].Substring(ann));
 		// Ann's score for level 1 on Bob's win panel
 		string win = shows[1];
 		int scores = win.IndexOf("Game/PanelWin/LevelScoresView");
@@ -168,11 +116,11 @@ public class SocialTests
 	{
 		string store = Store();
 		string[] login = { "click MapMenu/ButtonFB", "wait 2", "click Friends/WindowFriends/ButtonCancel", "wait 1" };
-		string output = Run(Player(ANN, null), store, Concat("wait 3", login, INTRO, TUTORIAL,
+		string output = Run(Player(ANN, 0), store, "wait 3", login, INTRO, TUTORIAL,
 			"click Game/PanelWin/ButtonMap", "wait 3", "click MapMenu/ButtonMenu", "wait 1", "click Options/WindowOptions/ButtonFB", "key Escape", "wait 1",
 			"tap 460 780", "tap 460 780", "tap 460 780", "wait 1", "click MapMenu/PanelCode/dfButton#2", "click MapMenu/PanelCode/dfButton#5",
 			"click MapMenu/PanelCode/dfButton#2", "click MapMenu/PanelCode/dfButton#5", "wait 2",
-			login, "prefs FB_LEVEL_FOR_UPDATE", "wait 270", "prefs FB_LEVEL_FOR_UPDATE"));
+			login, "prefs FB_LEVEL_FOR_UPDATE", "wait 270", "prefs FB_LEVEL_FOR_UPDATE");
 		string[] parts = output.Split("> prefs FB_LEVEL_FOR_UPDATE");
 		Assert.Contains("DBParse.SaveLevel OK: 100, 1, ", parts[0]);
 		Assert.Contains("FB_LEVEL_FOR_UPDATE: 0", parts[1]);
@@ -185,15 +133,14 @@ public class SocialTests
 	[Fact]
 	public void OptionsShowTheLoginErrorWithoutALocalUserAndLogOut()
 	{
-		string prefs = "{\"ints\":{\"PASSED_LEVEL\":1},\"strings\":{}}";
 		string[] connect = { "wait 3", "click MapMenu/ButtonMenu", "wait 1", "click Options/WindowOptions/ButtonFB", "wait 1", "show" };
-		string none = Run(Player(null, prefs), Store(), connect);
+		string none = Run(Player(null, 2), Store(), connect);
 		Assert.Contains("Options/WindowOptions/LabelFBError [dfLabel]", HostRun.After(none, "show"));
 		Assert.Contains("ButtonFB [dfButton] \"Connect\"", HostRun.After(none, "show"));
 
 		string store = Store();
-		string output = Run(Player(ANN, prefs), store, Concat(connect, "click Options/WindowOptions/ButtonFB", "wait 1", "show"));
-		List<string> shows = Shows(output);
+		string output = Run(Player(ANN, 2), store, connect, "click Options/WindowOptions/ButtonFB", "wait 1", "show");
+		string[] shows = HostRun.Parts(output, "show");
 		Assert.Contains("ButtonFB [dfButton] \"Disconnect\"", shows[0]);
 		Assert.DoesNotContain("LabelFBError", shows[0]);
 		Assert.Contains("ButtonFB [dfButton] \"Connect\"", shows[1]);

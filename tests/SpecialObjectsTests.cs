@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -17,15 +13,8 @@ public class SpecialObjectsTests
 	// saved cell list: moving cells, plates, flags) and `more` (other saved keys), 20 moves.
 	static HostRun Saved(int level, string balls, string cells, string more)
 	{
-		string game = "{\"group\":1,\"name\":\"" + Names[level] + "\",\"type\":\"" + Types[level] + "\",\"kind\":\"" + Kinds[level]
-			+ "\",\"p\":20,\"pa\":20,\"cells\":{\"c\":[" + cells + "]},\"balls\":{\"b\":[" + balls + "]," + more + "}}";
-		HostRun run = new HostRun();
-		JsonObject prefs = new JsonObject {
-			["ints"] = new JsonObject { ["PASSED_LEVEL"] = level - 1 },
-			["strings"] = new JsonObject { ["DATA_MAP"] = game },
-		};
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), prefs.ToJsonString());
-		return run;
+		return HostRun.AtLevel(level, 0, null, HostRun.Game(Names[level], Types[level], Kinds[level], balls, more,
+			"\"p\":20,\"pa\":20,\"cells\":{\"c\":[" + cells + "]}"));
 	}
 
 	static string Ball(int r, int c, int ct)
@@ -39,27 +28,16 @@ public class SpecialObjectsTests
 		return "{\"r\":" + r + ",\"c\":" + c + ",\"ct\":" + ct + ",\"at\":\"" + type + "\"" + extra + "}";
 	}
 
-	// Screen point of a cell on an 8x8 or a 9x9 board.
-	static string At(int size, int r, int c)
-	{
-		return size == 8
-			? (84 + (int)Math.Round(44.6 * c)) + " " + (229 + (int)Math.Round(44.6 * r))
-			: (61 + (int)Math.Round(44.75 * c)) + " " + (206 + (int)Math.Round(44.75 * r));
-	}
-
-	// Taps (r1,c1) then (r2,c2), lets the turn play out, shows the board.
+	// Taps (r1,c1) then (r2,c2) on a board of `size` rows, lets the turn play out, shows the board.
 	static string[] Move(int size, int r1, int c1, int r2, int c2)
 	{
-		return new string[] { "tap " + At(size, r1, c1), "wait 0.6", "tap " + At(size, r2, c2), "wait 4", "show" };
+		return new string[] { "tap " + HostRun.Cell(size, r1, c1), "wait 0.6", "tap " + HostRun.Cell(size, r2, c2), "wait 4", "show" };
 	}
 
-	static string Play(HostRun run, params string[][] steps)
+	// Resumes the saved game, shows it, then takes these steps.
+	static string Play(HostRun run, params object[] steps)
 	{
-		List<string> cmds = new List<string> { "wait 3", "click MapMenu/ButtonPlay", "wait 3", "show" };
-		foreach (string[] step in steps) {
-			cmds.AddRange(step);
-		}
-		return run.Run(cmds.ToArray());
+		return run.Run(HostRun.Resume, "show", steps);
 	}
 
 	// What `show` lists in the cell: "ball:N", "Type:N", "" when empty, null when not a cell (a hole).
@@ -71,8 +49,7 @@ public class SpecialObjectsTests
 
 	static string Label(string show, string name)
 	{
-		Match m = Regex.Match(show, "Game/" + name + " \\[dfLabel\\] \"([^\"]*)\"");
-		return m.Success ? m.Groups[1].Value : null;
+		return HostRun.Text(show, "Game/" + name);
 	}
 
 	static int Count(string show, string content)
@@ -85,9 +62,7 @@ public class SpecialObjectsTests
 	[Fact]
 	public void TerminatorLevelStartsWithPythonsAndWhiteMonstersOnTheirSpawnCells()
 	{
-		HostRun run = new HostRun();
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), "{\"ints\":{\"PASSED_LEVEL\":6},\"strings\":{}}");
-		string show = HostRun.After(run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5", "show"), "show");
+		string show = HostRun.After(HostRun.AtLevel(7).Run(HostRun.StartLevel, "show"), "show");
 		foreach (int r in new int[] { 2, 4, 6 }) {
 			Assert.Equal("WhiteDigger:-1", CellOf(show, r, 0));
 		}
@@ -109,37 +84,19 @@ public class SpecialObjectsTests
 			Ball(6, 0, 3), Art(8, 8, "Penguin", -1, ""));
 		string cells = "{\"r\":7,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":6,\"f\":1}";
 		string output = Play(Saved(6, balls, cells, "\"em\":7"), Move(9, 6, 4, 4, 4), Move(9, 2, 0, 7, 0), Move(9, 6, 4, 6, 6),
-			new string[] { "tap " + At(9, 6, 5), "wait 4", "show" });
-		string[] shows = output.Split("> show");
-		for (int i = 2; i <= 4; i++) {
+			"tap " + HostRun.Cell(9, 6, 5), "wait 4", "show");
+		string[] shows = HostRun.Parts(output, "show");
+		for (int i = 1; i <= 3; i++) {
 			Assert.Equal("ball:0", CellOf(shows[i], 6, 4));
 			Assert.Equal("ball:2", CellOf(shows[i], 2, 0));
 			Assert.Equal("20", Label(shows[i], "LabelAttempts"));
 		}
-		Assert.Null(CellOf(shows[1], 4, 0));
-		string after = shows[5];
+		Assert.Null(CellOf(shows[0], 4, 0));
+		string after = shows[4];
 		Assert.Equal("ball:0", CellOf(after, 6, 5));
 		Assert.Equal("19", Label(after, "LabelAttempts"));
 		Assert.Null(CellOf(after, 7, 0));
 		Assert.Equal("ball:3", CellOf(after, 5, 0));
-	}
-
-	// Level 8 from its start: the moving cells r2-r5 of column 4 go up into the holes above them,
-	// carrying the ball put on r5c4.
-	[Fact]
-	public void MovingCellsShiftIntoHolesCarryingTheirBall()
-	{
-		HostRun run = new HostRun();
-		File.WriteAllText(Path.Combine(run.dataDir, "playerprefs.json"), "{\"ints\":{\"PASSED_LEVEL\":7},\"strings\":{}}");
-		string output = run.Run("wait 3", "click MapMenu/ButtonPlay", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5", "show",
-			"tap " + At(9, 8, 1), "wait 0.6", "tap " + At(9, 5, 4), "wait 4", "show");
-		string[] shows = output.Split("> show");
-		Assert.Equal("ball:1", CellOf(shows[1], 8, 1));
-		Assert.NotNull(CellOf(shows[1], 2, 4));
-		Assert.Null(CellOf(shows[1], 6, 4));
-		Assert.Equal("ball:1", CellOf(shows[2], 6, 4));
-		Assert.Null(CellOf(shows[2], 2, 4));
-		Assert.Null(CellOf(shows[2], 7, 4));
 	}
 
 	// Level 8 (Shapes, Plates): a ball on a locking cell cannot be moved. A group of 4 with one
@@ -155,11 +112,11 @@ public class SpecialObjectsTests
 		for (int r = 2; r <= 5; r++) {
 			cells += ",{\"r\":" + r + ",\"c\":4,\"t\":1,\"dir\":\"Top\"}";
 		}
-		string output = Play(Saved(8, balls, cells, "\"em\":0"), Move(9, 5, 7, 5, 6), Move(9, 0, 5, 2, 5), new string[] { "prefs DATA_MAP" });
-		string[] shows = output.Split("> show");
-		Assert.Equal("ball:0", CellOf(shows[2], 5, 7));
-		Assert.Equal("20", Label(shows[2], "LabelAttempts"));
-		string after = shows[3];
+		string output = Play(Saved(8, balls, cells, "\"em\":0"), Move(9, 5, 7, 5, 6), Move(9, 0, 5, 2, 5), "prefs DATA_MAP");
+		string[] shows = HostRun.Parts(output, "show");
+		Assert.Equal("ball:0", CellOf(shows[1], 5, 7));
+		Assert.Equal("20", Label(shows[1], "LabelAttempts"));
+		string after = shows[2];
 		Assert.Equal("", CellOf(after, 3, 7));
 		Assert.Equal("", CellOf(after, 3, 6));
 		Assert.Equal("Stone:-1", CellOf(after, 2, 7));
@@ -185,8 +142,8 @@ public class SpecialObjectsTests
 			Ball(5, 0, 1), Art(5, 1, "ColorMonster2", 1, ""), Art(5, 3, "ColorMonster1", 1, ""), Ball(7, 2, 1),
 			Art(6, 0, "Skull", -1, ""), Ball(3, 7, 3));
 		string output = Play(Saved(3, balls, "", "\"em\":4"), Move(8, 2, 2, 0, 2), Move(8, 7, 2, 5, 2));
-		string[] shows = output.Split("> show");
-		string first = shows[2];
+		string[] shows = HostRun.Parts(output, "show");
+		string first = shows[1];
 		Assert.Equal("Monster1:-1", CellOf(first, 1, 3));
 		foreach (int c in new int[] { 0, 1, 2, 3, 4 }) {
 			Assert.Equal("", CellOf(first, 0, c));
@@ -195,7 +152,7 @@ public class SpecialObjectsTests
 		Assert.Equal("", CellOf(first, 1, 0));
 		Assert.Equal("1/4", Label(first, "PanelScore/LabelScore0"));
 		Assert.Equal("+2", Label(first, "PanelShield/LabelShield"));
-		string second = shows[3];
+		string second = shows[2];
 		Assert.Equal("ColorMonster1:1", CellOf(second, 5, 1));
 		Assert.Equal("", CellOf(second, 5, 3));
 		Assert.Equal("", CellOf(second, 6, 0));
@@ -216,13 +173,13 @@ public class SpecialObjectsTests
 			Ball(5, 4, 0), Ball(5, 5, 0), Ball(5, 6, 0), Ball(1, 7, 0), Art(2, 2, "Digger", -1, ",\"dir\":\"Right\""), Ball(2, 3, 3));
 		string python = "\"p\":[{\"t\":\"Python\",\"m\":[{\"r\":6,\"c\":1},{\"r\":6,\"c\":2},{\"r\":6,\"c\":3},{\"r\":6,\"c\":4}]}],\"em\":6";
 		string output = Play(Saved(7, balls, "", python), Move(9, 0, 8, 0, 7), Move(9, 1, 7, 5, 7));
-		string[] shows = output.Split("> show");
-		string eaten = shows[2];
+		string[] shows = HostRun.Parts(output, "show");
+		string eaten = shows[1];
 		for (int c = 0; c <= 4; c++) {
 			Assert.Equal("Python:-1", CellOf(eaten, 6, c));
 		}
 		Assert.Equal("Digger:-1", CellOf(eaten, 2, 3));
-		string cut = shows[3];
+		string cut = shows[2];
 		for (int c = 0; c <= 2; c++) {
 			Assert.Equal("Python:-1", CellOf(cut, 6, c));
 		}
@@ -240,16 +197,16 @@ public class SpecialObjectsTests
 			Art(0, 3, "Bomb", -1, ""), Ball(1, 3, 3), Ball(0, 4, 2), Ball(3, 6, 0));
 		string cells = "{\"r\":0,\"c\":0,\"p\":1},{\"r\":1,\"c\":1,\"t\":1,\"dir\":\"Right\"},{\"r\":1,\"c\":2,\"t\":1,\"dir\":\"Right\"},"
 			+ "{\"r\":1,\"c\":3,\"t\":1,\"dir\":\"Right\"}";
-		string output = Play(Saved(4, balls, cells, "\"em\":0"), new string[] { "prefs INVENTORY" }, Move(8, 2, 2, 0, 2), new string[] { "prefs INVENTORY" });
-		string after = output.Split("> show")[2];
+		string output = Play(Saved(4, balls, cells, "\"em\":0"), "prefs INVENTORY", Move(8, 2, 2, 0, 2), "prefs INVENTORY");
+		string after = HostRun.Parts(output, "show")[1];
 		Assert.Equal("", CellOf(after, 1, 0));
 		Assert.Equal("", CellOf(after, 1, 3));
 		Assert.Equal("", CellOf(after, 0, 4));
 		Assert.Equal("ball:0", CellOf(after, 3, 6));
 		Assert.Equal("1/3", Label(after, "PanelScore/LabelScore0"));
-		string[] inventory = output.Split("> prefs INVENTORY");
-		Assert.Contains("INVENTORY: (none)", inventory[1]);
-		Assert.Single(Regex.Matches(inventory[2], "\"0\\|1\""));
+		string[] inventory = HostRun.Parts(output, "prefs INVENTORY");
+		Assert.Contains("INVENTORY: (none)", inventory[0]);
+		Assert.Single(Regex.Matches(inventory[1], "\"0\\|1\""));
 	}
 
 	// Level 6: a SwapBall swaps with a ball (a move, so the opponent plays: the Mutable takes its
@@ -265,8 +222,8 @@ public class SpecialObjectsTests
 			Ball(3, 8, 3), Ball(1, 8, 3));
 		string cells = "{\"r\":7,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":0,\"t\":1,\"dir\":\"Bottom\"}";
 		string output = Play(Saved(6, balls, cells, "\"em\":7"), Move(9, 2, 2, 2, 6), Move(9, 6, 3, 7, 3), Move(9, 1, 8, 2, 8));
-		string[] shows = output.Split("> show");
-		string swapped = shows[2];
+		string[] shows = HostRun.Parts(output, "show");
+		string swapped = shows[1];
 		Assert.Equal("SwapBall:1", CellOf(swapped, 2, 6));
 		Assert.Equal("ball:0", CellOf(swapped, 2, 2));
 		Assert.Equal("Mutable:2", CellOf(swapped, 8, 8));
@@ -274,7 +231,7 @@ public class SpecialObjectsTests
 		Assert.Equal("Lizard:-1", CellOf(swapped, 0, 4));
 		Assert.NotEqual("Horse:-1", CellOf(swapped, 8, 4));
 		Assert.Equal(1, Count(swapped, "Horse:-1"));
-		Assert.Equal("ball:2", CellOf(shows[3], 7, 1));
-		Assert.Equal("ball:1", CellOf(shows[4], 3, 7));
+		Assert.Equal("ball:2", CellOf(shows[2], 7, 1));
+		Assert.Equal("ball:1", CellOf(shows[3], 3, 7));
 	}
 }

@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum EnumTimeType { seconds, minutes, hours, days }
+public enum EnumTimeType { seconds }
 
 public class ELANNotification {
 	// The notifications sent and not cancelled, in this process.

@@ -50,7 +50,7 @@ public sealed class FB {
 		FBResult result;
 		if (user != null && user.ContainsKey("id")) {
 			s_isLoggedIn = true;
-			s_userId = Convert.ToString(user["id"], System.Globalization.CultureInfo.InvariantCulture);
+			s_userId = Id(user);
 			result = new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + s_userId + "\"}");
 		} else {
 			result = new FBResult("", "no local user: " + LOCAL_USER_FILE + " is not in the data folder");

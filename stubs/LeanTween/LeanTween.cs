@@ -236,12 +236,7 @@ public class LeanTween
 		foreach (LTDescr d in s_tweens) d.armed = true;
 	}
 
-	public static LTDescr move(GameObject gameObject, Vector3 to, float time)
-	{
-		LTDescr d = Add(gameObject, LTDescr.Kind.Move, time);
-		d.to = to;
-		return d;
-	}
+	public static LTDescr move(GameObject gameObject, Vector3 to, float time) { return AddVector(gameObject, LTDescr.Kind.Move, to, time); }
 
 	public static LTDescr move(GameObject gameObject, Vector3[] to, float time)
 	{
@@ -250,13 +245,7 @@ public class LeanTween
 		return d;
 	}
 
-	public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time)
-	{
-		LTDescr d = Add(gameObject, LTDescr.Kind.MoveLocal, time);
-		d.to = to;
-		return d;
-	}
-
+	public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time) { return AddVector(gameObject, LTDescr.Kind.MoveLocal, to, time); }
 	public static LTDescr moveLocalX(GameObject gameObject, float to, float time) { return AddFloat(gameObject, LTDescr.Kind.MoveLocalX, to, time); }
 	public static LTDescr moveLocalY(GameObject gameObject, float to, float time) { return AddFloat(gameObject, LTDescr.Kind.MoveLocalY, to, time); }
 	public static LTDescr moveLocalZ(GameObject gameObject, float to, float time) { return AddFloat(gameObject, LTDescr.Kind.MoveLocalZ, to, time); }
@@ -271,19 +260,8 @@ public class LeanTween
 		return d;
 	}
 
-	public static LTDescr rotateLocal(GameObject gameObject, Vector3 to, float time)
-	{
-		LTDescr d = Add(gameObject, LTDescr.Kind.RotateLocal, time);
-		d.to = to;
-		return d;
-	}
-
-	public static LTDescr scale(GameObject gameObject, Vector3 to, float time)
-	{
-		LTDescr d = Add(gameObject, LTDescr.Kind.Scale, time);
-		d.to = to;
-		return d;
-	}
+	public static LTDescr rotateLocal(GameObject gameObject, Vector3 to, float time) { return AddVector(gameObject, LTDescr.Kind.RotateLocal, to, time); }
+	public static LTDescr scale(GameObject gameObject, Vector3 to, float time) { return AddVector(gameObject, LTDescr.Kind.Scale, to, time); }
 
 	public static LTDescr value(GameObject gameObject, Action<float> callOnUpdate, float from, float to, float time)
 	{
@@ -303,9 +281,8 @@ public class LeanTween
 
 	public static LTDescr value(GameObject gameObject, Action<Vector3> callOnUpdate, Vector3 from, Vector3 to, float time)
 	{
-		LTDescr d = Add(gameObject, LTDescr.Kind.ValueVector3, time);
+		LTDescr d = AddVector(gameObject, LTDescr.Kind.ValueVector3, to, time);
 		d.from = from;
-		d.to = to;
 		d.onUpdateVector3 = callOnUpdate;
 		return d;
 	}
@@ -345,8 +322,13 @@ public class LeanTween
 
 	static LTDescr AddFloat(GameObject gameObject, LTDescr.Kind kind, float to, float time)
 	{
+		return AddVector(gameObject, kind, new Vector3(to, 0f, 0f), time);
+	}
+
+	static LTDescr AddVector(GameObject gameObject, LTDescr.Kind kind, Vector3 to, float time)
+	{
 		LTDescr d = Add(gameObject, kind, time);
-		d.to = new Vector3(to, 0f, 0f);
+		d.to = to;
 		return d;
 	}
 }

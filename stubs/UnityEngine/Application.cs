@@ -65,7 +65,6 @@ namespace UnityEngine
 
 		static void Remove(string key) { Data.ints.Remove(key); Data.strings.Remove(key); }
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { int v; return Data.ints.TryGetValue(key, out v) ? v : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { string v; return Data.strings.TryGetValue(key, out v) ? v : defaultValue; }
@@ -83,10 +82,8 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		string m_text;
-		public TextAsset() { m_text = ""; }
 		internal TextAsset(string name, string text) { this.name = name; m_text = text; }
 		public string text { get { return m_text; } }
-		public byte[] bytes { get { return Encoding.UTF8.GetBytes(m_text); } }
 		public override string ToString() { return m_text; }
 	}
 
@@ -150,13 +147,9 @@ namespace UnityEngine
 	public sealed class WWW
 	{
 		readonly int m_doneFrame;
-		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-		public WWW(string url, byte[] postData, Hashtable headers) { this.url = url; m_doneFrame = Time.frameCount + 1; }
-		public string url { get; private set; }
+		public WWW(string url, byte[] postData, Hashtable headers) { m_doneFrame = Time.frameCount + 1; }
 		public bool isDone { get { return Time.frameCount >= m_doneFrame; } }
 		public string error { get { return isDone ? "no network" : null; } }
-		public byte[] bytes { get { return new byte[0]; } }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 	}
 
@@ -166,7 +159,6 @@ namespace UnityEngine
 		readonly Hashtable m_headers = new Hashtable();
 		public WWWForm() { m_headers["Content-Type"] = "application/x-www-form-urlencoded"; }
 		public void AddField(string fieldName, string value) { m_fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 		public Hashtable headers { get { return m_headers; } }
 		public byte[] data
 		{
@@ -182,7 +174,6 @@ namespace UnityEngine
 	public class AndroidJavaObject
 	{
 		internal string m_value;
-		public AndroidJavaObject(string className, params object[] args) { }
 		internal AndroidJavaObject() { }
 		public T Call<T>(string methodName, params object[] args)
 		{

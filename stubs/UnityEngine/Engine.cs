@@ -289,7 +289,7 @@ namespace UnityEngine
 					if (mb == null || mb.m_destroyed) continue;
 					if (active && !mb.m_awoken) DoAwake(mb);
 					RefreshEnabled(mb);
-					if (!active) StopCoroutines(mb, null, null);
+					if (!active) StopCoroutines(mb, null);
 				}
 			}
 		}
@@ -348,7 +348,7 @@ namespace UnityEngine
 
 		static void Forget(MonoBehaviour mb)
 		{
-			StopCoroutines(mb, null, null);
+			StopCoroutines(mb, null);
 			s_invokes.RemoveAll(i => i.owner == (object)mb);
 		}
 
@@ -492,12 +492,11 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, Coroutine coroutine)
+		internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
 		{
 			foreach (Coroutine co in s_coroutines.ToArray()) {
 				if (co.m_owner != (object)owner) continue;
 				if (routine != null && co.m_root != routine) continue;
-				if (coroutine != null && co != coroutine) continue;
 				co.m_done = true;
 				s_coroutines.Remove(co);
 			}
@@ -515,12 +514,7 @@ namespace UnityEngine
 
 		internal static void CancelInvoke(MonoBehaviour owner, string method)
 		{
-			s_invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_invokes.Exists(i => i.owner == (object)owner && i.method == method);
+			s_invokes.RemoveAll(i => i.owner == (object)owner && i.method == method);
 		}
 
 		static void RunInvokes()

@@ -6,30 +6,18 @@ namespace UnityEngine
 {
 	public class ExitGUIException : Exception { }
 
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12 }
-	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
-
 	public sealed class Event
 	{
 		public static Event current { get; set; }
-		public EventType type { get; set; } = EventType.Repaint;
-		public Vector2 mousePosition { get; set; }
-		public KeyCode keyCode { get; set; }
-		public int button { get; set; }
-		public void Use() { type = EventType.Used; }
+		public void Use() { }
 	}
 
 	public class GUIContent
 	{
 		public string text = "";
 		public Texture image;
-		public string tooltip = "";
-		public GUIContent() { }
 		public GUIContent(string text) { this.text = text; }
 		public GUIContent(Texture image) { this.image = image; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
 		internal static GUIContent Of(string s) { return new GUIContent(s ?? ""); }
 		internal static GUIContent Of(Texture t) { return new GUIContent(t); }
 	}
@@ -45,13 +33,12 @@ namespace UnityEngine
 		public string name = "";
 		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
 		public GUIStyleState onNormal = new GUIStyleState(), onHover = new GUIStyleState(), onActive = new GUIStyleState(), onFocused = new GUIStyleState();
-		public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset(), overflow = new RectOffset();
+		public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset();
 		public TextAnchor alignment;
 		public int fontSize;
 		public FontStyle fontStyle;
 		public bool wordWrap, richText, stretchWidth = true, stretchHeight;
 		public float fixedWidth, fixedHeight;
-		public Vector2 contentOffset;
 		public Font font;
 
 		public GUIStyle() { }
@@ -90,7 +77,6 @@ namespace UnityEngine
 			maxWidth = CalcSize(content).x;
 			minWidth = wordWrap ? Math.Min(maxWidth, CharW * 4 + padding.horizontal) : maxWidth;
 		}
-		public static implicit operator GUIStyle(string str) { return GUI.skin.GetStyle(str); }
 	}
 
 	public sealed class Font : Object { }
@@ -101,7 +87,6 @@ namespace UnityEngine
 			textArea = Named("textarea"), toggle = Named("toggle"), window = Named("window"), horizontalSlider = Named("horizontalslider"),
 			horizontalSliderThumb = Named("horizontalsliderthumb"), verticalScrollbar = Named("verticalscrollbar"), scrollView = Named("scrollview");
 		public GUIStyle[] customStyles = new GUIStyle[0];
-		public Font font;
 
 		static GUIStyle Named(string n) { GUIStyle s = new GUIStyle(); s.name = n; return s; }
 
@@ -120,11 +105,10 @@ namespace UnityEngine
 		}
 	}
 
+	// layout is a no-op, so an option keeps nothing
 	public sealed class GUILayoutOption
 	{
-		internal readonly string m_kind;
-		internal readonly float m_value;
-		internal GUILayoutOption(string kind, float value) { m_kind = kind; m_value = value; }
+		internal GUILayoutOption() { }
 	}
 
 	public static class GUI
@@ -139,8 +123,6 @@ namespace UnityEngine
 		public static Color color { get; set; } = Color.white;
 		public static Color backgroundColor { get; set; } = Color.white;
 		public static Color contentColor { get; set; } = Color.white;
-		public static int depth { get; set; }
-		public static string tooltip { get; set; }
 
 		internal static void BeginOnGUI()
 		{
@@ -169,80 +151,38 @@ namespace UnityEngine
 			for (int i = 0; i < items.Length; i++) if (Pressed(items[i])) { result = i; break; }
 			return result;
 		}
-		internal static GUIContent[] Contents(string[] items)
-		{
-			if (items == null) return null;
-			GUIContent[] r = new GUIContent[items.Length];
-			for (int i = 0; i < items.Length; i++) r[i] = GUIContent.Of(items[i]);
-			return r;
-		}
-		internal static GUIContent[] Contents(Texture[] items)
-		{
-			if (items == null) return null;
-			GUIContent[] r = new GUIContent[items.Length];
-			for (int i = 0; i < items.Length; i++) r[i] = GUIContent.Of(items[i]);
-			return r;
-		}
+		internal static GUIContent[] Contents(string[] items) { return items == null ? null : Array.ConvertAll(items, GUIContent.Of); }
+		internal static GUIContent[] Contents(Texture[] items) { return items == null ? null : Array.ConvertAll(items, GUIContent.Of); }
 
 		public static void Label(Rect position, string text) { Draw(GUIContent.Of(text)); }
 		public static void Label(Rect position, Texture image) { }
 		public static void Label(Rect position, GUIContent content) { Draw(content); }
 		public static void Label(Rect position, string text, GUIStyle style) { Draw(GUIContent.Of(text)); }
-		public static void Label(Rect position, Texture image, GUIStyle style) { }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
 
 		public static void Box(Rect position, string text) { Draw(GUIContent.Of(text)); }
-		public static void Box(Rect position, Texture image) { }
-		public static void Box(Rect position, GUIContent content) { Draw(content); }
 		public static void Box(Rect position, string text, GUIStyle style) { Draw(GUIContent.Of(text)); }
-		public static void Box(Rect position, Texture image, GUIStyle style) { }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
 
 		public static bool Button(Rect position, string text) { return DoButton(GUIContent.Of(text)); }
 		public static bool Button(Rect position, Texture image) { return DoButton(GUIContent.Of(image)); }
-		public static bool Button(Rect position, GUIContent content) { return DoButton(content); }
-		public static bool Button(Rect position, string text, GUIStyle style) { return DoButton(GUIContent.Of(text)); }
-		public static bool Button(Rect position, Texture image, GUIStyle style) { return DoButton(GUIContent.Of(image)); }
 		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return DoButton(content); }
 
 		public static bool Toggle(Rect position, bool value, string text) { return DoToggle(value, GUIContent.Of(text)); }
-		public static bool Toggle(Rect position, bool value, Texture image) { return DoToggle(value, GUIContent.Of(image)); }
-		public static bool Toggle(Rect position, bool value, GUIContent content) { return DoToggle(value, content); }
 		public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return DoToggle(value, GUIContent.Of(text)); }
-		public static bool Toggle(Rect position, bool value, Texture image, GUIStyle style) { return DoToggle(value, GUIContent.Of(image)); }
-		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return DoToggle(value, content); }
 
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return DoGrid(selected, Contents(texts)); }
 		public static int SelectionGrid(Rect position, int selected, Texture[] images, int xCount) { return DoGrid(selected, Contents(images)); }
-		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount) { return DoGrid(selected, content); }
-		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return DoGrid(selected, Contents(texts)); }
-		public static int SelectionGrid(Rect position, int selected, Texture[] images, int xCount, GUIStyle style) { return DoGrid(selected, Contents(images)); }
 		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount, GUIStyle style) { return DoGrid(selected, content); }
 
 		public static string TextField(Rect position, string text) { Draw(GUIContent.Of(text)); return text; }
-		public static string TextField(Rect position, string text, int maxLength) { Draw(GUIContent.Of(text)); return text; }
-		public static string TextField(Rect position, string text, GUIStyle style) { Draw(GUIContent.Of(text)); return text; }
-		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { Draw(GUIContent.Of(text)); return text; }
-		public static string TextArea(Rect position, string text) { Draw(GUIContent.Of(text)); return text; }
-		public static string PasswordField(Rect position, string password, char maskChar) { return password; }
 
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb) { return value; }
 
 		public static void DrawTexture(Rect position, Texture image) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
-		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { }
 
 		public static void BeginGroup(Rect position) { }
-		public static void BeginGroup(Rect position, GUIStyle style) { }
-		public static void BeginGroup(Rect position, string text) { Draw(GUIContent.Of(text)); }
-		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
 		public static void EndGroup() { }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return scrollPosition; }
 		public static void EndScrollView() { }
 		public static void EndScrollView(bool handleScrollWheel) { }
 
@@ -253,9 +193,6 @@ namespace UnityEngine
 			return rect;
 		}
 		public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, GUIContent.Of(text)); }
-		public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, GUIContent content) { return DoWindow(id, clientRect, func, content); }
-		public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func, GUIContent.Of(text)); }
-		public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) { return DoWindow(id, clientRect, func, content); }
 
 		public static void SetNextControlName(string name) { }
 		public static void FocusControl(string name) { }
@@ -263,63 +200,33 @@ namespace UnityEngine
 
 	public static class GUILayout
 	{
-		public static GUILayoutOption Width(float w) { return new GUILayoutOption("Width", w); }
-		public static GUILayoutOption Height(float h) { return new GUILayoutOption("Height", h); }
-		public static GUILayoutOption MinWidth(float w) { return new GUILayoutOption("MinWidth", w); }
-		public static GUILayoutOption MaxHeight(float h) { return new GUILayoutOption("MaxHeight", h); }
+		public static GUILayoutOption Width(float w) { return new GUILayoutOption(); }
+		public static GUILayoutOption Height(float h) { return new GUILayoutOption(); }
+		public static GUILayoutOption MinWidth(float w) { return new GUILayoutOption(); }
+		public static GUILayoutOption MaxHeight(float h) { return new GUILayoutOption(); }
 
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); }
-		public static void Label(Texture image, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, params GUILayoutOption[] options) { GUI.Draw(content); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); }
-		public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(content); }
 
 		public static void Box(string text, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); }
-		public static void Box(Texture image, params GUILayoutOption[] options) { }
-		public static void Box(GUIContent content, params GUILayoutOption[] options) { GUI.Draw(content); }
-		public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); }
-		public static void Box(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
-		public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(content); }
 
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.DoButton(GUIContent.Of(text)); }
 		public static bool Button(Texture image, params GUILayoutOption[] options) { return GUI.DoButton(GUIContent.Of(image)); }
 		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.DoButton(content); }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton(GUIContent.Of(text)); }
-		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton(GUIContent.Of(image)); }
-		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton(content); }
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.DoToggle(value, GUIContent.Of(text)); }
-		public static bool Toggle(bool value, Texture image, params GUILayoutOption[] options) { return GUI.DoToggle(value, GUIContent.Of(image)); }
-		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return GUI.DoToggle(value, content); }
-		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoToggle(value, GUIContent.Of(text)); }
-		public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoToggle(value, GUIContent.Of(image)); }
-		public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoToggle(value, content); }
 
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return GUI.DoGrid(selected, GUI.Contents(texts)); }
-		public static int SelectionGrid(int selected, Texture[] images, int xCount, params GUILayoutOption[] options) { return GUI.DoGrid(selected, GUI.Contents(images)); }
 		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, params GUILayoutOption[] options) { return GUI.DoGrid(selected, content); }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoGrid(selected, GUI.Contents(texts)); }
-		public static int SelectionGrid(int selected, Texture[] images, int xCount, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoGrid(selected, GUI.Contents(images)); }
-		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoGrid(selected, content); }
 
-		public static string TextField(string text, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); return text; }
-		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); return text; }
-		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); return text; }
 		public static string TextArea(string text, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); return text; }
-		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); return text; }
 		public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) { return password; }
-		public static string PasswordField(string password, char maskChar, GUIStyle style, params GUILayoutOption[] options) { return password; }
-		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
 
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
 		public static void BeginArea(Rect screenRect) { }
 		public static void BeginArea(Rect screenRect, GUIStyle style) { }
-		public static void BeginArea(Rect screenRect, string text) { GUI.Draw(GUIContent.Of(text)); }
-		public static void BeginArea(Rect screenRect, string text, GUIStyle style) { GUI.Draw(GUIContent.Of(text)); }
-		public static void BeginArea(Rect screenRect, Texture image) { }
-		public static void BeginArea(Rect screenRect, GUIContent content, GUIStyle style) { GUI.Draw(content); }
 		public static void EndArea() { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
@@ -328,8 +235,6 @@ namespace UnityEngine
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndVertical() { }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { return scrollPosition; }
 		public static void EndScrollView() { }
 	}
 

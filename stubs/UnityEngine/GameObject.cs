@@ -66,15 +66,8 @@ namespace UnityEngine
 				if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public T[] GetComponents<T>() where T : Component
-		{
-			var list = new List<T>();
-			foreach (Component c in m_components) if (!c.m_destroyed && c is T) list.Add((T)c);
-			return list.ToArray();
-		}
 		public T GetComponentInChildren<T>() where T : Component { return m_transform.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : Component { return m_transform.GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return m_transform.GetComponentsInChildren<T>(includeInactive); }
 
 		// Unity 4 shortcuts
 		public Camera camera { get { return GetComponent<Camera>(); } }
@@ -128,7 +121,7 @@ namespace UnityEngine
 			if (type == PrimitiveType.Quad) mf.mesh.vertices = new Vector3[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) };
 			go.AddComponent<MeshRenderer>();
 			if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
-			else go.AddComponent<BoxCollider>().size = type == PrimitiveType.Quad ? new Vector3(1, 1, 0) : Vector3.one;
+			else go.AddComponent<BoxCollider>().size = new Vector3(1, 1, 0);
 			return go;
 		}
 	}

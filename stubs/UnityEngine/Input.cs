@@ -14,11 +14,8 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	public static class Input
@@ -45,8 +42,6 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return button == 0 && s_held; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_held && !s_prevHeld; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && !s_held && s_prevHeld; }
-		public static bool GetKey(KeyCode key) { return s_keysDown.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_keysUp.Contains(key); }
 		public static bool GetButton(string name) { return name == "Fire1" && GetMouseButton(0); }
 		public static bool GetButtonDown(string name) { return name == "Fire1" && GetMouseButtonDown(0); }

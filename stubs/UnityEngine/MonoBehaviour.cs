@@ -7,23 +7,13 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public Coroutine StartCoroutine(string methodName)
-		{
-			IEnumerator e = Engine.CallMessage(this, methodName) as IEnumerator;
-			return e == null ? null : StartCoroutine(e);
-		}
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, routine, null); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, null, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null, null); }
+		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, routine); }
 
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}
@@ -55,7 +45,5 @@ namespace UnityEngine
 		internal float m_progress;
 		public bool isDone { get { return m_done; } }
 		public float progress { get { return m_progress; } }
-		public bool allowSceneActivation { get; set; }
-		public int priority { get; set; }
 	}
 }

@@ -12,13 +12,9 @@ namespace UnityEngine
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 		public float depth;
-		public int cullingMask = -1;
-		public Color backgroundColor = Color.black;
 		float m_aspect = -1f;
 
 		public float aspect { get { return m_aspect > 0 ? m_aspect : (float)Screen.width / Screen.height; } set { m_aspect = value; } }
-		public float pixelWidth { get { return Screen.width; } }
-		public float pixelHeight { get { return Screen.height; } }
 
 		public static Camera main
 		{
@@ -77,22 +73,18 @@ namespace UnityEngine
 	{
 		bool m_enabled = true;
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
-		public bool isTrigger;
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{
 			hitInfo = new RaycastHit();
 			float d;
-			Vector3 n;
-			if (!Intersect(ray, out d, out n) || d > distance) return false;
+			if (!Intersect(ray, out d) || d > distance) return false;
 			hitInfo.collider = this;
 			hitInfo.distance = d;
-			hitInfo.point = ray.GetPoint(d);
-			hitInfo.normal = n;
 			return true;
 		}
 
-		internal virtual bool Intersect(Ray ray, out float dist, out Vector3 normal) { dist = 0; normal = Vector3.zero; return false; }
+		internal virtual bool Intersect(Ray ray, out float dist) { dist = 0; return false; }
 	}
 
 	public sealed class BoxCollider : Collider
@@ -100,16 +92,14 @@ namespace UnityEngine
 		public Vector3 center = Vector3.zero;
 		public Vector3 size = Vector3.one;
 
-		internal override bool Intersect(Ray ray, out float dist, out Vector3 normal)
+		internal override bool Intersect(Ray ray, out float dist)
 		{
 			dist = 0;
-			normal = Vector3.zero;
 			Transform t = transform;
 			Vector3 o = t.InverseTransformPoint(ray.origin) - center;
 			Vector3 far = t.InverseTransformPoint(ray.origin + ray.direction) - center;
 			Vector3 d = far - o; // local direction for one world unit of travel
 			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-			int axis = -1;
 			float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, hs = { Math.Abs(size.x) / 2, Math.Abs(size.y) / 2, Math.Abs(size.z) / 2 };
 			for (int i = 0; i < 3; i++) {
 				if (Math.Abs(ds[i]) < 1e-9) {
@@ -118,17 +108,12 @@ namespace UnityEngine
 				}
 				float t1 = (-hs[i] - os[i]) / ds[i], t2 = (hs[i] - os[i]) / ds[i];
 				if (t1 > t2) { float x = t1; t1 = t2; t2 = x; }
-				if (t1 > tmin) { tmin = t1; axis = i; }
+				if (t1 > tmin) tmin = t1;
 				if (t2 < tmax) tmax = t2;
 				if (tmin > tmax) return false;
 			}
 			if (tmax < 0) return false;
 			dist = tmin < 0 ? 0 : tmin;
-			if (axis >= 0) {
-				Vector3 ln = axis == 0 ? Vector3.right : axis == 1 ? Vector3.up : Vector3.forward;
-				if (ds[axis] > 0) ln = -ln;
-				normal = t.rotation * ln;
-			}
 			return true;
 		}
 	}
@@ -138,10 +123,9 @@ namespace UnityEngine
 		public Vector3 center = Vector3.zero;
 		public float radius = 0.5f;
 
-		internal override bool Intersect(Ray ray, out float dist, out Vector3 normal)
+		internal override bool Intersect(Ray ray, out float dist)
 		{
 			dist = 0;
-			normal = Vector3.zero;
 			Vector3 s = transform.lossyScale;
 			float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
 			Vector3 c = transform.TransformPoint(center);
@@ -156,12 +140,10 @@ namespace UnityEngine
 			if (t < 0) return false;
 			if (q < 0) t = 0;
 			dist = t;
-			normal = (ray.GetPoint(t) - c).normalized;
 			return true;
 		}
 	}
 
-	public sealed class MeshCollider : Collider { }
 
 	public static class Physics
 	{
@@ -183,6 +165,5 @@ namespace UnityEngine
 			}
 			return found;
 		}
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity); }
 	}
 }

@@ -48,14 +48,10 @@ namespace UnityEngine
 	public sealed class TrailRenderer : Renderer
 	{
 		public float time = 5f;
-		public float startWidth = 1f;
-		public float endWidth = 1f;
 	}
 
 	public class Texture : Object
 	{
-		public virtual int width { get { return 1; } set { } }
-		public virtual int height { get { return 1; } set { } }
 	}
 
 	public sealed class Texture2D : Texture
@@ -68,8 +64,8 @@ namespace UnityEngine
 			m_h = Math.Max(1, height);
 			m_pixels = new Color[m_w * m_h];
 		}
-		public override int width { get { return m_w; } set { } }
-		public override int height { get { return m_h; } set { } }
+		public int width { get { return m_w; } }
+		public int height { get { return m_h; } }
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_w && y < m_h) m_pixels[y * m_w + x] = color; }
 		public void Apply() { }
 	}
@@ -103,7 +99,6 @@ namespace UnityEngine
 		public void Pause() { m_playing = false; }
 		public void Stop() { m_playing = false; }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
 	}
 
 
@@ -119,12 +114,7 @@ namespace UnityEngine
 	public sealed class Animator : Behaviour
 	{
 		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
-		public void Play(string stateName) { }
-		public void Play(string stateName, int layer) { }
-		public void Play(string stateName, int layer, float normalizedTime) { }
 		public void Play(int stateNameHash) { }
-		public void Play(int stateNameHash, int layer) { }
-		public void Play(int stateNameHash, int layer, float normalizedTime) { }
 		public void SetTrigger(string name) { }
 		public void SetTrigger(int id) { }
 	}
@@ -140,8 +130,6 @@ namespace UnityEngine
 		public void Play() { m_playing = true; }
 		public void Stop() { m_playing = false; }
 		public void Simulate(float t) { }
-		public void Simulate(float t, bool withChildren) { }
-		public void Simulate(float t, bool withChildren, bool restart) { }
 	}
 
 	public sealed class ParticleEmitter : Component
@@ -154,8 +142,6 @@ namespace UnityEngine
 		public string text = "";
 		public Color color = Color.white;
 		public float characterSize = 1f;
-		public int fontSize;
-		public FontStyle fontStyle;
 	}
 
 	public sealed class GUIText : Behaviour

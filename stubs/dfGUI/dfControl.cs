@@ -1,9 +1,9 @@
 // Stand-in for Daikon Forge GUI (dfGUI, UI library): dfControl, the base of every control.
 // The control tree is the transform tree: Parent is the dfControl on the parent transform, Controls
 // the dfControls on the child transforms. Nothing is drawn; visual values are kept as set.
-// Events bubble as in dfGUI: Click/MouseDown/MouseUp/KeyUp go to the control, then to each parent,
-// raising the event and "signalling" the method of that name (by reflection) on the components,
-// until the args are Used.
+// Events bubble as in dfGUI: Click and KeyUp go to the control, then to each parent, raising the
+// event and "signalling" the method of that name (by reflection) on the components, until the args
+// are Used. MouseDown and MouseUp are never raised: no pointer reaches an undrawn control.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -213,22 +213,6 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 		for (dfControl c = this; c != null && !args.Used; c = c.Parent) {
 			if (c.Click != null) c.Click(c, args);
 			Signal(c.gameObject, "OnClick", new object[] { c, args });
-		}
-	}
-
-	protected internal virtual void OnMouseDown(dfMouseEventArgs args)
-	{
-		for (dfControl c = this; c != null && !args.Used; c = c.Parent) {
-			if (c.MouseDown != null) c.MouseDown(c, args);
-			Signal(c.gameObject, "OnMouseDown", new object[] { c, args });
-		}
-	}
-
-	protected internal virtual void OnMouseUp(dfMouseEventArgs args)
-	{
-		for (dfControl c = this; c != null && !args.Used; c = c.Parent) {
-			if (c.MouseUp != null) c.MouseUp(c, args);
-			Signal(c.gameObject, "OnMouseUp", new object[] { c, args });
 		}
 	}
 

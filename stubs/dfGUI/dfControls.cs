@@ -3,7 +3,7 @@
 using System;
 using UnityEngine;
 
-public enum dfSpriteFlip { None = 0, FlipHorizontal = 1, FlipVertical = 2 }
+public enum dfSpriteFlip { FlipHorizontal = 1, FlipVertical = 2 }
 
 public class dfAtlas : MonoBehaviour { }
 
@@ -87,9 +87,7 @@ public class dfLabel : dfControl
 	RectOffset m_padding = new RectOffset();
 	bool m_autoHeight;
 	TextAlignment m_textAlignment = TextAlignment.Left;
-	dfAtlas m_atlas;
 
-	public dfAtlas Atlas { get { return m_atlas; } set { m_atlas = value; } }
 	public string Text { get { return m_text; } set { m_text = value ?? ""; } }
 	public dfFontBase Font { get { return m_font != null ? m_font : dfFontBase.s_default; } set { m_font = value; } }
 	public float TextScale { get { return m_textScale; } set { m_textScale = value; } }
@@ -100,10 +98,8 @@ public class dfLabel : dfControl
 
 public class dfSprite : dfControl
 {
-	dfAtlas m_atlas;
 	string m_spriteName;
 	dfSpriteFlip m_flip;
-	public dfAtlas Atlas { get { return m_atlas; } set { m_atlas = value; } }
 	public string SpriteName { get { return m_spriteName; } set { m_spriteName = value; } }
 	public dfSpriteFlip Flip { get { return m_flip; } set { m_flip = value; } }
 }

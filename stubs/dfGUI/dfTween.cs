@@ -13,8 +13,6 @@ public class dfComponentMemberInfo
 
 public abstract class dfTweenPlayableBase : MonoBehaviour
 {
-	public abstract string TweenName { get; set; }
-	public abstract void Play();
 }
 
 public class dfTweenVector2 : dfTweenPlayableBase
@@ -25,14 +23,14 @@ public class dfTweenVector2 : dfTweenPlayableBase
 	dfTweenLoopType m_loopType;
 	float m_length = 1f;
 
-	public override string TweenName { get { return m_tweenName; } set { m_tweenName = value; } }
+	public string TweenName { get { return m_tweenName; } set { m_tweenName = value; } }
 	public dfComponentMemberInfo Target { get { return m_target; } set { m_target = value; } }
 	public Vector2 StartValue { get { return m_startValue; } set { m_startValue = value; } }
 	public Vector2 EndValue { get { return m_endValue; } set { m_endValue = value; } }
 	public dfTweenLoopType LoopType { get { return m_loopType; } set { m_loopType = value; } }
 	public float Length { get { return m_length; } set { m_length = value; } }
 
-	public override void Play()
+	public void Play()
 	{
 		if (m_target == null || m_target.Component == null || m_target.MemberName == null) return;
 		PropertyInfo p = m_target.Component.GetType().GetProperty(m_target.MemberName);
