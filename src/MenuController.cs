@@ -611,7 +611,7 @@ public class MenuController : MonoBehaviour {
 					// kept.
 					try
 					{												
-						GameState state = isLife ? GameState.BUY_LIFE : (isLesson ? GameState.BUY_MOVES : GameState.BUY_INVENTORY);
+						GameState state = isLesson ? GameState.BUY_MOVES : (isLife ? GameState.BUY_LIFE : GameState.BUY_INVENTORY);
 						CommonSpace.instance.backOffice.GameAnalytics(state, levelNumForAnalitics, (int)type, 0, 0.0f, false, false);
 					}
 					catch(Exception ex)
