@@ -128,8 +128,11 @@ public static class Program
 		case "type": {
 			string text;
 			string name = Word(rest, out text);
-			dfControl c = FindControl(name, true);
+			dfControl c = FindControl(name, false);
 			if (c == null) {
+				// an immediate-mode text field, named by the text it holds ("" for an empty one)
+				Engine.TypeGui(name == "\"\"" ? "" : name, text);
+				Frames(1);
 				return;
 			}
 			dfTextbox box = c as dfTextbox;

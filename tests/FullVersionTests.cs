@@ -92,7 +92,7 @@ public class FullVersionTests
 		HostRun run = FullRun();
 		string output = run.Run(s_toLevelList, "click ButtonEditor", "wait 1",
 			// rows 6, cols 5 (the first "9" is the rows box), then Create
-			"gui 9", "gui 6", "gui 9", "gui 5", "gui Create", "wait 1",
+			"gui 9", "gui 6", "gui 9", "gui 5", "gui Create", "wait 1", "type new level_a",
 			// top row (row 5): hole, monster spawn point, direction, locking
 			"tap 136 631",
 			"gui tool_hole", "gui tool_spawn_monsters", "tap 188 631",
@@ -103,11 +103,11 @@ public class FullVersionTests
 			"gui Save", "wait 0.2",
 			// a second save asks before replacing
 			"gui Save", "wait 0.2", "show", "gui Ok", "wait 0.2",
-			"gui Load", "wait 0.2", "show", "gui new", "wait 0.2",
+			"gui Load", "wait 0.2", "show", "gui level_a", "wait 0.2",
 			"gui Save and Play", "wait 3", "show");
-		string file = Path.Combine(run.dataDir, "ColorLines", "bd", "LT", "new.txt");
+		string file = Path.Combine(run.dataDir, "ColorLines", "bd", "LT", "level_a.txt");
 		Assert.True(File.Exists(file));
-		BoardData bd = new BoardData("new");
+		BoardData bd = new BoardData("level_a");
 		bd.FromString(File.ReadAllText(file));
 		Assert.Equal(GameKind.Terminator, bd.kind);
 		Assert.Equal(6, bd.rows);
@@ -120,7 +120,7 @@ public class FullVersionTests
 		Assert.Equal(1, bd.GetRoom(1, 1).bottomWall);
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Contains("\"File exists. Replace?\"", shows[0]);
-		Assert.Contains("/ColorLines/bd/LT\"\n  \"new\"", shows[1]);
+		Assert.Contains("/ColorLines/bd/LT\"\n  \"level_a\"", shows[1]);
 		Assert.Contains("Board/cell(Clone) r4 c4", shows[2]);
 		Assert.DoesNotContain("Board/cell(Clone) r5 c0 ", shows[2]);
 	}

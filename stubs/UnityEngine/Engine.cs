@@ -109,6 +109,7 @@ namespace UnityEngine
 				CallMessage(mb, "OnGUI");
 			}
 			s_guiPress = null;
+			s_guiTypeFrom = null;
 
 			RunCoroutines(true);
 
@@ -145,6 +146,19 @@ namespace UnityEngine
 			}
 		}
 		static int s_guiPressSkip;
+		// at the next OnGUI, the immediate-mode text field now holding `current` ("" for an empty one) answers `text`
+		public static void TypeGui(string current, string text)
+		{
+			s_guiTypeFrom = current;
+			s_guiTypeTo = text;
+		}
+		static string s_guiTypeFrom, s_guiTypeTo;
+		internal static string ConsumeGuiType(string text)
+		{
+			if (s_guiTypeFrom == null || s_guiTypeFrom != (text ?? "")) return text;
+			s_guiTypeFrom = null;
+			return s_guiTypeTo;
+		}
 		public static IList<string> guiTexts { get { return s_guiTexts.AsReadOnly(); } }
 
 		public static void SetPaused(bool paused)

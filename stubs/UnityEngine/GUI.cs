@@ -173,7 +173,8 @@ namespace UnityEngine
 		public static int SelectionGrid(Rect position, int selected, Texture[] images, int xCount) { return DoGrid(selected, Contents(images)); }
 		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount, GUIStyle style) { return DoGrid(selected, content); }
 
-		public static string TextField(Rect position, string text) { Draw(GUIContent.Of(text)); return text; }
+		public static string TextField(Rect position, string text) { return DoText(text); }
+		internal static string DoText(string text) { text = Engine.ConsumeGuiType(text); Draw(GUIContent.Of(text)); return text; }
 
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
 
@@ -220,8 +221,8 @@ namespace UnityEngine
 		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, params GUILayoutOption[] options) { return GUI.DoGrid(selected, content); }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoGrid(selected, GUI.Contents(texts)); }
 
-		public static string TextArea(string text, params GUILayoutOption[] options) { GUI.Draw(GUIContent.Of(text)); return text; }
-		public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) { return password; }
+		public static string TextArea(string text, params GUILayoutOption[] options) { return GUI.DoText(text); }
+		public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) { return Engine.ConsumeGuiType(password); }
 
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
