@@ -117,9 +117,9 @@ public class MapTests
 	[Fact]
 	public void LivesGrowBackWhileInTheBackground()
 	{
-		string due = DateTime.UtcNow.AddSeconds(5).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+		string due = DateTime.UtcNow.AddSeconds(15).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 		string output = HostRun.WithPrefs("\"PASSED_LEVEL\":2", "\"LIVES\":" + HostRun.Json("{\"l\":2,\"i\":300,\"d\":\"" + due + "\",\"lvl\":3}"))
-			.Run("wait 3", "prefs LIVES", "pause", "sleep 6", "resume", "prefs LIVES");
+			.Run("wait 3", "prefs LIVES", "pause", "sleep 16", "resume", "prefs LIVES");
 		string[] lives = HostRun.Parts(output, "prefs LIVES");
 		Assert.StartsWith("{\"l\":2,", HostRun.Pref(lives[0], "LIVES").Replace(" ", ""));
 		Assert.StartsWith("{\"l\":3,", HostRun.Pref(lives[1], "LIVES"));
