@@ -1,8 +1,7 @@
 // Stand-in for the OpenIAB Unity plugin (namespace OnePF, plus the global OpenIABEventManager): billing that is
 // never paid. init raises billingSupportedEvent, queryInventory raises queryInventorySucceededEvent with no purchases,
 // purchaseProduct raises purchaseFailedEvent ("unpaid"), consumeProduct raises consumePurchaseSucceededEvent; each
-// event is raised on a later frame, as on a device. Only a test may set OpenIAB.testSucceedNextPurchase, which makes
-// the next purchaseProduct raise purchaseSucceededEvent once.
+// event is raised on a later frame, as on a device. No purchase ever succeeds.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,12 +17,6 @@ namespace OnePF {
 
 	public class Purchase {
 		public string Sku { get; private set; }
-
-		public static Purchase CreateFromSku(string sku, string developerPayload = "") {
-			Purchase p = new Purchase();
-			p.Sku = sku;
-			return p;
-		}
 
 		public override string ToString() {
 			return "SKU:" + Sku;
@@ -43,9 +36,6 @@ namespace OnePF {
 	}
 
 	public class OpenIAB {
-		// TEST ONLY: set by a test's own code (never by the game, host or data) to make the next purchase succeed.
-		public static bool testSucceedNextPurchase;
-
 		public static void init(Options options) {
 			Debug.Log("OpenIAB.init");
 			OpenIABEventManager.Raise(() => OpenIABEventManager.RaiseBillingSupported());
@@ -59,13 +49,7 @@ namespace OnePF {
 
 		public static void purchaseProduct(string sku, string developerPayload = "") {
 			Debug.Log("OpenIAB.purchaseProduct " + sku);
-			if (testSucceedNextPurchase) {
-				testSucceedNextPurchase = false;
-				Purchase purchase = Purchase.CreateFromSku(sku, developerPayload);
-				OpenIABEventManager.Raise(() => OpenIABEventManager.RaisePurchaseSucceeded(purchase));
-			} else {
-				OpenIABEventManager.Raise(() => OpenIABEventManager.RaisePurchaseFailed("unpaid: billing is a stand-in, " + sku + " not bought"));
-			}
+			OpenIABEventManager.Raise(() => OpenIABEventManager.RaisePurchaseFailed("unpaid: billing is a stand-in, " + sku + " not bought"));
 		}
 
 		public static void consumeProduct(Purchase purchase) {
@@ -122,7 +106,6 @@ public class OpenIABEventManager : MonoBehaviour {
 
 	internal static void RaiseBillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
 	internal static void RaiseQueryInventorySucceeded(OnePF.Inventory inventory) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(inventory); }
-	internal static void RaisePurchaseSucceeded(OnePF.Purchase purchase) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase); }
 	internal static void RaisePurchaseFailed(string error) { if (purchaseFailedEvent != null) purchaseFailedEvent(error); }
 	internal static void RaiseConsumePurchaseSucceeded(OnePF.Purchase purchase) { if (consumePurchaseSucceededEvent != null) consumePurchaseSucceededEvent(purchase); }
 }
