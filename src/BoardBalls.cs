@@ -72,7 +72,6 @@ public class BoardBalls : MonoBehaviour
 
 	int m_totalMonstersToEmit;
 	int m_emittedMonsters;
-	int m_steps;
 
 	BallModel m_selected;
 	CellModel m_targetCell;
@@ -398,7 +397,7 @@ public class BoardBalls : MonoBehaviour
 			return;
 		}
 		InventoryItem item = Inventory.instance.selectedItem;
-		if (item != null && item.type != InventoryType.Swap && item.type != InventoryType.Teleport && CanTargetByInventory(item, bm))
+		if (item != null && CanTargetByInventory(item, bm))
 		{
 			m_inventoryBall = bm;
 			m_inventoryRow = bm.row;
@@ -497,7 +496,7 @@ public class BoardBalls : MonoBehaviour
 
 	public bool IsCellForBallExists()
 	{
-		return GetFreeCells(NewBallSpawnType()).Count > 0;
+		return GetFreeCells(CellModel.SPAWN_POINT).Count > 0;
 	}
 
 	/// <summary>
@@ -568,7 +567,6 @@ public class BoardBalls : MonoBehaviour
 			return;
 		}
 		float z = view.transform.position.z;
-		IList<GamePos> path = GetGeneralPath(m_moving.row, m_moving.col, m_targetCell.row, m_targetCell.col);
 		IList<Vector3> direct = PathToWaypoints(new GamePos[] { new GamePos(m_moving.row, m_moving.col), new GamePos(m_targetCell.row, m_targetCell.col) }, z);
 		if (m_isSwap)
 		{
@@ -580,6 +578,7 @@ public class BoardBalls : MonoBehaviour
 		}
 		else
 		{
+			IList<GamePos> path = GetGeneralPath(m_moving.row, m_moving.col, m_targetCell.row, m_targetCell.col);
 			view.Move(path.Count > 1 ? PathToWaypoints(path, z) : direct, false);
 		}
 	}
@@ -654,9 +653,7 @@ public class BoardBalls : MonoBehaviour
 		if (removed.Count > 0)
 		{
 			SetBreakEffect(removed, tool.type == ArtefactType.Hammer ? InventoryType.Hammer : InventoryType.Lightning);
-			RemovedInfo info = RemovePieces(removed);
-			ApplyRemovedInfo(info);
-			if (info.monsters > 0)
+			if (RemovePieces(removed) > 0)
 			{
 				gameController.ValidateGameFinished();
 			}
@@ -698,7 +695,7 @@ public class BoardBalls : MonoBehaviour
 		}
 		foreach (BallModel bm in m_balls)
 		{
-			if (bm != target && bm.isBreakable && bm.IsShowColor() && (bm.ContainsColor(target.colorType) || bm.ContainsColor(target.colorType2)))
+			if (bm != target && bm.isBreakable && bm.IsShowColor() && bm.IsEqualByColorType(target))
 			{
 				list.Add(bm);
 			}
@@ -982,20 +979,17 @@ public class BoardBalls : MonoBehaviour
 
 	// removal ********************************************************************
 
-	class RemovedInfo
-	{
-		public int monsters;
-		public int health;
-		public List<BallModel> producers = new List<BallModel>();
-	}
-
 	/// <summary>
 	/// Removes the pieces, and with every bomb among them the breakable pieces around it. A piece
 	/// whose UpdateOnDelete turns it into something else (Monster2, TweenBall, DoubleBall) stays.
+	/// The health of the removed pieces and their boosters go to GameController; returns the
+	/// number of monsters removed.
 	/// </summary>
-	RemovedInfo RemovePieces(List<BallModel> list)
+	int RemovePieces(List<BallModel> list)
 	{
-		RemovedInfo info = new RemovedInfo();
+		int monsters = 0;
+		int health = 0;
+		List<BallModel> producers = new List<BallModel>();
 		HashSet<BallModel> set = new HashSet<BallModel>(list);
 		for (int i = 0; i < list.Count; i++)
 		{
@@ -1024,10 +1018,10 @@ public class BoardBalls : MonoBehaviour
 			ArtefactModel am = bm as ArtefactModel;
 			if (am != null)
 			{
-				info.health += am.healthPoints;
+				health += am.healthPoints;
 				if (am.givesInventory)
 				{
-					info.producers.Add(am);
+					producers.Add(am);
 				}
 				bool isMonster = am.isMonster;
 				if (am.UpdateOnDelete(this))
@@ -1036,25 +1030,21 @@ public class BoardBalls : MonoBehaviour
 				}
 				if (isMonster)
 				{
-					info.monsters++;
+					monsters++;
 				}
 			}
 			Kill(bm, false);
 		}
 		m_pythons.ClearDeleted(boardData, this);
-		return info;
-	}
-
-	void ApplyRemovedInfo(RemovedInfo info)
-	{
-		if (info.health != 0)
+		if (health != 0)
 		{
-			gameController.AddPlayerHealth(info.health);
+			gameController.AddPlayerHealth(health);
 		}
-		if (info.producers.Count > 0)
+		if (producers.Count > 0)
 		{
-			gameController.AddInventory(info.producers);
+			gameController.AddInventory(producers);
 		}
+		return monsters;
 	}
 
 	/// <summary>
@@ -1064,10 +1054,6 @@ public class BoardBalls : MonoBehaviour
 	/// </summary>
 	public void UpdatePlayerState(bool increaseStepCounter)
 	{
-		if (increaseStepCounter)
-		{
-			m_steps++;
-		}
 		FindAndHighlightChains(false);
 		int ballsReturned = 0;
 		int ballsCollected = 0;
@@ -1118,25 +1104,19 @@ public class BoardBalls : MonoBehaviour
 		{
 			center /= m_chain.Count;
 		}
-		RemovedInfo info = RemovePieces(removed);
+		int monsters = RemovePieces(removed);
 		if (pickedPlates > 0)
 		{
 			boardCells.UpdatePlates(pickedPlates);
 		}
-		ApplyRemovedInfo(info);
 		int pickedFigures = m_figuresFound;
 		m_chain.Clear();
 		m_figuresFound = 0;
 		gameController.OnEffectiveHit(ballsReturned, ballsCollected, colorTypesCollected, 1.0f,
-			info.monsters, pickedPlates, pickedFigures, increaseStepCounter, center);
+			monsters, pickedPlates, pickedFigures, increaseStepCounter, center);
 	}
 
 	// opponent ********************************************************************
-
-	int NewBallSpawnType()
-	{
-		return boardCells.HasSpawnPoints(CellModel.SPAWN_POINT) ? CellModel.SPAWN_POINT : CellModel.FREE_SPAWN_POINT;
-	}
 
 	/// <summary>
 	/// Empty cells that take a new piece: the spawn cells of the type, or with type 0 (or none of
@@ -1345,7 +1325,7 @@ public class BoardBalls : MonoBehaviour
 	int EmitItems(int count)
 	{
 		BoardDataParams p = boardData.parameters;
-		List<CellModel> cells = GetFreeCells(NewBallSpawnType());
+		List<CellModel> cells = GetFreeCells(CellModel.SPAWN_POINT);
 		List<ArtefactType> artefacts = new List<ArtefactType>();
 		foreach (ArtefactType type in p.artefactTypes)
 		{
@@ -1764,7 +1744,7 @@ public class BoardBalls : MonoBehaviour
 		if (removed.Count > 0)
 		{
 			SetBreakEffect(removed, item.type);
-			ApplyRemovedInfo(RemovePieces(removed));
+			RemovePieces(removed);
 		}
 		if (reducerHit)
 		{
@@ -1817,7 +1797,6 @@ public class BoardBalls : MonoBehaviour
 		{
 			Kill(bm, true);
 		}
-		m_balls.Clear();
 		m_grid = null;
 		m_pythons.Clear();
 		m_chain.Clear();
@@ -1831,14 +1810,11 @@ public class BoardBalls : MonoBehaviour
 		m_inventoryRow = -1;
 		m_inventoryCol = -1;
 		m_emittedMonsters = 0;
-		m_steps = 0;
 		m_figuresFound = 0;
 	}
 
 	public void InitNewGame()
 	{
-		m_emittedMonsters = 0;
-		m_steps = 0;
 		m_totalMonstersToEmit = 0;
 		m_artefactCounter.Clear();
 		EnsureGrid();
@@ -1973,7 +1949,6 @@ public class BoardBalls : MonoBehaviour
 		dict["b"] = balls;
 		dict["p"] = new List<object>(m_pythons.ToArray());
 		dict["em"] = m_emittedMonsters;
-		dict["st"] = m_steps;
 		dict["ac"] = m_artefactCounter.ToDict();
 		if (HasSelectedBall())
 		{
@@ -2013,7 +1988,6 @@ public class BoardBalls : MonoBehaviour
 		}
 		PythonsFromDict(dict);
 		m_emittedMonsters = dict.ContainsKey("em") ? Helper.ToInt(dict["em"]) : 0;
-		m_steps = dict.ContainsKey("st") ? Helper.ToInt(dict["st"]) : 0;
 		m_artefactCounter.FromDict(dict.ContainsKey("ac") ? dict["ac"] as IDictionary<string, object> : null);
 		if (dict.ContainsKey("sel"))
 		{

@@ -151,14 +151,10 @@ public class RubyScoreSystem
 
 	private void ShowNewStars(int count, int firstIndex)
 	{
-		GameObject board = GameObject.FindWithTag(Tags.Board);
-		BoardBalls boardBalls = board != null ? board.GetComponent<BoardBalls>() : null;
-		if (boardBalls == null || boardBalls.boardEffects == null || Camera.main == null)
-			return;
 		IList<Vector3> positions = new List<Vector3>();
 		for (int i = 0; i < STARS_COUNT; ++i)
 			positions.Add(Camera.main.ViewportToWorldPoint(new Vector3(0.35f + 0.1f * i, 0.92f, 10f)));
-		boardBalls.boardEffects.CollectRubyEffect(count, positions, firstIndex);
+		CommonSpace.instance.gameController.boardBalls.boardEffects.CollectRubyEffect(count, positions, firstIndex);
 	}
 
 	public IDictionary<string, object> ToDict()
