@@ -178,11 +178,7 @@ public static partial class Scenes
 		GUITutorial guiTutorial = ec.AddComponent<GUITutorial>();
 		// the editor's texture buttons, named after their fields (`gui add`, `gui ok`, `gui color_3`)
 		foreach (MonoBehaviour gui in new MonoBehaviour[] { guiParams, guiTutorial }) {
-			foreach (System.Reflection.FieldInfo f in gui.GetType().GetFields()) {
-				if (f.FieldType == typeof(Texture)) {
-					f.SetValue(gui, Tex(f.Name.Replace("Texture", "")));
-				}
-			}
+			Fill(gui, typeof(Texture), n => Tex(n.Replace("Texture", "")));
 		}
 		guiTutorial.colorTextures = new Texture[7];
 		for (int i = 0; i < 7; i++) {
@@ -202,11 +198,7 @@ public static partial class Scenes
 		cells.prefabWall = TapPrefab<EditorWallView>("editor_wall");
 
 		// every ball/artefact/monster prefab field of the editor: a blank view object
-		foreach (System.Reflection.FieldInfo f in typeof(EditorBoardBalls).GetFields()) {
-			if (f.FieldType == typeof(GameObject) && f.Name.StartsWith("prefab")) {
-				f.SetValue(balls, Avatar(f.Name.Substring(6), "Paint", "tail"));
-			}
-		}
+		Fill(balls, typeof(GameObject), n => n.StartsWith("prefab") ? Avatar(n.Substring(6), "Paint", "tail") : null);
 	}
 
 	// a texture named for the `gui NAME` command
@@ -240,9 +232,7 @@ public static partial class Scenes
 		mc.tapMaxDistance = 27f;
 		mc.roadPrefab = RoadPrefab("map_road", true);
 
-		GameObject cp = new GameObject("checkpoint");
-		cp.AddComponent<MeshRenderer>();
-		mc.checkPointPrefab = Asset(cp);
+		mc.checkPointPrefab = Blank("checkpoint");
 
 		GameObject col = new GameObject("checkpoint_collider");
 		BoxCollider box = col.AddComponent<BoxCollider>();

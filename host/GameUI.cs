@@ -14,7 +14,6 @@ public static partial class Scenes
 		dfGUIManager manager = root.AddComponent<dfGUIManager>();
 		manager.FixedHeight = (int)H;
 		manager.RenderCamera = s_uiCamera;
-		root.AddComponent<dfInputManager>();
 
 		BuildMainMenu(root.transform);
 		BuildLevelsMenu(root.transform);
@@ -45,12 +44,10 @@ public static partial class Scenes
 			"ButtonEmptyShop", "Empty shop", "ButtonAll10Shop", "All +10",
 			"ButtonDemo", "DEMO", "ButtonNoLives", "No lives"
 		};
-		for (int i = 0; i < buttons.Length; i += 2) {
-			Button(p, buttons[i], buttons[i + 1], 20 + (i / 2 % 2) * 230, 20 + (i / 4) * 60, 210, 50);
-		}
-		Checkbox(p, "CheckboxOpenedMapLevels").RelativePosition = new Vector3(20, 500, 0);
-		Checkbox(p, "CheckboxStrictFigures").RelativePosition = new Vector3(20, 540, 0);
-		Checkbox(p, "CheckboxEarlyTutorialPath").RelativePosition = new Vector3(20, 580, 0);
+		Buttons(p, buttons, 2, 20, 20, 230, 60, 210, 50);
+		Checkbox(p, "CheckboxOpenedMapLevels", 20, 500);
+		Checkbox(p, "CheckboxStrictFigures", 20, 540);
+		Checkbox(p, "CheckboxEarlyTutorialPath", 20, 580);
 		p.gameObject.AddComponent<MainMenuEvents>();
 	}
 
@@ -62,7 +59,7 @@ public static partial class Scenes
 		Label(p, "LabelGameType", "", 20, 10, 440, 30);
 		Ui<dfListbox>(p, "ListboxMainLevels", 20, 50, 440, 560);
 		Ui<dfListbox>(p, "ListboxEditableLevels", 20, 50, 440, 560);
-		Checkbox(p, "CheckboxEditableLevels").RelativePosition = new Vector3(20, 620, 0);
+		Checkbox(p, "CheckboxEditableLevels", 20, 620);
 		Button(p, "ButtonPlay", "Play", 20, 680, 100, 50);
 		Button(p, "ButtonRefresh", "Refresh", 130, 680, 100, 50);
 		Button(p, "ButtonEditor", "Editor", 240, 680, 100, 50);
@@ -114,9 +111,7 @@ public static partial class Scenes
 			"ButtonEnding", "Ending", "ButtonGPlay", "GPlay", "ButtonAchievements", "Achievements",
 			"ButtonLiderboard", "Leaderboard"
 		};
-		for (int i = 0; i < editButtons.Length; i += 2) {
-			Button(edit, editButtons[i], editButtons[i + 1], (i / 2 % 5) * 96, (i / 10) * 40, 90, 36);
-		}
+		Buttons(edit, editButtons, 5, 0, 0, 96, 40, 90, 36);
 		Label(edit, "LabelCycle", "", 0, 84, 200, 30);
 
 		dfPanel pwd = Hidden(Panel(p, "PanelPwd", 40, 300, 400, 120));
@@ -199,15 +194,13 @@ public static partial class Scenes
 		// the developer bar (DFBottomBar): nothing in the code shows it, so it is shown from the
 		// start in the full version (FULL_V set) and stays hidden in the player version
 		dfPanel bottom = Panel(p, "PanelBottomBar", 0, 740, W, 60);
-		if (PlayerPrefs.GetInt(Backup.FULL_VERSION, 0) == 0) {
+		if (!Backup.instance.fullVersion) {
 			Hidden(bottom);
 		}
 		Label(bottom, "LabelInfo", "", 0, 0, W, 20);
 		dfPanel buttons = Panel(bottom, "PanelButtons", 0, 20, W, 40);
 		string[] bb = { "ButtonBack", "Back", "ButtonEdit", "Edit", "ButtonHelp", "?", "ButtonPlay", "Play", "ButtonShop", "Shop", "ButtonOptions", "Options" };
-		for (int i = 0; i < bb.Length; i += 2) {
-			Button(buttons, bb[i], bb[i + 1], (i / 2) * 80, 0, 76, 40);
-		}
+		Buttons(buttons, bb, bb.Length / 2, 0, 0, 80, 0, 76, 40);
 		bottom.gameObject.AddComponent<DFBottomBar>();
 
 		dfPanel intro = Hidden(Panel(p, "LevelIntro", 40, 150, 400, 450));
@@ -281,11 +274,7 @@ public static partial class Scenes
 		dfPanel moves = Panel(targets, "PanelMovesTarget", 0, 0, 100, 60);
 		Label(moves, "LabelAttemptsTarget", "", 0, 0, 100, 60);
 		DFPanelTargets t = targets.gameObject.AddComponent<DFPanelTargets>();
-		foreach (System.Reflection.FieldInfo f in typeof(DFPanelTargets).GetFields()) {
-			if (f.FieldType == typeof(GameObject) && f.Name != "targetPrefab") {
-				f.SetValue(t, Avatar(f.Name));
-			}
-		}
+		Fill(t, typeof(GameObject), n => n != "targetPrefab" ? Avatar(n) : null);
 		t.targetPrefab = TargetPrefab();
 		return targets;
 	}

@@ -185,26 +185,13 @@ public static class Program
 
 	static GameObject UIRoot()
 	{
-		foreach (GameObject go in Engine.allObjects) {
-			if (go.name == "UI Root" && go.transform.parent == null) {
-				return go;
-			}
-		}
-		return null;
+		return GameObject.Find("/UI Root");
 	}
 
+	// IsVisible is the control's own flag and its parents'
 	static bool IsShown(dfControl c)
 	{
-		if (!c.gameObject.activeInHierarchy) {
-			return false;
-		}
-		for (Transform t = c.transform; t != null; t = t.parent) {
-			dfControl p = t.GetComponent<dfControl>();
-			if (p != null && !p.IsVisible) {
-				return false;
-			}
-		}
-		return true;
+		return c.gameObject.activeInHierarchy && c.IsVisible;
 	}
 
 	static string PathOf(Transform t, Transform root)
@@ -286,31 +273,19 @@ public static class Program
 		return null;
 	}
 
-	static void ShowControls(Transform t, Transform root, string indent)
-	{
-		for (int i = 0; i < t.childCount; i++) {
-			Transform ct = t.GetChild(i);
-			if (!ct.gameObject.activeSelf) {
-				continue;
-			}
-			dfControl c = ct.GetComponent<dfControl>();
-			if (c != null && !c.IsVisible) {
-				continue;
-			}
-			if (c != null) {
-				string text = TextOf(c);
-				Console.WriteLine(indent + PathOf(ct, root) + " [" + c.GetType().Name + "]" + (text != null ? " \"" + text.Replace("\n", "\\n") + "\"" : ""));
-			}
-			ShowControls(ct, root, indent);
-		}
-	}
-
 	static void Show()
 	{
 		GameObject root = UIRoot();
 		Console.WriteLine("UI:");
-		if (root != null && root.activeInHierarchy) {
-			ShowControls(root.transform, root.transform, "  ");
+		if (root != null) {
+			List<dfControl> all = new List<dfControl>();
+			Collect(root.transform, all);
+			foreach (dfControl c in all) {
+				if (IsShown(c)) {
+					string text = TextOf(c);
+					Console.WriteLine("  " + PathOf(c.transform, root.transform) + " [" + c.GetType().Name + "]" + (text != null ? " \"" + text.Replace("\n", "\\n") + "\"" : ""));
+				}
+			}
 		}
 		Console.WriteLine("GUI:");
 		foreach (string s in Engine.guiTexts) {

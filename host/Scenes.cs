@@ -124,6 +124,25 @@ public static partial class Scenes
 		return b;
 	}
 
+	// Each public field of the type gets make(its name), unless that is null.
+	static void Fill(Component target, Type type, Func<string, object> make)
+	{
+		foreach (System.Reflection.FieldInfo f in target.GetType().GetFields()) {
+			object value = f.FieldType == type ? make(f.Name) : null;
+			if (value != null) {
+				f.SetValue(target, value);
+			}
+		}
+	}
+
+	// Buttons from (name, text) pairs, perRow a row, each w x h with a step of dx, dy from x, y.
+	static void Buttons(Component parent, string[] pairs, int perRow, float x, float y, float dx, float dy, float w, float h)
+	{
+		for (int i = 0; i < pairs.Length / 2; i++) {
+			Button(parent, pairs[2 * i], pairs[2 * i + 1], x + (i % perRow) * dx, y + (i / perRow) * dy, w, h);
+		}
+	}
+
 	static dfLabel Label(Component parent, string name, string text, float x, float y, float w, float h)
 	{
 		dfLabel l = Ui<dfLabel>(parent, name, x, y, w, h);
@@ -136,9 +155,9 @@ public static partial class Scenes
 		return Ui<dfSprite>(parent, name, 0, 0, 64, 64);
 	}
 
-	static dfCheckbox Checkbox(Component parent, string name)
+	static dfCheckbox Checkbox(Component parent, string name, float x, float y)
 	{
-		return Ui<dfCheckbox>(parent, name, 0, 0, 200, 30);
+		return Ui<dfCheckbox>(parent, name, x, y, 200, 30);
 	}
 
 	// A UI prefab (for AddPrefab): a root control, kept out of the scene.
