@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -30,24 +29,6 @@ public class HostRun
 		get { return Path.Combine(dataDir, "playerprefs.json"); }
 	}
 
-	// The Resources/ folder: GAME_RESOURCES_DIR, else found above the build output or the current folder.
-	public static string resources
-	{
-		get
-		{
-			string dir = Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR");
-			return dir ?? Path.Combine(Up(AppContext.BaseDirectory) ?? Up(Directory.GetCurrentDirectory()), "Resources");
-		}
-	}
-
-	static string Up(string dir)
-	{
-		while (dir != null && !Directory.Exists(Path.Combine(dir, "Resources"))) {
-			dir = Path.GetDirectoryName(dir);
-		}
-		return dir;
-	}
-
 	// Each command is a string or a list of commands.
 	public string Run(params object[] commands)
 	{
@@ -57,7 +38,8 @@ public class HostRun
 		info.UseShellExecute = false;
 		info.WorkingDirectory = dataDir;
 		info.Environment["GAME_DATA_DIR"] = dataDir;
-		info.Environment["GAME_RESOURCES_DIR"] = resources;
+		// found from here, not from the program's working folder (the data folder)
+		info.Environment["GAME_RESOURCES_DIR"] = UnityEngine.Engine.resourcesDir;
 		foreach (KeyValuePair<string, string> pair in environment) {
 			info.Environment[pair.Key] = pair.Value;
 		}
@@ -120,22 +102,33 @@ public class HostRun
 			+ "\",\"balls\":{\"b\":[" + balls + "]," + ballsMore + "}," + more + "}";
 	}
 
+	// A ball of a saved game.
+	public static string Ball(int r, int c, int ct)
+	{
+		return "{\"r\":" + r + ",\"c\":" + c + ",\"ct\":" + ct + "}";
+	}
+
+	// An artefact of a saved game; `extra` adds keys such as ",\"dir\":\"Left\"".
+	public static string Art(int r, int c, string type, int ct, string extra)
+	{
+		return "{\"r\":" + r + ",\"c\":" + c + ",\"ct\":" + ct + ",\"at\":\"" + type + "\"" + extra + "}";
+	}
+
 	// The balls of a saved game from the board's rows, top row first: '.' empty, a digit a ball of that colour,
 	// 'M' a Monster1.
 	public static string Balls(params string[] rows)
 	{
-		StringBuilder balls = new StringBuilder();
+		List<string> balls = new List<string>();
 		for (int i = 0; i < rows.Length; i++) {
 			int r = rows.Length - 1 - i;
 			for (int c = 0; c < rows[i].Length; c++) {
 				char ch = rows[i][c];
 				if (ch != '.') {
-					balls.Append(balls.Length > 0 ? "," : "").Append("{\"r\":" + r + ",\"c\":" + c + ",\"ct\":");
-					balls.Append(ch == 'M' ? "-1,\"at\":\"Monster1\"}" : ch + "}");
+					balls.Add(ch == 'M' ? Art(r, c, "Monster1", -1, "") : Ball(r, c, ch - '0'));
 				}
 			}
 		}
-		return balls.ToString();
+		return string.Join(",", balls);
 	}
 
 	// Level 3 with 1 move left in its saved game (its first run starts it); LastMove then loses it.
@@ -164,7 +157,7 @@ public class HostRun
 	}
 
 	// Level 3's seeded board, resumed: r7 c4 to r4 c2, a move that makes no line.
-	public static readonly string[] LastMove = { "wait 3", "click MapMenu/ButtonPlay", "wait 3", "tap 262 541", "wait 0.6", "tap 173 407", "wait 4" };
+	public static readonly object[] LastMove = { Resume, Move("262 541", "173 407") };
 
 	// The screen point of cell (r, c) of a board of 7, 8 or 9 rows and columns.
 	public static string Cell(int size, int r, int c)
@@ -185,12 +178,8 @@ public class HostRun
 	// The part of the output that a command printed: from its (last) echo to the next command's.
 	public static string After(string output, string command)
 	{
-		int i = output.LastIndexOf("> " + command);
-		if (i < 0) {
-			return string.Empty;
-		}
-		int j = output.IndexOf("\n> ", i + 1);
-		return j < 0 ? output.Substring(i) : output.Substring(i, j - i);
+		string[] parts = Parts(output, command);
+		return parts.Length > 0 ? parts[parts.Length - 1] : string.Empty;
 	}
 
 	// What each echo of `command` printed, in order.

@@ -128,7 +128,7 @@ public class KindsTests
 	{
 		string balls = HostRun.Balls("........", "........", "........", "........", ".00.....", "........", "........", "...0....");
 		for (int c = 0; c < 5; c++) {
-			balls += ",{\"r\":2,\"c\":" + c + ",\"ct\":-1,\"at\":\"Chest\"},{\"r\":4,\"c\":" + c + ",\"ct\":-1,\"at\":\"Chest\"}";
+			balls += "," + HostRun.Art(2, c, "Chest", -1, "") + "," + HostRun.Art(4, c, "Chest", -1, "");
 		}
 		HostRun run = HostRun.AtLevel(4, 0, null, HostRun.Game("level_04", "Lines", "Plates", balls, "\"em\":0", "\"p\":10,\"pa\":10,\"pp\":2"));
 		string output = run.Run(HostRun.Resume, HostRun.Move(HostRun.Cell(8, 0, 3), HostRun.Cell(8, 3, 3)), "prefs INVENTORY");

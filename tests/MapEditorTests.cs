@@ -14,7 +14,7 @@ public class MapEditorTests
 		string bd = Path.Combine(run.dataDir, "ColorLines", "bd", "LT");
 		Directory.CreateDirectory(bd);
 		foreach (string level in levels) {
-			File.Copy(Path.Combine(HostRun.resources, "bd", "LT", "level_07.txt"), Path.Combine(bd, level + ".txt"));
+			File.Copy(Path.Combine(UnityEngine.Engine.resourcesDir, "bd", "LT", "level_07.txt"), Path.Combine(bd, level + ".txt"));
 		}
 		if (playlist != null) {
 			Directory.CreateDirectory(Path.GetDirectoryName(PlaylistFile(run)));

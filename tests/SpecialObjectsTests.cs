@@ -17,21 +17,10 @@ public class SpecialObjectsTests
 			"\"p\":20,\"pa\":20,\"cells\":{\"c\":[" + cells + "]}"));
 	}
 
-	static string Ball(int r, int c, int ct)
-	{
-		return "{\"r\":" + r + ",\"c\":" + c + ",\"ct\":" + ct + "}";
-	}
-
-	// An artefact; `extra` adds keys such as ",\"dir\":\"Left\"".
-	static string Art(int r, int c, string type, int ct, string extra)
-	{
-		return "{\"r\":" + r + ",\"c\":" + c + ",\"ct\":" + ct + ",\"at\":\"" + type + "\"" + extra + "}";
-	}
-
 	// Taps (r1,c1) then (r2,c2) on a board of `size` rows, lets the turn play out, shows the board.
-	static string[] Move(int size, int r1, int c1, int r2, int c2)
+	static object[] Move(int size, int r1, int c1, int r2, int c2)
 	{
-		return new string[] { "tap " + HostRun.Cell(size, r1, c1), "wait 0.6", "tap " + HostRun.Cell(size, r2, c2), "wait 4", "show" };
+		return new object[] { HostRun.Move(HostRun.Cell(size, r1, c1), HostRun.Cell(size, r2, c2)), "show" };
 	}
 
 	// Resumes the saved game, shows it, then takes these steps.
@@ -80,8 +69,8 @@ public class SpecialObjectsTests
 	[Fact]
 	public void WallsHolesAndFlagsBlockMovesAndMovingCellsCarryTheirBall()
 	{
-		string balls = string.Join(",", Ball(2, 3, 1), Ball(2, 4, 3), Ball(6, 4, 0), Ball(2, 0, 2), Ball(2, 1, 3), Ball(1, 0, 1),
-			Ball(6, 0, 3), Art(8, 8, "Penguin", -1, ""));
+		string balls = string.Join(",", HostRun.Ball(2, 3, 1), HostRun.Ball(2, 4, 3), HostRun.Ball(6, 4, 0), HostRun.Ball(2, 0, 2), HostRun.Ball(2, 1, 3), HostRun.Ball(1, 0, 1),
+			HostRun.Ball(6, 0, 3), HostRun.Art(8, 8, "Penguin", -1, ""));
 		string cells = "{\"r\":7,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":6,\"f\":1}";
 		string output = Play(Saved(6, balls, cells, "\"em\":7"), Move(9, 6, 4, 4, 4), Move(9, 2, 0, 7, 0), Move(9, 6, 4, 6, 6),
 			"tap " + HostRun.Cell(9, 6, 5), "wait 4", "show");
@@ -106,8 +95,8 @@ public class SpecialObjectsTests
 	[Fact]
 	public void LockingCellHoldsItsBallAndBurningCellBallCountsForNothing()
 	{
-		string balls = string.Join(",", Ball(5, 7, 0), Ball(3, 7, 1), Ball(3, 6, 1), Ball(3, 5, 1), Ball(0, 5, 1),
-			Art(2, 7, "Stone", -1, ""), Art(4, 6, "Stone", -1, ""), Ball(8, 0, 2));
+		string balls = string.Join(",", HostRun.Ball(5, 7, 0), HostRun.Ball(3, 7, 1), HostRun.Ball(3, 6, 1), HostRun.Ball(3, 5, 1), HostRun.Ball(0, 5, 1),
+			HostRun.Art(2, 7, "Stone", -1, ""), HostRun.Art(4, 6, "Stone", -1, ""), HostRun.Ball(8, 0, 2));
 		string cells = "{\"r\":3,\"c\":7,\"p\":1},{\"r\":3,\"c\":6,\"p\":1}";
 		for (int r = 2; r <= 5; r++) {
 			cells += ",{\"r\":" + r + ",\"c\":4,\"t\":1,\"dir\":\"Top\"}";
@@ -137,10 +126,10 @@ public class SpecialObjectsTests
 	[Fact]
 	public void ChainBesideMonstersCatchesThemAndHealthAndSkullChangeMoves()
 	{
-		string balls = string.Join(",", Ball(0, 0, 0), Ball(0, 1, 0), Ball(2, 2, 0), Art(0, 3, "Lock", 0, ""),
-			Art(1, 0, "Health", -1, ""), Art(1, 3, "Monster2", -1, ""), Art(1, 4, "Monster1", -1, ""), Art(0, 4, "Stone", -1, ""),
-			Ball(5, 0, 1), Art(5, 1, "ColorMonster2", 1, ""), Art(5, 3, "ColorMonster1", 1, ""), Ball(7, 2, 1),
-			Art(6, 0, "Skull", -1, ""), Ball(3, 7, 3));
+		string balls = string.Join(",", HostRun.Ball(0, 0, 0), HostRun.Ball(0, 1, 0), HostRun.Ball(2, 2, 0), HostRun.Art(0, 3, "Lock", 0, ""),
+			HostRun.Art(1, 0, "Health", -1, ""), HostRun.Art(1, 3, "Monster2", -1, ""), HostRun.Art(1, 4, "Monster1", -1, ""), HostRun.Art(0, 4, "Stone", -1, ""),
+			HostRun.Ball(5, 0, 1), HostRun.Art(5, 1, "ColorMonster2", 1, ""), HostRun.Art(5, 3, "ColorMonster1", 1, ""), HostRun.Ball(7, 2, 1),
+			HostRun.Art(6, 0, "Skull", -1, ""), HostRun.Ball(3, 7, 3));
 		string output = Play(Saved(3, balls, "", "\"em\":4"), Move(8, 2, 2, 0, 2), Move(8, 7, 2, 5, 2));
 		string[] shows = HostRun.Parts(output, "show");
 		string first = shows[1];
@@ -168,9 +157,9 @@ public class SpecialObjectsTests
 	[Fact]
 	public void PythonAndDiggerEatBallsAndALineCutsThePythonsTail()
 	{
-		string balls = string.Join(",", Art(6, 1, "Python", -1, ",\"dir\":\"Left\""), Art(6, 2, "Python", -1, ""),
-			Art(6, 3, "Python", -1, ""), Art(6, 4, "Python", -1, ""), Ball(6, 0, 2), Ball(0, 8, 1),
-			Ball(5, 4, 0), Ball(5, 5, 0), Ball(5, 6, 0), Ball(1, 7, 0), Art(2, 2, "Digger", -1, ",\"dir\":\"Right\""), Ball(2, 3, 3));
+		string balls = string.Join(",", HostRun.Art(6, 1, "Python", -1, ",\"dir\":\"Left\""), HostRun.Art(6, 2, "Python", -1, ""),
+			HostRun.Art(6, 3, "Python", -1, ""), HostRun.Art(6, 4, "Python", -1, ""), HostRun.Ball(6, 0, 2), HostRun.Ball(0, 8, 1),
+			HostRun.Ball(5, 4, 0), HostRun.Ball(5, 5, 0), HostRun.Ball(5, 6, 0), HostRun.Ball(1, 7, 0), HostRun.Art(2, 2, "Digger", -1, ",\"dir\":\"Right\""), HostRun.Ball(2, 3, 3));
 		string python = "\"p\":[{\"t\":\"Python\",\"m\":[{\"r\":6,\"c\":1},{\"r\":6,\"c\":2},{\"r\":6,\"c\":3},{\"r\":6,\"c\":4}]}],\"em\":6";
 		string output = Play(Saved(7, balls, "", python), Move(9, 0, 8, 0, 7), Move(9, 1, 7, 5, 7));
 		string[] shows = HostRun.Parts(output, "show");
@@ -193,8 +182,8 @@ public class SpecialObjectsTests
 	[Fact]
 	public void ChestGivesABoosterAndBombClearsAroundIt()
 	{
-		string balls = string.Join(",", Ball(0, 0, 1), Ball(0, 1, 1), Ball(2, 2, 1), Art(1, 0, "Chest", -1, ""),
-			Art(0, 3, "Bomb", -1, ""), Ball(1, 3, 3), Ball(0, 4, 2), Ball(3, 6, 0));
+		string balls = string.Join(",", HostRun.Ball(0, 0, 1), HostRun.Ball(0, 1, 1), HostRun.Ball(2, 2, 1), HostRun.Art(1, 0, "Chest", -1, ""),
+			HostRun.Art(0, 3, "Bomb", -1, ""), HostRun.Ball(1, 3, 3), HostRun.Ball(0, 4, 2), HostRun.Ball(3, 6, 0));
 		string cells = "{\"r\":0,\"c\":0,\"p\":1},{\"r\":1,\"c\":1,\"t\":1,\"dir\":\"Right\"},{\"r\":1,\"c\":2,\"t\":1,\"dir\":\"Right\"},"
 			+ "{\"r\":1,\"c\":3,\"t\":1,\"dir\":\"Right\"}";
 		string output = Play(Saved(4, balls, cells, "\"em\":0"), "prefs INVENTORY", Move(8, 2, 2, 0, 2), "prefs INVENTORY");
@@ -216,10 +205,10 @@ public class SpecialObjectsTests
 	[Fact]
 	public void SwapMutableChameleonCreaturesAndBallsLeftByTweenAndDoubleBalls()
 	{
-		string balls = string.Join(",", Art(0, 8, "Lizard", -1, ",\"dir\":\"Left\""), Ball(0, 3, 1), Art(8, 4, "Horse", -1, ""),
-			Art(8, 8, "Mutable", 0, ",\"nct\":2"), Art(0, 1, "Chameleon", 0, ""), Ball(1, 1, 3), Art(2, 2, "SwapBall", 1, ""), Ball(2, 6, 0),
-			Art(7, 1, "TweenBall", 2, ""), Ball(7, 2, 2), Ball(6, 3, 2), "{\"r\":3,\"c\":7,\"ct\":3,\"ct2\":1,\"at\":\"DoubleBall\"}",
-			Ball(3, 8, 3), Ball(1, 8, 3));
+		string balls = string.Join(",", HostRun.Art(0, 8, "Lizard", -1, ",\"dir\":\"Left\""), HostRun.Ball(0, 3, 1), HostRun.Art(8, 4, "Horse", -1, ""),
+			HostRun.Art(8, 8, "Mutable", 0, ",\"nct\":2"), HostRun.Art(0, 1, "Chameleon", 0, ""), HostRun.Ball(1, 1, 3), HostRun.Art(2, 2, "SwapBall", 1, ""), HostRun.Ball(2, 6, 0),
+			HostRun.Art(7, 1, "TweenBall", 2, ""), HostRun.Ball(7, 2, 2), HostRun.Ball(6, 3, 2), HostRun.Art(3, 7, "DoubleBall", 3, ",\"ct2\":1"),
+			HostRun.Ball(3, 8, 3), HostRun.Ball(1, 8, 3));
 		string cells = "{\"r\":7,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":0,\"t\":1,\"dir\":\"Bottom\"}";
 		string output = Play(Saved(6, balls, cells, "\"em\":7"), Move(9, 2, 2, 2, 6), Move(9, 6, 3, 7, 3), Move(9, 1, 8, 2, 8));
 		string[] shows = HostRun.Parts(output, "show");
