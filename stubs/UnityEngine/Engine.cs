@@ -29,7 +29,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		static readonly List<Invocation> s_invokes = new List<Invocation>();
 		static readonly List<string> s_guiTexts = new List<string>();
-		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+		static readonly Dictionary<Type, Dictionary<string, List<MethodInfo>>> s_methods = new Dictionary<Type, Dictionary<string, List<MethodInfo>>>();
 		static string s_pendingLoad;
 		static AsyncOperation s_pendingLoadOp;
 		static string s_guiPress;
@@ -87,24 +87,25 @@ namespace UnityEngine
 			Input.BeginFrame();
 			ProcessMouse();
 
-			foreach (MonoBehaviour mb in Behaviours(null)) {
+			// one list for the frame: a behaviour added later in it is not started, so no pass below takes it
+			List<MonoBehaviour> all = Behaviours(null, 0);
+			foreach (MonoBehaviour mb in all) {
 				if (!mb.m_enabledSent || mb.m_started || mb.m_destroyed) continue;
 				mb.m_started = true;
 				IEnumerator e = CallMessage(mb, "Start") as IEnumerator;
 				if (e != null) StartCoroutine(mb, e);
 			}
-			foreach (MonoBehaviour mb in Behaviours("Update"))
-				if (mb.m_enabledSent && mb.m_started && !mb.m_destroyed) CallMessage(mb, "Update");
+			Send(all, "Update");
+			RunLater();
 			RunCoroutines(false);
 			RunInvokes();
-			foreach (MonoBehaviour mb in Behaviours("LateUpdate"))
-				if (mb.m_enabledSent && mb.m_started && !mb.m_destroyed) CallMessage(mb, "LateUpdate");
+			Send(all, "LateUpdate");
 
 			s_guiTexts.Clear();
 			Event.current = new Event();
-			foreach (MonoBehaviour mb in Behaviours("OnGUI")) {
+			foreach (MonoBehaviour mb in all) {
 				// one enabled during this frame gets its Start (next frame) before its first OnGUI
-				if (!mb.m_enabledSent || !mb.m_started || mb.m_destroyed) continue;
+				if (!mb.m_enabledSent || !mb.m_started || mb.m_destroyed || FindMethod(mb.GetType(), "OnGUI", 0) == null) continue;
 				GUI.BeginOnGUI();
 				CallMessage(mb, "OnGUI");
 			}
@@ -113,10 +114,11 @@ namespace UnityEngine
 
 			RunCoroutines(true);
 
-			float now = s_time;
-			var due = s_destroyQueue.FindAll(p => p.Value <= now + 1e-4f);
-			s_destroyQueue.RemoveAll(p => p.Value <= now + 1e-4f);
-			foreach (var p in due) if (!Object.IsNull(p.Key)) DestroyNow(p.Key);
+			if (s_destroyQueue.Count > 0) {
+				var due = s_destroyQueue.FindAll(p => Due(p.Value));
+				s_destroyQueue.RemoveAll(p => Due(p.Value));
+				foreach (var p in due) if (!Object.IsNull(p.Key)) DestroyNow(p.Key);
+			}
 
 			if (s_pendingLoad != null) {
 				string scene = s_pendingLoad;
@@ -130,6 +132,33 @@ namespace UnityEngine
 		}
 
 		public static bool quitRequested { get { return s_quit; } }
+
+		// game time t has come (with a rounding tolerance)
+		static bool Due(float t) { return s_time + 1e-4f >= t; }
+
+		// Runs `action` after the Updates of a later frame; the service stand-ins answer through it, as their
+		// SDKs answer on a later frame. An exception is printed, as from a message.
+		public static void Later(Action action)
+		{
+			lock (s_later) s_later.Add(new KeyValuePair<int, Action>(s_frameCount, action));
+		}
+		static readonly List<KeyValuePair<int, Action>> s_later = new List<KeyValuePair<int, Action>>();
+
+		static void RunLater()
+		{
+			List<KeyValuePair<int, Action>> due;
+			lock (s_later) {
+				due = s_later.FindAll(p => p.Key < s_frameCount);
+				s_later.RemoveAll(p => p.Key < s_frameCount);
+			}
+			foreach (var p in due) {
+				try {
+					p.Value();
+				} catch (Exception e) {
+					Debug.LogException(e);
+				}
+			}
+		}
 
 		public static void SetMouse(Vector3 screenPos, bool held) { Input.SetMouse(screenPos, held); }
 		public static void PressKey(KeyCode key) { Input.PressKey(key); }
@@ -163,7 +192,7 @@ namespace UnityEngine
 
 		public static void SetPaused(bool paused)
 		{
-			foreach (MonoBehaviour mb in Behaviours("OnApplicationPause"))
+			foreach (MonoBehaviour mb in Behaviours("OnApplicationPause", 1))
 				if (mb.m_awoken && !mb.m_destroyed && mb.gameObject.activeInHierarchy) CallMessage(mb, "OnApplicationPause", paused);
 		}
 
@@ -368,29 +397,45 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- messages
 
-		static List<MonoBehaviour> Behaviours(string message)
+		// the behaviours having the message `message` with `args` parameters (null: all)
+		static List<MonoBehaviour> Behaviours(string message, int args)
 		{
 			var list = new List<MonoBehaviour>();
 			foreach (GameObject go in s_objects)
 				foreach (Component c in go.m_components) {
 					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb != null && (message == null || FindMethod(mb.GetType(), message, message == "OnApplicationPause" ? 1 : 0) != null)) list.Add(mb);
+					if (mb != null && (message == null || FindMethod(mb.GetType(), message, args) != null)) list.Add(mb);
 				}
+			return list;
+		}
+
+		static void Send(List<MonoBehaviour> all, string message)
+		{
+			foreach (MonoBehaviour mb in all)
+				if (mb.m_enabledSent && mb.m_started && !mb.m_destroyed && FindMethod(mb.GetType(), message, 0) != null) CallMessage(mb, message);
+		}
+
+		// The instance methods named `name` (public or not, not generic) of the type and its bases below
+		// MonoBehaviour, the most derived first; cached. The messages here and dfGUI's signals look them up.
+		internal static List<MethodInfo> Methods(Type type, string name)
+		{
+			Dictionary<string, List<MethodInfo>> byName;
+			if (!s_methods.TryGetValue(type, out byName)) s_methods[type] = byName = new Dictionary<string, List<MethodInfo>>();
+			List<MethodInfo> list;
+			if (!byName.TryGetValue(name, out list)) {
+				byName[name] = list = new List<MethodInfo>();
+				for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+					foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (mi.Name == name && !mi.IsGenericMethodDefinition) list.Add(mi);
+			}
 			return list;
 		}
 
 		static MethodInfo FindMethod(Type type, string name, int args)
 		{
-			Dictionary<string, MethodInfo> byName;
-			if (!s_methods.TryGetValue(type, out byName)) s_methods[type] = byName = new Dictionary<string, MethodInfo>();
-			MethodInfo m;
-			if (byName.TryGetValue(name, out m) && (m == null || m.GetParameters().Length == args)) return m;
-			m = null;
-			for (Type t = type; t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
-				foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (mi.Name == name && mi.GetParameters().Length == args && !mi.IsGenericMethodDefinition) { m = mi; break; }
-			byName[name] = m;
-			return m;
+			foreach (MethodInfo m in Methods(type, name))
+				if (m.GetParameters().Length == args) return m;
+			return null;
 		}
 
 		internal static object CallMessage(MonoBehaviour mb, string name, params object[] args)
@@ -490,7 +535,7 @@ namespace UnityEngine
 			object w = co.m_wait;
 			if (w is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame || co.m_stepFrame == s_frameCount) return false;
-			if (w is WaitForSeconds) return s_time + 1e-4f >= co.m_waitUntil;
+			if (w is WaitForSeconds) return Due(co.m_waitUntil);
 			if (w is Coroutine) return ((Coroutine)w).m_done;
 			if (w is WWW) return ((WWW)w).isDone;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
@@ -534,7 +579,7 @@ namespace UnityEngine
 		static void RunInvokes()
 		{
 			foreach (Invocation i in s_invokes.ToArray()) {
-				if (!s_invokes.Contains(i) || s_time + 1e-4f < i.time) continue;
+				if (!s_invokes.Contains(i) || !Due(i.time)) continue;
 				if (i.owner.m_destroyed) { s_invokes.Remove(i); continue; }
 				if (!i.owner.gameObject.activeInHierarchy) continue;
 				if (i.repeat > 0) i.time += i.repeat;

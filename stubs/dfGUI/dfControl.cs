@@ -68,18 +68,17 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 
 	public T AddControl<T>() where T : dfControl
 	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.layer = gameObject.layer;
-		go.transform.parent = transform;
-		T child = go.AddComponent<T>();
-		AddControl(child);
-		return child;
+		return (T)AddControl(typeof(T));
 	}
 
 	public dfControl AddControl(Type controlType)
 	{
-		MethodInfo m = typeof(dfControl).GetMethod("AddControl", Type.EmptyTypes);
-		return (dfControl)m.MakeGenericMethod(controlType).Invoke(this, null);
+		GameObject go = new GameObject(controlType.Name);
+		go.layer = gameObject.layer;
+		go.transform.parent = transform;
+		dfControl child = (dfControl)go.AddComponent(controlType);
+		AddControl(child);
+		return child;
 	}
 
 	public void AddControl(dfControl child)
@@ -234,8 +233,10 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 	// `target` whose parameters take `args`, or that takes none.
 	internal static void Signal(GameObject target, string eventName, object[] args)
 	{
-		foreach (MonoBehaviour mb in target.GetComponentsInChildren<MonoBehaviour>()) {
-			if (mb == null || mb.gameObject != target || !mb.enabled) continue;
+		if (!target.activeInHierarchy) return;
+		foreach (Component c in target.m_components.ToArray()) {
+			MonoBehaviour mb = c as MonoBehaviour;
+			if (mb == null || mb.m_destroyed || !mb.enabled) continue;
 			MethodInfo m = FindMethod(mb.GetType(), eventName, args);
 			if (m == null) continue;
 			try {
@@ -249,22 +250,19 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 	static MethodInfo FindMethod(Type type, string name, object[] args)
 	{
 		MethodInfo noArgs = null;
-		for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
-			foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-				if (m.Name != name) continue;
-				ParameterInfo[] ps = m.GetParameters();
-				if (ps.Length == 0) {
-					if (noArgs == null) noArgs = m;
-					continue;
-				}
-				if (ps.Length != args.Length) continue;
-				bool ok = true;
-				for (int i = 0; i < ps.Length && ok; i++) {
-					Type pt = ps[i].ParameterType;
-					ok = args[i] == null ? !pt.IsValueType : pt.IsInstanceOfType(args[i]);
-				}
-				if (ok) return m;
+		foreach (MethodInfo m in Engine.Methods(type, name)) {
+			ParameterInfo[] ps = m.GetParameters();
+			if (ps.Length == 0) {
+				if (noArgs == null) noArgs = m;
+				continue;
 			}
+			if (ps.Length != args.Length) continue;
+			bool ok = true;
+			for (int i = 0; i < ps.Length && ok; i++) {
+				Type pt = ps[i].ParameterType;
+				ok = args[i] == null ? !pt.IsValueType : pt.IsInstanceOfType(args[i]);
+			}
+			if (ok) return m;
 		}
 		return noArgs;
 	}
