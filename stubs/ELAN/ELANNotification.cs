@@ -1,14 +1,10 @@
 // Stand-in for ELAN, Easy Local Android Notifications (global ELANNotification, EnumTimeType): send() prints the
-// notification (id, title, message, delay) and keeps it in an in-memory schedule; cancel() removes it by ID.
-using System.Collections.Generic;
+// notification (id, title, message, delay); cancel() prints that its ID is cancelled.
 using UnityEngine;
 
 public enum EnumTimeType { seconds }
 
 public class ELANNotification {
-	// The notifications sent and not cancelled, in this process.
-	public static readonly List<ELANNotification> schedule = new List<ELANNotification>();
-
 	public int ID;
 	public string title = "";
 	public string message = "";
@@ -21,16 +17,9 @@ public class ELANNotification {
 
 	public void send() {
 		Debug.Log("Notification " + ID + ": \"" + title + "\" \"" + message + "\" in " + delay + " " + delayTypeTime);
-		lock (schedule) {
-			schedule.RemoveAll(n => n.ID == ID);
-			schedule.Add(this);
-		}
 	}
 
 	public void cancel() {
 		Debug.Log("Notification " + ID + " cancelled");
-		lock (schedule) {
-			schedule.RemoveAll(n => n.ID == ID);
-		}
 	}
 }

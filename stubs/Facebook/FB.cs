@@ -4,7 +4,7 @@
 //     {"id":"100","name":"Ann Smith","friends":[{"id":"200","name":"Bob Lee"},{"id":"300","name":"Cy Young"}]}
 // "id" is the user's id (FB.UserId), "name" first and last name split at the first space; "friends" are the
 // friends who play the game. Login fails (FBResult.Error set) when the file is missing; the login lives in memory,
-// so Init never logs in by itself. FB.API answers the two FQL queries the game makes from that file:
+// so Init never logs in by itself. FB.API answers the two FQL queries the game makes from that file as Login read it:
 // the user and the friends (uid, first_name, last_name, pic_square ""), and the pictures of the uids named
 // (pic_square ""); any other query gets Error "not supported". Every callback is called, on a later frame.
 using System;
@@ -33,47 +33,50 @@ public class FBResult {
 public sealed class FB {
 	const string LOCAL_USER_FILE = "fb_user.json";
 
-	static bool s_isLoggedIn;
-	static string s_userId = "";
+	// the logged-in user, as the local-user file gave it at Login; null when logged out
+	static Dictionary<string, object> s_user;
 
 	public static string AppId { get { return "000000000000000"; } }
-	public static bool IsLoggedIn { get { return s_isLoggedIn; } }
-	public static string UserId { get { return s_userId; } }
+	public static bool IsLoggedIn { get { return s_user != null; } }
+	public static string UserId { get { return s_user != null ? Id(s_user) : ""; } }
 
 	public static void Init(InitDelegate onInitComplete) {
 		Debug.Log("FB.Init");
-		Later(() => { if (onInitComplete != null) onInitComplete(); });
+		Engine.Later(() => { if (onInitComplete != null) onInitComplete(); });
 	}
 
 	public static void Login(string scope = "", FacebookDelegate callback = null) {
 		Dictionary<string, object> user = LocalUser();
 		FBResult result;
 		if (user != null && user.ContainsKey("id")) {
-			s_isLoggedIn = true;
-			s_userId = Id(user);
-			result = new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + s_userId + "\"}");
+			s_user = user;
+			result = new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + UserId + "\"}");
 		} else {
 			result = new FBResult("", "no local user: " + LOCAL_USER_FILE + " is not in the data folder");
 		}
-		Debug.Log("FB.Login " + s_isLoggedIn + " " + s_userId);
-		Later(() => { if (callback != null) callback(result); });
+		Debug.Log("FB.Login " + IsLoggedIn + " " + UserId);
+		Reply(callback, result);
 	}
 
 	public static void Logout() {
-		s_isLoggedIn = false;
-		s_userId = "";
+		s_user = null;
 	}
 
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null) {
 		FBResult result = Answer(query, method);
 		Debug.Log("FB.API " + query + " -> " + (result.Error ?? result.Text));
-		Later(() => { if (callback != null) callback(result); });
+		Reply(callback, result);
+	}
+
+	// the callback gets the result on a later frame
+	static void Reply(FacebookDelegate callback, FBResult result) {
+		Engine.Later(() => { if (callback != null) callback(result); });
 	}
 
 	static FBResult Answer(string query, HttpMethod method) {
 		const string FQL = "/fql?q=";
-		Dictionary<string, object> user = LocalUser();
-		if (method != HttpMethod.GET || query == null || !query.StartsWith(FQL) || user == null || !s_isLoggedIn) {
+		Dictionary<string, object> user = s_user;
+		if (method != HttpMethod.GET || query == null || !query.StartsWith(FQL) || user == null) {
 			return new FBResult("", "not supported");
 		}
 		string fql = Uri.UnescapeDataString(query.Substring(FQL.Length).Replace('+', ' '));
@@ -120,38 +123,5 @@ public sealed class FB {
 	static Dictionary<string, object> LocalUser() {
 		string path = Path.Combine(Engine.dataDir, LOCAL_USER_FILE);
 		return File.Exists(path) ? MiniJSON.Json.Deserialize(File.ReadAllText(path)) as Dictionary<string, object> : null;
-	}
-
-	// Runs the callbacks on the next frame, from a hidden object that survives scene loads.
-	static void Later(Action action) {
-		lock (Deferred.queue) {
-			Deferred.queue.Enqueue(action);
-		}
-		if (Deferred.runner == null) {
-			GameObject go = new GameObject("FB Deferred");
-			go.hideFlags = HideFlags.HideAndDontSave;
-			UnityEngine.Object.DontDestroyOnLoad(go);
-			Deferred.runner = go.AddComponent<Deferred>();
-		}
-	}
-
-	class Deferred : MonoBehaviour {
-		internal static readonly Queue<Action> queue = new Queue<Action>();
-		internal static Deferred runner;
-
-		void Update() {
-			List<Action> now;
-			lock (queue) {
-				now = new List<Action>(queue);
-				queue.Clear();
-			}
-			foreach (Action a in now) {
-				try {
-					a();
-				} catch (Exception e) {
-					Debug.LogException(e);
-				}
-			}
-		}
 	}
 }

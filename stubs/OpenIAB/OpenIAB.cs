@@ -63,8 +63,8 @@ namespace OnePF {
 	}
 }
 
-// Raises the billing events; lives on a hidden object that survives scene loads and raises queued events in Update.
-public class OpenIABEventManager : MonoBehaviour {
+// The billing events, raised on a later frame (Engine.Later).
+public class OpenIABEventManager {
 	public static event Action billingSupportedEvent;
 	public static event Action<string> billingNotSupportedEvent;
 	public static event Action<OnePF.Inventory> queryInventorySucceededEvent;
@@ -74,34 +74,8 @@ public class OpenIABEventManager : MonoBehaviour {
 	public static event Action<OnePF.Purchase> consumePurchaseSucceededEvent;
 	public static event Action<string> consumePurchaseFailedEvent;
 
-	static readonly Queue<Action> s_queue = new Queue<Action>();
-	static OpenIABEventManager s_instance;
-
 	internal static void Raise(Action raise) {
-		lock (s_queue) {
-			s_queue.Enqueue(raise);
-		}
-		if (s_instance == null) {
-			GameObject go = new GameObject("OpenIABEventManager");
-			go.hideFlags = HideFlags.HideAndDontSave;
-			UnityEngine.Object.DontDestroyOnLoad(go);
-			s_instance = go.AddComponent<OpenIABEventManager>();
-		}
-	}
-
-	void Update() {
-		List<Action> now;
-		lock (s_queue) {
-			now = new List<Action>(s_queue);
-			s_queue.Clear();
-		}
-		foreach (Action a in now) {
-			try {
-				a();
-			} catch (Exception e) {
-				Debug.LogException(e);
-			}
-		}
+		Engine.Later(raise);
 	}
 
 	internal static void RaiseBillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
