@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class BoardBalls : MonoBehaviour
 {
-	public const float BALL_Z = -3.0f;
+	const float BALL_Z = -3.0f;
 
 	public GameObject prefabMonster1;
 	public GameObject prefabColorMonster1;
@@ -185,9 +186,10 @@ public class BoardBalls : MonoBehaviour
 		bm.deleted = true;
 		bm.selected = false;
 		Unregister(bm);
-		if (withView)
+		if (withView && bm.view != null)
 		{
 			bm.DeleteView();
+			DestroyImmediate(bm.view.gameObject);
 			bm.view = null;
 		}
 	}
@@ -554,7 +556,7 @@ public class BoardBalls : MonoBehaviour
 		if (m_moving == null || m_targetCell == null)
 		{
 			m_moving = null;
-			gameController.state = gameController.isTutorial ? GameState.TUTOR_MOVED : GameState.MOVED;
+			StartCoroutine(HandOnMoved());
 			return;
 		}
 		m_movingOnto = GetBallModel(m_targetCell);
@@ -563,7 +565,7 @@ public class BoardBalls : MonoBehaviour
 		BallView view = m_moving.view;
 		if (view == null)
 		{
-			gameController.state = gameController.isTutorial ? GameState.TUTOR_MOVED : GameState.MOVED;
+			StartCoroutine(HandOnMoved());
 			return;
 		}
 		float z = view.transform.position.z;
@@ -581,6 +583,16 @@ public class BoardBalls : MonoBehaviour
 			IList<GamePos> path = GetGeneralPath(m_moving.row, m_moving.col, m_targetCell.row, m_targetCell.col);
 			view.Move(path.Count > 1 ? PathToWaypoints(path, z) : direct, false);
 		}
+	}
+
+	/// <summary>
+	/// With nothing to move the turn goes on as an arrival hands it on: on a later frame, after
+	/// the caller has set MOVING.
+	/// </summary>
+	IEnumerator HandOnMoved()
+	{
+		yield return null;
+		gameController.state = gameController.isTutorial ? GameState.TUTOR_MOVED : GameState.MOVED;
 	}
 
 	/// <summary>
@@ -1971,18 +1983,11 @@ public class BoardBalls : MonoBehaviour
 		{
 			foreach (object o in (IList<object>)dict["b"])
 			{
-				try
+				BallModel bm = ModelFromDict((IDictionary<string, object>)o);
+				if (IsPlaceForModel(bm.row, bm.col) && GetBallModel(bm.row, bm.col) == null)
 				{
-					BallModel bm = ModelFromDict((IDictionary<string, object>)o);
-					if (IsPlaceForModel(bm.row, bm.col) && GetBallModel(bm.row, bm.col) == null)
-					{
-						Register(bm);
-						AddView(bm, false);
-					}
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
+					Register(bm);
+					AddView(bm, false);
 				}
 			}
 		}

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 public class BoardCellGroup
 {
 	private IList<CellModel> m_cells;
-	private bool m_moveBack;
 	private Direction m_direction = Direction.None;
 	private Direction m_backDirection = Direction.None;
 
@@ -18,31 +17,11 @@ public class BoardCellGroup
 		m_cells = new List<CellModel>();
 	}
 
-	public bool moveBack
-	{
-		get
-		{
-			return m_moveBack;
-		}
-		set
-		{
-			m_moveBack = value;
-		}
-	}
-
 	public Direction direction
 	{
 		get
 		{
 			return m_direction;
-		}
-	}
-
-	public Direction backDirection
-	{
-		get
-		{
-			return m_backDirection;
 		}
 	}
 
@@ -99,14 +78,6 @@ public class BoardCellGroup
 		}
 	}
 
-	public Direction currentMoveDirection
-	{
-		get
-		{
-			return m_moveBack ? m_backDirection : m_direction;
-		}
-	}
-
 	/// <summary>
 	/// Every cell must have a valid destination one step along the current direction. Top increases
 	/// row and Bottom decreases it.
@@ -119,7 +90,7 @@ public class BoardCellGroup
 			CellModel cm = m_cells[i];
 			int row = cm.row;
 			int col = cm.col;
-			switch (currentMoveDirection)
+			switch (m_direction)
 			{
 				case Direction.Left:
 					col--;
@@ -209,7 +180,7 @@ public class BoardCellGroup
 		{
 			m_currentIndex = -1;
 		}
-		switch (currentMoveDirection)
+		switch (m_direction)
 		{
 			case Direction.Left:
 			case Direction.Bottom:
@@ -227,7 +198,7 @@ public class BoardCellGroup
 		CellModel res = m_currentIndex < 0 || m_currentIndex >= m_cells.Count ? null : m_cells[m_currentIndex];
 		if (res != null)
 		{
-			switch (currentMoveDirection)
+			switch (m_direction)
 			{
 				case Direction.Left:
 				case Direction.Bottom:

@@ -881,15 +881,15 @@ public class BoardDataAsset : BoardDataFile
 /// </summary>
 public class BoardData
 {
-	public const string KEY_TYPE = "type";
-	public const string KEY_KIND = "kind";
-	public const string KEY_ROWS = "rows";
-	public const string KEY_COLS = "cols";
-	public const string KEY_GENERAL = "general";
-	public const string SECTION_CELLS = "cells";
-	public const string SECTION_WALLS = "walls";
-	public const string SECTION_PARAMS = "params";
-	public const int DEFAULT_SIZE = 9;
+	private const string KEY_TYPE = "type";
+	private const string KEY_KIND = "kind";
+	private const string KEY_ROWS = "rows";
+	private const string KEY_COLS = "cols";
+	private const string KEY_GENERAL = "general";
+	private const string SECTION_CELLS = "cells";
+	private const string SECTION_WALLS = "walls";
+	private const string SECTION_PARAMS = "params";
+	private const int DEFAULT_SIZE = 9;
 
 	private string m_name;
 	private GameType m_type;

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 /// </summary>
 public class FMatrix
 {
-	public const char KEY_SEP = '_';
+	private const char KEY_SEP = '_';
 
 	// Base shapes, row 0 on top; '#' is a cell.
 	private static readonly IDictionary<FType, string[]> s_shapes = new Dictionary<FType, string[]>() {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-
 /// <summary>
 /// Plays one music AudioSource chosen by state. The outgoing track fades out while the new one
 /// fades in, each over half a second.

@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class RubyScoreSystem
 {
-	public const int STARS_COUNT = 4;
+	private const int STARS_COUNT = 4;
 	private const float EPSILON = 0.0001f;
 
 	private bool m_enable;

@@ -8,24 +8,43 @@ using Xunit;
 // and the level text round trip (issue 8).
 public class FullVersionTests
 {
+	// The full version past level 1, whose first start shows the map's intro over the map.
+	const string FULL = "\"FULL_V\":1,\"PASSED_LEVEL\":1";
+
 	static HostRun FullRun()
 	{
-		return HostRun.WithPrefs("\"FULL_V\":1", "");
+		return HostRun.WithPrefs(FULL, "");
 	}
 
 	static readonly string[] s_toLevelList = {
 		"wait 3", "click MapMenu/PanelEdit/ButtonEdit", "wait 1", "click ButtonLinesMonsters", "wait 1"
 	};
 
+	// The list's level_07 is played, left for the list and, some seconds later, another level is chosen: an
+	// editable copy of level 1 whose tutorial (the first step of level 1's) ends on a line, so the tutorial's
+	// hit series hands on to free play, where the next line wins.
 	[Fact]
 	public void MainMenuLevelListPlaysTheChosenLevel()
 	{
-		string output = FullRun().Run(s_toLevelList, "show", "select ListboxMainLevels level_07", "wait 3", "show");
+		HostRun run = FullRun();
+		string editable = Path.Combine(run.dataDir, "ColorLines");
+		Directory.CreateDirectory(Path.Combine(editable, "bd", "LS"));
+		Directory.CreateDirectory(Path.Combine(editable, "tut", "LS"));
+		File.Copy(Path.Combine(Engine.resourcesDir, "bd", "LS", "level_01.txt"), Path.Combine(editable, "bd", "LS", "level_01.txt"));
+		string[] tutorial = File.ReadAllLines(Path.Combine(Engine.resourcesDir, "tut", "LS", "level_01.txt"));
+		File.WriteAllText(Path.Combine(editable, "tut", "LS", "level_01.txt"), string.Join("\n", tutorial, 0, 4).TrimEnd(',') + "]}");
+		string output = run.Run(s_toLevelList, "show", "select ListboxMainLevels level_07", "wait 3", "show",
+			"click Game/LevelIntro/ButtonPlay", "wait 3", "click Game/PanelBottomBar/PanelButtons/ButtonBack", "wait 10",
+			"click LevelsMenu/ButtonMainMenu", "wait 1", "click ButtonLinesCollect", "wait 1", "click CheckboxEditableLevels",
+			"select ListboxEditableLevels 0", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5",
+			"tap 195 340", "wait 0.5", "tap 195 251", "wait 9", "tap 151 474", "wait 0.5", "tap 374 385", "wait 6", "show");
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Contains("LevelsMenu/LabelGameType [dfLabel] \"Lines Terminator\"", shows[0]);
 		Assert.Contains("\"level_03 | level_07\"", shows[0]);
 		Assert.Contains("Game/LevelIntro/LabelName [dfLabel] \"LEVEL 7\"", shows[1]);
 		Assert.Contains("Board/cell(Clone) r8 c8", shows[1]);
+		Assert.Contains("Game/PanelWin/LabelName [dfLabel] \"LEVEL 1\"", shows[2]);
+		Assert.DoesNotContain("NullReferenceException", output);
 	}
 
 	// The main menu's buttons and checkboxes, their stored effects, then Demo: back to the player
@@ -61,7 +80,7 @@ public class FullVersionTests
 	{
 		string balls = HostRun.Balls("........", "...M....", ".00.....", "........", "........", "......1.", "........", "......0.");
 		string game = HostRun.Game("level_03", "Lines", "Terminator", balls, "\"em\":4", "\"p\":10,\"pa\":10");
-		string output = HostRun.WithPrefs("\"FULL_V\":1", "\"DATA_LT\":" + HostRun.Json(game)).Run(s_toLevelList, "wait 2", "show",
+		string output = HostRun.WithPrefs(FULL, "\"DATA_LT\":" + HostRun.Json(game)).Run(s_toLevelList, "wait 2", "show",
 			HostRun.Move(HostRun.Cell(8, 0, 6), HostRun.Cell(8, 5, 3)), "click Game/PanelWin/ButtonNext", "wait 3", "show");
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Contains("Game/PanelScore/LabelScore0 [dfLabel] \"3/4\"", shows[0]);
