@@ -113,8 +113,10 @@ public static partial class Scenes
 		cos.cellDecorMain = new GameObject[0];
 		cos.cellDecorRare = new GameObject[0];
 		cells.cellObjectSystems = new CellObjectSystem[] { cos };
-		board.AddComponent<BoardBalls>();
-		board.AddComponent<BoardEffects>();
+		// every ball, artefact, monster and booster prefab field: a blank view object with the children its view looks up
+		Fill(board.AddComponent<BoardBalls>(), typeof(GameObject), n => Avatar(n.Substring(6), s_viewChildren));
+		// the board's effects (the smash effect shows its child "smash")
+		Fill(board.AddComponent<BoardEffects>(), typeof(GameObject), n => Avatar(n.Substring(6), "smash"));
 		board.AddComponent<PathRenderer>();
 		Go("fx_magic", board.transform).AddComponent<ParticleSystem>();
 		Go("FireSoundEffect", board.transform).AddComponent<AudioSource>();
@@ -125,6 +127,12 @@ public static partial class Scenes
 			go.AddComponent<MeshRenderer>();
 		}
 	}
+
+	// the children whose colour the board's views set (ArtefactView.SetChildColor), the python's tail, the booster's paint
+	static readonly string[] s_viewChildren = {
+		"monster_colored_body", "Paint", "ball_part_01", "ball_part_02", "ball_outer", "ball_inner",
+		"BallTest1", "BallTest2", "digger_col_body", "Jellyfish_Colored", "tail", "paint"
+	};
 
 	static GameObject Avatar(string name, params string[] children)
 	{

@@ -72,7 +72,7 @@ public static partial class Scenes
 	static void BuildShop(Transform root)
 	{
 		dfPanel p = Panel(root, "Shop", 0, 0, W, H);
-		Ui<dfScrollPanel>(p, "ScrollPanel", 20, 20, 440, 640);
+		Flow(Ui<dfScrollPanel>(p, "ScrollPanel", 20, 20, 440, 640));
 		Button(p, "ButtonAllAdd", "All +10", 20, 690, 130, 50);
 		Button(p, "ButtonAllZero", "All 0", 170, 690, 130, 50);
 		Button(p, "ButtonPlay", "Play", 320, 690, 130, 50);
@@ -121,9 +121,10 @@ public static partial class Scenes
 		dfPanel code = Hidden(Panel(p, "PanelCode", 40, 250, 400, 300));
 		code.gameObject.AddComponent<MapCode>();
 
-		Panel(p, "PanelIntroShield", 0, 0, W, H);
-
 		TutorText(p, 20, 560);
+
+		// above the tutor text: a tap anywhere, "Continue" too, turns the intro's page
+		Panel(p, "PanelIntroShield", 0, 0, W, H);
 
 		Hidden(Panel(p, "DialogBg", 0, 0, W, H));
 		dfPanel exit = Panel(p, "WindowExit", 40, 250, 400, 260);
@@ -171,9 +172,9 @@ public static partial class Scenes
 
 		// boosters
 		dfPanel inv = Panel(p, "PanelInventory", 0, 640, W, 100);
-		dfPanel sub = Panel(inv, "PanelSubInventory", 0, -90, W, 90);
+		dfPanel sub = Flow(Panel(inv, "PanelSubInventory", 0, -90, W, 90));
 		Ui<dfScrollbar>(inv, "Scrollbar", 0, 92, W, 8);
-		Ui<dfScrollPanel>(inv, "ScrollPanelInventory", 0, 0, W, 90);
+		Flow(Ui<dfScrollPanel>(inv, "ScrollPanelInventory", 0, 0, W, 90));
 		dfPanel sel = Panel(inv, "PanelSelectedInventory", 0, 0, 90, 90);
 		dfButton selButton = Button(sel, "Button", "", 0, 0, 90, 90);
 		Sprite(selButton, "Sprite");
@@ -203,6 +204,8 @@ public static partial class Scenes
 		Buttons(buttons, bb, bb.Length / 2, 0, 0, 80, 0, 76, 40);
 		bottom.gameObject.AddComponent<DFBottomBar>();
 
+		// under the dialogs that it dims the game for
+		Hidden(Panel(p, "DialogBg", 0, 0, W, H));
 		dfPanel intro = Hidden(Panel(p, "LevelIntro", 40, 150, 400, 450));
 		Label(intro, "LabelName", "", 20, 20, 360, 40);
 		Targets(intro, 20, 70);
@@ -219,11 +222,18 @@ public static partial class Scenes
 		Ui<dfHSprite>(mask, "HSprite", 0, 0, W, H);
 		mask.gameObject.AddComponent<DFPanelMask>();
 
-		Hidden(Panel(p, "DialogBg", 0, 0, W, H));
-
 		DFGameEvents events = p.gameObject.AddComponent<DFGameEvents>();
 		p.gameObject.AddComponent<DFSpriteArrowDown>();
 		events.figureViewPrefab = FigureViewPrefab();
+		dfPanel noPath = UiAsset<dfPanel>("no_path_effect", 60, 60);
+		Hidden(Sprite(noPath, "SpriteNoPath"));
+		Hidden(Sprite(noPath, "SpriteNoMove"));
+		events.noPathEffectPrefab = Asset(noPath.gameObject);
+		dfPanel flyingShield = UiAsset<dfPanel>("flying_shield", 60, 60);
+		Label(flyingShield, "Label", "", 0, 0, 60, 30);
+		Sprite(flyingShield, "SpriteChain");
+		events.flyingShieldPrefab = Asset(flyingShield.gameObject);
+		events.flyingScorePrefab = Asset(UiAsset<dfLabel>("flying_score", 80, 30).gameObject);
 	}
 
 	static void BuildWin(dfPanel game)
@@ -282,7 +292,7 @@ public static partial class Scenes
 	static dfPanel LevelScores(dfPanel parent, float x, float y)
 	{
 		dfPanel scores = Panel(parent, "LevelScoresView", x, y, 360, 100);
-		Ui<dfScrollPanel>(scores, "ScrollPanel", 0, 0, 360, 100);
+		Flow(Ui<dfScrollPanel>(scores, "ScrollPanel", 0, 0, 360, 100));
 		DFLevelScoresView view = scores.gameObject.AddComponent<DFLevelScoresView>();
 		view.friendLevelScorePrefab = SocialUserPrefab("friend_level_score", "LabelScore");
 		return scores;
@@ -317,7 +327,7 @@ public static partial class Scenes
 		dfPanel wf = Panel(friends, "WindowFriends", 20, 100, 440, 600);
 		Button(wf, "ButtonCancel", "X", 390, 0, 50, 50);
 		dfPanel fv = Panel(friends, "FriendsView", 30, 160, 420, 500);
-		Ui<dfScrollPanel>(fv, "ScrollPanel", 0, 0, 420, 500);
+		Flow(Ui<dfScrollPanel>(fv, "ScrollPanel", 0, 0, 420, 500));
 		DFFriendsView view = fv.gameObject.AddComponent<DFFriendsView>();
 		view.prefabSocialUser = SocialUserPrefab("social_user", "LabelLevel", "LabelStars");
 		friends.gameObject.AddComponent<DFFriends>();

@@ -93,7 +93,7 @@ public static class Program
 				Console.WriteLine("host: " + rest + " is not visible");
 				return;
 			}
-			c.DoClick();
+			TopAt(c).DoClick();
 			Frames(1);
 			break;
 		}
@@ -213,6 +213,22 @@ public static class Program
 			}
 			Collect(c, all);
 		}
+	}
+
+	// What a finger on c's centre touches: the last visible control in `show` order (children over
+	// their parent, later siblings over earlier ones) whose rectangle holds that point.
+	static dfControl TopAt(dfControl c)
+	{
+		Vector3 p = c.GetAbsolutePosition() + (Vector3)(c.Size * 0.5f);
+		List<dfControl> all = new List<dfControl>();
+		Collect(UIRoot().transform, all);
+		foreach (dfControl o in all) {
+			Vector3 q = o.GetAbsolutePosition();
+			if (IsShown(o) && p.x >= q.x && p.y >= q.y && p.x < q.x + o.Width && p.y < q.y + o.Height) {
+				c = o;
+			}
+		}
+		return c;
 	}
 
 	// A path under "UI Root" (MapMenu/ButtonPlay), or the name of one visible control.

@@ -117,6 +117,13 @@ public static partial class Scenes
 		return c;
 	}
 
+	// the inspector's AutoLayout: the children flow in rows (the booster bar, the shop, lists of friends)
+	static T Flow<T>(T c) where T : dfControl
+	{
+		c.AutoLayout = true;
+		return c;
+	}
+
 	static dfButton Button(Component parent, string name, string text, float x, float y, float w, float h)
 	{
 		dfButton b = Ui<dfButton>(parent, name, x, y, w, h);

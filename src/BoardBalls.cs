@@ -54,15 +54,6 @@ public class BoardBalls : MonoBehaviour
 	public GameObject prefabInventory;
 	public GameObject prefabInventoryIcon;
 
-	/// <summary>
-	/// Children a plain stand-in view gets when a prefab is missing, so the views' child lookups
-	/// (colours, python tail, booster paint) find something.
-	/// </summary>
-	static readonly string[] s_viewChildNames = {
-		"monster_colored_body", "Paint", "ball_part_01", "ball_part_02", "ball_outer", "ball_inner",
-		"BallTest1", "BallTest2", "digger_col_body", "Jellyfish_Colored", "tail"
-	};
-
 	BoardCells m_boardCells;
 	BoardEffects m_boardEffects;
 	Pythons m_pythons = new Pythons();
@@ -1617,22 +1608,6 @@ public class BoardBalls : MonoBehaviour
 		return null;
 	}
 
-	/// <summary>
-	/// Without a prefab a plain object stands in, with the children and Animator the view looks
-	/// up, so the game also runs with blank scene wiring.
-	/// </summary>
-	static GameObject MakePlainObject(string name, string[] children)
-	{
-		GameObject go = new GameObject(name);
-		go.AddComponent<Animator>();
-		foreach (string child in children)
-		{
-			GameObject c = new GameObject(child);
-			c.transform.parent = go.transform;
-		}
-		return go;
-	}
-
 	static T GetOrAddComponent<T>(GameObject go) where T : Component
 	{
 		T c = go.GetComponent<T>();
@@ -1646,7 +1621,7 @@ public class BoardBalls : MonoBehaviour
 	ArtefactView MakeArtefactView(ArtefactModel am)
 	{
 		GameObject prefab = GetArtefactPrefab(am);
-		GameObject go = prefab != null ? Instantiate(prefab) as GameObject : MakePlainObject(am.type.ToString(), s_viewChildNames);
+		GameObject go = Instantiate(prefab) as GameObject;
 		go.tag = Tags.Artefact;
 		ArtefactView view = GetOrAddComponent<ArtefactView>(go);
 		view.SetViewObject(go);
@@ -1686,7 +1661,7 @@ public class BoardBalls : MonoBehaviour
 		Vector2 vp = gameController.gameEvents.GetSelectedInventoryViewportPos();
 		Vector3 start = Camera.main.ViewportToWorldPoint(new Vector3(vp.x, vp.y, 0));
 		start.z = end.z;
-		GameObject go = prefabInventory != null ? Instantiate(prefabInventory) as GameObject : MakePlainObject("Inventory", new string[] { "paint" });
+		GameObject go = Instantiate(prefabInventory) as GameObject;
 		InventoryView view = GetOrAddComponent<InventoryView>(go);
 		go.transform.parent = transform.parent;
 		view.SetViewObject(go);
@@ -1780,7 +1755,7 @@ public class BoardBalls : MonoBehaviour
 		start.z += BALL_Z;
 		Vector3 end = Camera.main.ViewportToWorldPoint(gameEvents.GetInventoryViewportPos(type));
 		end.z = start.z;
-		GameObject icon = prefabInventoryIcon != null ? Instantiate(prefabInventoryIcon) as GameObject : new GameObject("InventoryIcon");
+		GameObject icon = Instantiate(prefabInventoryIcon) as GameObject;
 		icon.transform.position = start;
 		LeanTween.move(icon, end, 1.0f);
 		Destroy(icon, 1.0f);

@@ -37,11 +37,6 @@ public class Chest : MonoBehaviour
 	//------------------------------------
 	void FlyBooster(Vector3 endPosition, float delay, GameObject prefabBigBooster, GameObject prefabBonusEffect)
 	{
-		if(prefabBigBooster == null)
-		{
-			LeanTween.delayedCall(delay + FLY_TIME, () => ShowBonusEffect(endPosition, prefabBonusEffect));
-			return;
-		}
 		// Not parented to the chest, which is destroyed when the last booster arrives.
 		GameObject booster = Instantiate(prefabBigBooster, transform.position, prefabBigBooster.transform.rotation) as GameObject;
 		Helper.SetGameEffectLayer(booster);
@@ -57,10 +52,6 @@ public class Chest : MonoBehaviour
 	//------------------------------------
 	void ShowBonusEffect(Vector3 position, GameObject prefabBonusEffect)
 	{
-		if(prefabBonusEffect == null)
-		{
-			return;
-		}
 		GameObject effect = Instantiate(prefabBonusEffect, position, prefabBonusEffect.transform.rotation) as GameObject;
 		Helper.SetGameEffectLayer(effect);
 		Destroy(effect, BONUS_EFFECT_TIME);

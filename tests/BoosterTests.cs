@@ -9,12 +9,12 @@ public class BoosterTests
 	[Fact]
 	public void BombLightningAndReducerClearBallsAndCountDown()
 	{
-		string output = HostRun.AtLevel(7, 0, "{\"Bomb\":3,\"Lightning\":3,\"Reducer\":3}").Run(HostRun.StartLevel,
+		string output = HostRun.AtLevel(7, 0, "{\"Bomb\":3,\"Lightning\":1,\"Reducer\":3}").Run(HostRun.StartLevel,
 			HostRun.BarItem(1), "wait 1", "tap " + HostRun.Cell(9, 7, 8), "wait 2", "prefs INVENTORY",
 			"tap " + HostRun.Cell(9, 1, 5), "wait 2", "prefs INVENTORY", "show",
 			HostRun.BarItem(2), "wait 1", "tap " + HostRun.Cell(9, 4, 4), "wait 2", "show",
 			"tap 285 385", "wait 0.6", "tap 151 564", "wait 5",
-			HostRun.BarItem(3), "wait 1", "tap " + HostRun.Cell(9, 2, 4), "wait 4", "prefs INVENTORY", "show");
+			HostRun.BarItem(2), "wait 1", "tap " + HostRun.Cell(9, 2, 4), "wait 4", "prefs INVENTORY", "show");
 		string[] counts = HostRun.Parts(output, "prefs INVENTORY");
 		string[] shows = HostRun.Parts(output, "show");
 		// no breakable piece around the cell: the bomb stays selected and unspent
@@ -26,8 +26,10 @@ public class BoosterTests
 		// lightning on r4c4 takes every ball of colour 1
 		Assert.DoesNotContain("ball:1 ", shows[1]);
 		Assert.Contains("Board/cell(Clone) r4 c5 ball:0 285 385", shows[1]);
+		// the used-up Lightning went behind Reducer: the bar's item after Bomb's (2) is Reducer's (3)
+		Assert.Matches("LabelCount \\[dfLabel\\] \"2\"\n.*\n.*\n.*LabelCount \\[dfLabel\\] \"3\"", shows[1]);
 		// three of colour 0 in a column (chain 4): the reducer makes it a hit
-		Assert.Equal(2, HostRun.Stock(counts[2], "Lightning"));
+		Assert.Equal(0, HostRun.Stock(counts[2], "Lightning"));
 		Assert.Equal(2, HostRun.Stock(counts[2], "Reducer"));
 		Assert.Contains("Board/cell(Clone) r6 c2 151 474", shows[2]);
 		Assert.Contains("Board/cell(Clone) r7 c2 151 519", shows[2]);

@@ -97,8 +97,8 @@ public class FullVersionTests
 			"click Shop/ScrollPanel/dfPanel/dfButton#3", "click Shop/ScrollPanel/dfPanel/dfButton#3",
 			"prefs INVENTORY", "click Shop/ButtonPlay", "wait 2",
 			"click Game/PanelBottomBar/PanelButtons/ButtonPlay", "wait 1",
-			HostRun.BarItem(1), "wait 1", "show");
-		// the third button is Bomb's +1 (Hammer +1, Hammer 0, Bomb +1)
+			HostRun.BarItem(2), "wait 1", "show");
+		// the third button is Bomb's +1 (Hammer +1, Hammer 0, Bomb +1); the bar puts Bomb (2) before Hammer (1)
 		Assert.Contains("\"Bomb\":2", HostRun.After(output, "prefs INVENTORY"));
 		string show = HostRun.After(output, "show");
 		Assert.Contains("Game/PanelBottomBar/LabelInfo [dfLabel] \"Click on some item to get help\"", show);

@@ -16,15 +16,18 @@ public class PlayTests
 			string[] ab = move.Split(',');
 			cmds.AddRange(new string[] { "tap " + ab[0], "wait 0.6", "tap " + ab[1], "wait 3" });
 		}
-		string output = HostRun.AtLevel(2).Run(cmds, "show", "prefs PASSED_LEVEL", "prefs LEVELS_SCORES", "click Game/PanelWin/ButtonMap", "wait 3", "show");
+		// 3 s after the last move the new stars' chest still holds the win panel back
+		string output = HostRun.AtLevel(2).Run(cmds, "show", "wait 1.5", "show", "prefs PASSED_LEVEL", "prefs LEVELS_SCORES",
+			"click Game/PanelWin/ButtonMap", "wait 3", "show");
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Equal("6/6", HostRun.Text(shows[0], "Game/PanelScore/LabelScore0"));
-		Assert.Contains("Game/PanelWin/ButtonNext", shows[0]);
-		string score = HostRun.Text(shows[0], "Game/PanelWin/PanelScore/LabelScore");
+		Assert.DoesNotContain("Game/PanelWin/ButtonNext", shows[0]);
+		Assert.Contains("Game/PanelWin/ButtonNext", shows[1]);
+		string score = HostRun.Text(shows[1], "Game/PanelWin/PanelScore/LabelScore");
 		Assert.True(int.Parse(score) > 0);
 		Assert.Contains("PASSED_LEVEL: 2", output);
 		Assert.Contains("{\"n\":2,\"sc\":" + score + ",", HostRun.After(output, "prefs LEVELS_SCORES"));
-		Assert.Contains("MapMenu/LabelProgress [dfLabel] \"2/6\"", shows[1]);
+		Assert.Contains("MapMenu/LabelProgress [dfLabel] \"2/6\"", shows[2]);
 	}
 
 	// Out of moves: the lose panel shows (once, not hidden by its own first show), Give up, then Retry

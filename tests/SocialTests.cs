@@ -18,8 +18,9 @@ public class SocialTests
 		"tap 151 474", "wait 0.5", "tap 374 385", "wait 6",
 	};
 
+	// the map's three intro pages, each turned by "Continue" (a finger on it lands on the shield above)
 	static readonly string[] INTRO = {
-		"click PanelIntroShield", "wait 1", "click PanelIntroShield", "wait 1", "click PanelIntroShield", "wait 3",
+		"click ButtonTutorContinue", "wait 1", "click ButtonTutorContinue", "wait 1", "click ButtonTutorContinue", "wait 3",
 	};
 
 	static string Run(HostRun run, string store, params object[] commands)
@@ -46,8 +47,8 @@ public class SocialTests
 	[Fact]
 	public void FirstStartIntroThenTutorialRefusesWrongTapsAndWins()
 	{
-		string output = new HostRun().Run("wait 3", "show",
-			INTRO,
+		string output = new HostRun().Run("wait 3", "show", "click ButtonTutorContinue", "wait 1", "show",
+			"click ButtonTutorContinue", "wait 1", "click ButtonTutorContinue", "wait 3",
 			"click Game/LevelIntro/ButtonPlay", "wait 5",
 			// wrong source: the ball at r0 c0 to the empty r3 c3
 			"tap 106 251", "wait 0.5", "tap 240 385", "wait 2", "show",
@@ -57,20 +58,22 @@ public class SocialTests
 			"click Game/PanelMask", "wait 1",
 			"tap 151 474", "wait 0.5", "tap 374 385", "wait 6", "show");
 		string[] shows = HostRun.Parts(output, "show");
-		Assert.Equal(5, shows.Length);
+		Assert.Equal(6, shows.Length);
 		Assert.Contains("LabelTutorText [dfLabel] \"Welcome, hero!", shows[0]);
-		Assert.Contains("\"Move the ball to make a line of three\"", shows[1]);
-		foreach (int i in new int[] { 1, 2 }) {
+		// "Continue" turns the intro's page
+		Assert.Contains("LabelTutorText [dfLabel] \"Line up balls of one colour", shows[1]);
+		Assert.Contains("\"Move the ball to make a line of three\"", shows[2]);
+		foreach (int i in new int[] { 2, 3 }) {
 			Assert.Contains("r0 c0 ball:0", shows[i]);
 			Assert.Contains("r2 c2 ball:0", shows[i]);
 			Assert.DoesNotContain("r3 c3 ball", shows[i]);
 			Assert.Contains("LabelScore0 [dfLabel] \"0/6\"", shows[i]);
 		}
 		// the line is made; the info step waits for a tap on the mask
-		Assert.Contains("LabelScore0 [dfLabel] \"3/6\"", shows[3]);
-		Assert.Contains("\"This shows the moves you have left. Tap to go on\"", shows[3]);
-		Assert.Contains("Game/PanelMask [dfPanel]", shows[3]);
-		Assert.Contains("Game/PanelWin/LabelName [dfLabel] \"LEVEL 1\"", shows[4]);
+		Assert.Contains("LabelScore0 [dfLabel] \"3/6\"", shows[4]);
+		Assert.Contains("\"This shows the moves you have left. Tap to go on\"", shows[4]);
+		Assert.Contains("Game/PanelMask [dfPanel]", shows[4]);
+		Assert.Contains("Game/PanelWin/LabelName [dfLabel] \"LEVEL 1\"", shows[5]);
 	}
 
 	[Fact]
@@ -89,10 +92,12 @@ public class SocialTests
 	public void TwoPlayersSeeEachOthersProgressAndScoreOnTheWinPanel()
 	{
 		string store = Store();
-		string[] login = { "wait 3", "click MapMenu/ButtonFB", "wait 2", "show", "click Friends/WindowFriends/ButtonCancel", "wait 1" };
-		string annOut = Run(Player(ANN, 0), store, login, INTRO, TUTORIAL, "show");
+		// the intro's shield covers the map's Friends: the login is after the intro (the level intro's Map, then Play)
+		object[] login = { "wait 3", INTRO, "click Game/LevelIntro/ButtonMap", "wait 3", "click MapMenu/ButtonFB", "wait 2", "show",
+			"click Friends/WindowFriends/ButtonCancel", "wait 1", "click MapMenu/ButtonPlay", "wait 3" };
+		string annOut = Run(Player(ANN, 0), store, login, TUTORIAL, "show");
 		Assert.Contains("Game/PanelWin/LevelScoresView", HostRun.After(annOut, "show"));
-		string bobOut = Run(Player(BOB, 0), store, login, INTRO, TUTORIAL, "show");
+		string bobOut = Run(Player(BOB, 0), store, login, TUTORIAL, "show");
 		string[] shows = HostRun.Parts(bobOut, "show");
 		// Bob's friends: Ann at level 2 with 2 stars
 		int ann = shows[0].IndexOf("\"Ann\"");
@@ -116,7 +121,7 @@ public class SocialTests
 	{
 		string store = Store();
 		string[] login = { "click MapMenu/ButtonFB", "wait 2", "click Friends/WindowFriends/ButtonCancel", "wait 1" };
-		string output = Run(Player(ANN, 0), store, "wait 3", login, INTRO, TUTORIAL,
+		string output = Run(Player(ANN, 0), store, "wait 3", INTRO, "click Game/LevelIntro/ButtonMap", "wait 3", login, "click MapMenu/ButtonPlay", "wait 3", TUTORIAL,
 			"click Game/PanelWin/ButtonMap", "wait 3", "click MapMenu/ButtonMenu", "wait 1", "click Options/WindowOptions/ButtonFB", "key Escape", "wait 1",
 			"tap 460 780", "tap 460 780", "tap 460 780", "wait 1", "click MapMenu/PanelCode/dfButton#2", "click MapMenu/PanelCode/dfButton#5",
 			"click MapMenu/PanelCode/dfButton#2", "click MapMenu/PanelCode/dfButton#5", "wait 2",

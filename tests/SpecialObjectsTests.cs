@@ -72,7 +72,8 @@ public class SpecialObjectsTests
 		string balls = string.Join(",", HostRun.Ball(2, 3, 1), HostRun.Ball(2, 4, 3), HostRun.Ball(6, 4, 0), HostRun.Ball(2, 0, 2), HostRun.Ball(2, 1, 3), HostRun.Ball(1, 0, 1),
 			HostRun.Ball(6, 0, 3), HostRun.Art(8, 8, "Penguin", -1, ""));
 		string cells = "{\"r\":7,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":0,\"t\":1,\"dir\":\"Bottom\"},{\"r\":6,\"c\":6,\"f\":1}";
-		string output = Play(Saved(6, balls, cells, "\"em\":7"), Move(9, 6, 4, 4, 4), Move(9, 2, 0, 7, 0), Move(9, 6, 4, 6, 6),
+		string output = Play(Saved(6, balls, cells, "\"em\":7"), Move(9, 6, 4, 4, 4),
+			new object[] { "tap " + HostRun.Cell(9, 2, 0), "wait 0.6", "tap " + HostRun.Cell(9, 7, 0), "wait 0.5", "show" }, Move(9, 6, 4, 6, 6),
 			"tap " + HostRun.Cell(9, 6, 5), "wait 4", "show");
 		string[] shows = HostRun.Parts(output, "show");
 		for (int i = 1; i <= 3; i++) {
@@ -81,6 +82,7 @@ public class SpecialObjectsTests
 			Assert.Equal("20", Label(shows[i], "LabelAttempts"));
 		}
 		Assert.Null(CellOf(shows[0], 4, 0));
+		Assert.Contains("Game/no_path_effect(Clone)/SpriteNoPath [dfSprite]", shows[2]);
 		string after = shows[4];
 		Assert.Equal("ball:0", CellOf(after, 6, 5));
 		Assert.Equal("19", Label(after, "LabelAttempts"));

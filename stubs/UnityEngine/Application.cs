@@ -177,8 +177,7 @@ namespace UnityEngine
 		internal AndroidJavaObject() { }
 		public T Call<T>(string methodName, params object[] args)
 		{
-			if (typeof(T) == typeof(string) && (methodName == "getCanonicalPath" || methodName == "getAbsolutePath" || methodName == "getPath" || methodName == "toString"))
-				return (T)(object)(m_value ?? Engine.dataDir);
+			if (typeof(T) == typeof(string) && methodName == "getCanonicalPath") return (T)(object)m_value;
 			return default(T);
 		}
 		public T CallStatic<T>(string methodName, params object[] args)

@@ -30,78 +30,47 @@ namespace UnityEngine
 
 	public class GUIStyle
 	{
-		public string name = "";
-		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
-		public GUIStyleState onNormal = new GUIStyleState(), onHover = new GUIStyleState(), onActive = new GUIStyleState(), onFocused = new GUIStyleState();
-		public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset();
+		internal string name = "";
+		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), onHover = new GUIStyleState();
+		public RectOffset padding = new RectOffset();
 		public TextAnchor alignment;
 		public int fontSize;
 		public FontStyle fontStyle;
-		public bool wordWrap, richText, stretchWidth = true, stretchHeight;
-		public float fixedWidth, fixedHeight;
-		public Font font;
 
 		public GUIStyle() { }
 		public GUIStyle(GUIStyle other)
 		{
 			if (other == null) return;
 			name = other.name;
-			normal = Copy(other.normal); hover = Copy(other.hover); active = Copy(other.active); focused = Copy(other.focused);
-			onNormal = Copy(other.onNormal); onHover = Copy(other.onHover); onActive = Copy(other.onActive); onFocused = Copy(other.onFocused);
+			normal = Copy(other.normal); hover = Copy(other.hover); onHover = Copy(other.onHover);
 			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
-			border = new RectOffset(other.border.left, other.border.right, other.border.top, other.border.bottom);
-			alignment = other.alignment; fontSize = other.fontSize; fontStyle = other.fontStyle; wordWrap = other.wordWrap;
-			richText = other.richText; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;
-			fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; font = other.font;
+			alignment = other.alignment; fontSize = other.fontSize; fontStyle = other.fontStyle;
 		}
 		static GUIStyleState Copy(GUIStyleState s) { GUIStyleState c = new GUIStyleState(); c.background = s.background; c.textColor = s.textColor; return c; }
 
 		float CharW { get { return (fontSize > 0 ? fontSize : 13) * 0.6f; } }
 		float LineH { get { return (fontSize > 0 ? fontSize : 13) * 1.3f; } }
 
-		public Vector2 CalcSize(GUIContent content)
-		{
-			string t = content != null ? content.text ?? "" : "";
-			return new Vector2(t.Length * CharW + padding.horizontal, LineH + padding.vertical);
-		}
-		public float CalcHeight(GUIContent content, float width)
-		{
-			string t = content != null ? content.text ?? "" : "";
-			float w = Math.Max(1f, width - padding.horizontal);
-			int lines = wordWrap ? Math.Max(1, (int)Math.Ceiling(t.Length * CharW / w)) : 1;
-			return lines * LineH + padding.vertical;
-		}
+		// no word wrap: one line
+		public float CalcHeight(GUIContent content, float width) { return LineH + padding.vertical; }
 		public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
 		{
-			maxWidth = CalcSize(content).x;
-			minWidth = wordWrap ? Math.Min(maxWidth, CharW * 4 + padding.horizontal) : maxWidth;
+			string t = content != null ? content.text ?? "" : "";
+			minWidth = maxWidth = t.Length * CharW + padding.horizontal;
 		}
 	}
 
-	public sealed class Font : Object { }
-
 	public sealed class GUISkin : Object
 	{
-		public GUIStyle box = Named("box"), button = Named("button"), label = Named("label"), textField = Named("textfield"),
-			textArea = Named("textarea"), toggle = Named("toggle"), window = Named("window"), horizontalSlider = Named("horizontalslider"),
-			horizontalSliderThumb = Named("horizontalsliderthumb"), verticalScrollbar = Named("verticalscrollbar"), scrollView = Named("scrollview");
-		public GUIStyle[] customStyles = new GUIStyle[0];
+		public GUIStyle box = Named("box"), button = Named("button"), label = Named("label");
 
 		static GUIStyle Named(string n) { GUIStyle s = new GUIStyle(); s.name = n; return s; }
 
 		public GUIStyle GetStyle(string styleName)
 		{
-			GUIStyle s = FindStyle(styleName);
-			return s ?? Named(styleName);
-		}
-		public GUIStyle FindStyle(string styleName)
-		{
-			foreach (GUIStyle s in new GUIStyle[] { box, button, label, textField, textArea, toggle, window, horizontalSlider, horizontalSliderThumb, verticalScrollbar, scrollView })
+			foreach (GUIStyle s in new GUIStyle[] { box, button, label })
 				if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
-			if (customStyles != null)
-				foreach (GUIStyle s in customStyles) if (s != null && s.name == styleName) return s;
-			return null;
+			return Named(styleName);
 		}
 	}
 
@@ -120,15 +89,11 @@ namespace UnityEngine
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 		public static bool changed { get; set; }
 		public static bool enabled { get; set; } = true;
-		public static Color color { get; set; } = Color.white;
-		public static Color backgroundColor { get; set; } = Color.white;
-		public static Color contentColor { get; set; } = Color.white;
 
 		internal static void BeginOnGUI()
 		{
 			s_skin = null;
 			matrix = Matrix4x4.identity;
-			color = backgroundColor = contentColor = Color.white;
 			enabled = true;
 			changed = false;
 		}

@@ -1,11 +1,13 @@
 // Stand-in for Daikon Forge GUI (dfGUI, UI library): dfControl, the base of every control.
 // The control tree is the transform tree: Parent is the dfControl on the parent transform, Controls
-// the dfControls on the child transforms. Nothing is drawn; visual values are kept as set.
+// the dfControls on the child transforms, in their order. Nothing is drawn; visual values are kept as set.
 // Events bubble as in dfGUI: Click and KeyUp go to the control, then to each parent, raising the
 // event and "signalling" the method of that name (by reflection) on the components, until the args
 // are Used. MouseDown and MouseUp are never raised: no pointer reaches an undrawn control.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -16,6 +18,7 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 	public int zindex = -1;
 
 	bool m_isVisible = true;
+	bool m_autoLayout;
 	bool m_isEnabled = true;
 	bool m_isInteractive = true;
 	object m_tag;
@@ -38,17 +41,58 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 		get { return transform.parent != null ? transform.parent.GetComponent<dfControl>() : null; }
 	}
 
+	[NonSerialized] ControlList m_controls;
+
 	public IList<dfControl> Controls
 	{
 		get
 		{
-			var list = new List<dfControl>();
-			Transform t = transform;
-			for (int i = 0; i < t.childCount; i++) {
-				dfControl c = t.GetChild(i).GetComponent<dfControl>();
-				if (c != null) list.Add(c);
+			if (m_controls == null) m_controls = new ControlList(transform);
+			m_controls.Follow();
+			return m_controls;
+		}
+	}
+
+	// dfGUI's own list of the children: read again from the transform's children when they changed.
+	// As in dfGUI, setting an index puts that child there (it may stand in its old slot too until that
+	// one is set), and the transform's children take the list's order.
+	sealed class ControlList : Collection<dfControl>
+	{
+		readonly Transform m_transform;
+		readonly List<Transform> m_seen = new List<Transform>();
+
+		public ControlList(Transform transform) { m_transform = transform; }
+
+		public void Follow()
+		{
+			if (m_seen.SequenceEqual(m_transform.m_children)) return;
+			Items.Clear();
+			foreach (Transform t in m_transform.m_children) {
+				dfControl c = t.GetComponent<dfControl>();
+				if (c != null) Items.Add(c);
 			}
-			return list;
+			Seen();
+		}
+
+		protected override void SetItem(int index, dfControl item)
+		{
+			base.SetItem(index, item);
+			List<Transform> children = m_transform.m_children;
+			int n = 0;
+			foreach (dfControl c in Items) {
+				int at = children.IndexOf(c.transform);
+				if (at >= n) {
+					children.RemoveAt(at);
+					children.Insert(n++, c.transform);
+				}
+			}
+			Seen();
+		}
+
+		void Seen()
+		{
+			m_seen.Clear();
+			m_seen.AddRange(m_transform.m_children);
 		}
 	}
 
@@ -113,25 +157,8 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 		return false;
 	}
 
-	public dfControl Find(string Name)
-	{
-		dfControl found = FindIn(this, Name, typeof(dfControl));
-		if (found == null) {
-			found = AddControl<dfPanel>();
-			found.name = Name;
-		}
-		return found;
-	}
-
-	public T Find<T>(string Name) where T : dfControl
-	{
-		T found = (T)FindIn(this, Name, typeof(T));
-		if (found == null) {
-			found = AddControl<T>();
-			found.name = Name;
-		}
-		return found;
-	}
+	public dfControl Find(string Name) { return FindIn(this, Name, typeof(dfControl)); }
+	public T Find<T>(string Name) where T : dfControl { return (T)FindIn(this, Name, typeof(T)); }
 
 	// dfGUI order: the control itself, its children, then each child's subtree.
 	static dfControl FindIn(dfControl c, string name, Type type)
@@ -326,6 +353,28 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 
 	public void Invalidate() { }
 	public void SuspendLayout() { }
-	public void ResumeLayout() { }
-	public void ResetLayout() { }
+	public void ResumeLayout() { ResetLayout(); }
+
+	// The scene's flow layout (AutoLayout of a dfScrollPanel or dfPanel): the visible children go left to
+	// right in Controls order, FlowPadding around each, on a new row where the width is used up.
+	public bool AutoLayout { get { return m_autoLayout; } set { m_autoLayout = value; } }
+
+	public void ResetLayout()
+	{
+		if (!m_autoLayout) return;
+		dfScrollPanel scroll = this as dfScrollPanel;
+		RectOffset pad = scroll != null ? scroll.FlowPadding : new RectOffset();
+		float x = 0, y = 0, rowHeight = 0;
+		foreach (dfControl c in Controls) {
+			if (!c.m_isVisible) continue;
+			if (x > 0 && x + c.Width + pad.horizontal > Width) {
+				x = 0;
+				y += rowHeight;
+				rowHeight = 0;
+			}
+			c.RelativePosition = new Vector3(x + pad.left, y + pad.top);
+			x += c.Width + pad.horizontal;
+			rowHeight = Mathf.Max(rowHeight, c.Height + pad.top + pad.bottom);
+		}
+	}
 }
