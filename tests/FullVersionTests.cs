@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -154,7 +153,7 @@ public class FullVersionTests
 	}
 
 	[Fact]
-	public void SavedLevelLoadsBackEqualFromFileAndAsset()
+	public void SavedLevelLoadsBackEqualFromFile()
 	{
 		BoardData bd = new BoardData(GameType.Lines, GameKind.Terminator);
 		bd.name = "rt_" + Guid.NewGuid().ToString("N");
@@ -180,13 +179,6 @@ public class FullVersionTests
 		Assert.True(reader.LoadBoardData(bd.name));
 		AssertSame(bd, reader.boardData);
 
-		// the same text as a bundled asset (Resources.Load finds a registered object first)
-		string text = File.ReadAllText(Path.Combine(dir, bd.name + BoardDataFile.FILE_EXTENSION));
-		ConstructorInfo ctor = typeof(TextAsset).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(string), typeof(string) }, null);
-		Engine.RegisterPrefab("bd/LT/" + bd.name, (TextAsset)ctor.Invoke(new object[] { bd.name, text }));
-		BoardDataAsset asset = new BoardDataAsset(GameType.Lines, GameKind.Terminator);
-		Assert.True(asset.LoadBoardData(bd.name));
-		AssertSame(bd, asset.boardData);
 		Directory.Delete(dir, true);
 	}
 

@@ -15,6 +15,8 @@ public class HostRun
 	public readonly string dataDir;
 	// More environment for the program, e.g. PARSE_STORE for two players sharing one store.
 	public readonly Dictionary<string, string> environment = new Dictionary<string, string>();
+	// The first scene (the program's --scene), unless null: the preload scene.
+	public string scene;
 
 	public HostRun()
 	{
@@ -32,7 +34,7 @@ public class HostRun
 	// Each command is a string or a list of commands.
 	public string Run(params object[] commands)
 	{
-		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\"");
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\"" + (scene != null ? " --scene " + scene : ""));
 		info.RedirectStandardInput = true;
 		info.RedirectStandardOutput = true;
 		info.UseShellExecute = false;

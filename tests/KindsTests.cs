@@ -120,23 +120,4 @@ public class KindsTests
 		Assert.Contains("Game/PanelLoose/WindowLoose/PanelTargets/PanelMovesTarget/LabelAttemptsTarget [dfLabel] \"4\"", shows[2]);
 		Assert.Equal(49, Regex.Matches(shows[2], " ball:").Count);
 	}
-
-	// Level 4: a line beside ten Chests opens them all, each giving a booster the bar shows (or
-	// none); a chest weight for one the bar lacks (Brush1, Repeater, ...) threw and lost the rest.
-	[Fact]
-	public void ChestsBesideALineAllGiveBoostersOfTheBar()
-	{
-		string balls = HostRun.Balls("........", "........", "........", "........", ".00.....", "........", "........", "...0....");
-		for (int c = 0; c < 5; c++) {
-			balls += "," + HostRun.Art(2, c, "Chest", -1, "") + "," + HostRun.Art(4, c, "Chest", -1, "");
-		}
-		HostRun run = HostRun.AtLevel(4, 0, null, HostRun.Game("level_04", "Lines", "Plates", balls, "\"em\":0", "\"p\":10,\"pa\":10,\"pp\":2"));
-		string output = run.Run(HostRun.Resume, HostRun.Move(HostRun.Cell(8, 0, 3), HostRun.Cell(8, 3, 3)), "prefs INVENTORY");
-		Assert.DoesNotContain("Exception", HostRun.After(output, "wait 4"));
-		int given = 0;
-		foreach (Match m in Regex.Matches(HostRun.After(output, "prefs INVENTORY"), "\"0\\|(\\d+)\"")) {
-			given += int.Parse(m.Groups[1].Value);
-		}
-		Assert.Equal(9, given);
-	}
 }

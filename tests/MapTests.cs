@@ -22,6 +22,15 @@ public class MapTests
 		Assert.DoesNotContain("host: ", output);
 	}
 
+	// The other preload scene, Splash, also loads the game to the map.
+	[Fact]
+	public void SplashAsTheFirstSceneLoadsTheGameToTheMap()
+	{
+		HostRun run = new HostRun();
+		run.scene = "Splash";
+		Assert.Contains("MapMenu/ButtonPlay [dfButton] \"Play\"", run.Run("wait 3", "show"));
+	}
+
 	[Fact]
 	public void MapOpensTheCurrentLevelThroughTheFaderAndRefusesOneBeyond()
 	{
