@@ -1,5 +1,5 @@
 // GameScene's "UI Root": every panel and child control of JOBS.md §1.3/§1.4 with its df control
-// and DF* script. Screen 480 x 800 (virtual height 800). Panels that start hidden are hidden
+// and DF* script. Screen 480 x 800, virtual height 960 (Scenes.SCALE). Panels that start hidden are hidden
 // before their scripts are added, so no script hears it.
 using System;
 using UnityEngine;
@@ -12,7 +12,7 @@ public static partial class Scenes
 	{
 		GameObject root = Go("UI Root", null);
 		dfGUIManager manager = root.AddComponent<dfGUIManager>();
-		manager.FixedHeight = (int)H;
+		manager.FixedHeight = (int)(H * SCALE);
 		manager.RenderCamera = s_uiCamera;
 
 		BuildMainMenu(root.transform);
@@ -139,10 +139,11 @@ public static partial class Scenes
 
 	static dfPanel TutorText(Component parent, float x, float y)
 	{
-		dfPanel t = Panel(parent, "PanelTutorText", x, y, W - 2 * x, 120);
-		Label(t, "LabelTutorText", "", 100, 10, W - 2 * x - 110, 100);
-		Button(t, "ButtonTutorContinue", "Continue", W - 2 * x - 130, 80, 120, 36);
-		Panel(t, "WizardPoint", 0, 0, 90, 110);
+		// low enough to stand at the game's bottom place (880 of 960) whole
+		dfPanel t = Panel(parent, "PanelTutorText", x, y, W - 2 * x, 66);
+		Label(t, "LabelTutorText", "", 100, 4, W - 2 * x - 110, 26);
+		Button(t, "ButtonTutorContinue", "Continue", W - 2 * x - 130, 32, 120, 32);
+		Panel(t, "WizardPoint", 0, 0, 90, 66);
 		DFPanelTutorText script = t.gameObject.AddComponent<DFPanelTutorText>();
 		script.avatarPrefabs = new GameObject[] { Avatar("avatar_wizard") };
 		return t;
@@ -353,7 +354,7 @@ public static partial class Scenes
 	static GameObject InventoryItemPrefab()
 	{
 		dfPanel item = UiAsset<dfPanel>("inventory_item", 90, 90);
-		Sprite(item, "Sprite").Size = new Vector2(70, 70);
+		Sprite(item, "Sprite").Size = new Vector2(70, 70) * SCALE;
 		Sprite(item, "Lock");
 		Label(item, "LabelCount", "", 60, 60, 30, 30);
 		Sprite(item, "SpriteBuy");
@@ -364,7 +365,7 @@ public static partial class Scenes
 	static GameObject SubInventoryItemPrefab()
 	{
 		dfPanel item = UiAsset<dfPanel>("sub_inventory_item", 60, 60);
-		Sprite(item, "Sprite").Size = new Vector2(50, 50);
+		Sprite(item, "Sprite").Size = new Vector2(50, 50) * SCALE;
 		item.gameObject.AddComponent<DFSubInventoryItem>();
 		return Asset(item.gameObject);
 	}

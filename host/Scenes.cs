@@ -97,12 +97,16 @@ public static partial class Scenes
 
 	// ---------- UI
 
+	// The UI is laid out on a 480 x 800 grid and scaled to the game's virtual screen, 960 high: the game's
+	// own positions are on that screen (its board starts at 210, its tutorial text goes to 620 or 880).
+	const float SCALE = 1.2f;
+
 	static T Ui<T>(Component parent, string name, float x, float y, float w, float h) where T : dfControl
 	{
 		GameObject go = Go(name, parent.transform);
 		T c = go.AddComponent<T>();
-		c.Size = new Vector2(w, h);
-		c.RelativePosition = new Vector3(x, y, 0);
+		c.Size = new Vector2(w, h) * SCALE;
+		c.RelativePosition = new Vector3(x, y, 0) * SCALE;
 		return c;
 	}
 
@@ -172,7 +176,7 @@ public static partial class Scenes
 	{
 		GameObject go = new GameObject(name);
 		T c = go.AddComponent<T>();
-		c.Size = new Vector2(w, h);
+		c.Size = new Vector2(w, h) * SCALE;
 		return c;
 	}
 }

@@ -13,7 +13,7 @@ public class BoosterTests
 			HostRun.BarItem(1), "wait 1", "tap " + HostRun.Cell(9, 7, 8), "wait 2", "prefs INVENTORY",
 			"tap " + HostRun.Cell(9, 1, 5), "wait 2", "prefs INVENTORY", "show",
 			HostRun.BarItem(2), "wait 1", "tap " + HostRun.Cell(9, 4, 4), "wait 2", "show",
-			"tap 285 385", "wait 0.6", "tap 151 564", "wait 5",
+			"tap 289 401", "wait 0.6", "tap 142 596", "wait 5",
 			HostRun.BarItem(2), "wait 1", "tap " + HostRun.Cell(9, 2, 4), "wait 4", "prefs INVENTORY", "show");
 		string[] counts = HostRun.Parts(output, "prefs INVENTORY");
 		string[] shows = HostRun.Parts(output, "show");
@@ -21,19 +21,19 @@ public class BoosterTests
 		Assert.Equal(3, HostRun.Stock(counts[0], "Bomb"));
 		// the bomb on r1c5 takes the ball at r1c4
 		Assert.Equal(2, HostRun.Stock(counts[1], "Bomb"));
-		Assert.Contains("Board/cell(Clone) r1 c4 240 251", shows[0]);
-		Assert.Contains("Board/cell(Clone) r4 c4 ball:1 240 385", shows[0]);
+		Assert.Contains("Board/cell(Clone) r1 c4 240 254", shows[0]);
+		Assert.Contains("Board/cell(Clone) r4 c4 ball:1 240 401", shows[0]);
 		// lightning on r4c4 takes every ball of colour 1
 		Assert.DoesNotContain("ball:1 ", shows[1]);
-		Assert.Contains("Board/cell(Clone) r4 c5 ball:0 285 385", shows[1]);
+		Assert.Contains("Board/cell(Clone) r4 c5 ball:0 289 401", shows[1]);
 		// the used-up Lightning went behind Reducer: the bar's item after Bomb's (2) is Reducer's (3)
 		Assert.Matches("LabelCount \\[dfLabel\\] \"2\"\n.*\n.*\n.*LabelCount \\[dfLabel\\] \"3\"", shows[1]);
 		// three of colour 0 in a column (chain 4): the reducer makes it a hit
 		Assert.Equal(0, HostRun.Stock(counts[2], "Lightning"));
 		Assert.Equal(2, HostRun.Stock(counts[2], "Reducer"));
-		Assert.Contains("Board/cell(Clone) r6 c2 151 474", shows[2]);
-		Assert.Contains("Board/cell(Clone) r7 c2 151 519", shows[2]);
-		Assert.Contains("Board/cell(Clone) r8 c2 151 564", shows[2]);
+		Assert.Contains("Board/cell(Clone) r6 c2 142 498", shows[2]);
+		Assert.Contains("Board/cell(Clone) r7 c2 142 547", shows[2]);
+		Assert.Contains("Board/cell(Clone) r8 c2 142 596", shows[2]);
 		Assert.Contains("Game/PanelShield/LabelShield [dfLabel] \"+2\"", shows[2]);
 	}
 
@@ -49,14 +49,14 @@ public class BoosterTests
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Contains("Game/PanelInventory/PanelSubInventory/sub_inventory_item(Clone)", shows[0]);
 		// the second colour paints r0c7 from 0 to 1
-		Assert.Contains("Board/cell(Clone) r0 c7 ball:1 374 206", shows[1]);
+		Assert.Contains("Board/cell(Clone) r0 c7 ball:1 386 206", shows[1]);
 		// swapped with r4c5
-		Assert.Contains("Board/cell(Clone) r0 c7 ball:0 374 206", shows[2]);
-		Assert.Contains("Board/cell(Clone) r4 c5 ball:1 285 385", shows[2]);
+		Assert.Contains("Board/cell(Clone) r0 c7 ball:0 386 206", shows[2]);
+		Assert.Contains("Board/cell(Clone) r4 c5 ball:1 289 401", shows[2]);
 		Assert.Contains("Game/LabelAttempts [dfLabel] \"39\"", shows[2]);
 		// teleported from r4c4 to r8c8
-		Assert.Contains("Board/cell(Clone) r4 c4 240 385", shows[3]);
-		Assert.Contains("Board/cell(Clone) r8 c8 ball:1 419 564", shows[3]);
+		Assert.Contains("Board/cell(Clone) r4 c4 240 401", shows[3]);
+		Assert.Contains("Board/cell(Clone) r8 c8 ball:1 435 596", shows[3]);
 		string counts = HostRun.After(output, "prefs INVENTORY");
 		Assert.Equal(2, HostRun.Stock(counts, "SuperBrush"));
 		Assert.Equal(2, HostRun.Stock(counts, "Swap"));

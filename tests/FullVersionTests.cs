@@ -36,7 +36,7 @@ public class FullVersionTests
 			"click Game/LevelIntro/ButtonPlay", "wait 3", "click Game/PanelBottomBar/PanelButtons/ButtonBack", "wait 10",
 			"click LevelsMenu/ButtonMainMenu", "wait 1", "click ButtonLinesCollect", "wait 1", "click CheckboxEditableLevels",
 			"select ListboxEditableLevels 0", "wait 3", "click Game/LevelIntro/ButtonPlay", "wait 5",
-			"tap 195 340", "wait 0.5", "tap 195 251", "wait 9", "tap 151 474", "wait 0.5", "tap 374 385", "wait 6", "show");
+			"tap 191 352", "wait 0.5", "tap 191 254", "wait 9", "tap 142 498", "wait 0.5", "tap 386 401", "wait 6", "show");
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Contains("LevelsMenu/LabelGameType [dfLabel] \"Lines Terminator\"", shows[0]);
 		Assert.Contains("\"level_03 | level_07\"", shows[0]);

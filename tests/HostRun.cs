@@ -159,14 +159,14 @@ public class HostRun
 	}
 
 	// Level 3's seeded board, resumed: r7 c4 to r4 c2, a move that makes no line.
-	public static readonly object[] LastMove = { Resume, Move("262 541", "173 407") };
+	public static readonly object[] LastMove = { Resume, Move("264 572", "167 425") };
 
-	// The screen point of cell (r, c) of a board of 7, 8 or 9 rows and columns.
+	// The screen point of cell (r, c) of a board of 7, 8 or 9 rows and columns: the boards are centred
+	// at 240, 400.8, with cells 48.8 pixels apart.
 	public static string Cell(int size, int r, int c)
 	{
-		int x0 = size == 7 ? 106 : size == 8 ? 84 : 61, y0 = size == 7 ? 251 : size == 8 ? 229 : 206;
-		double step = size == 7 ? 44.7 : size == 8 ? 44.6 : 44.75;
-		return (x0 + (int)Math.Round(step * c)) + " " + (y0 + (int)Math.Round(step * r));
+		double half = (size - 1) / 2.0;
+		return (int)Math.Round(240 + (c - half) * 48.8) + " " + (int)Math.Round(400.8 + (r - half) * 48.8);
 	}
 
 	// Clicks the n-th item of the booster bar.

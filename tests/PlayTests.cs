@@ -8,9 +8,9 @@ public class PlayTests
 	[Fact]
 	public void WinStoresScoreAndMovesTheMapOn()
 	{
-		string moves = "240 251,106 430;151 340,240 430;151 385,285 474;374 296,285 430;374 296,151 251;374 296,285 340;"
-			+ "151 251,285 430;151 251,329 340;151 251,329 385;151 251,240 340;151 251,240 385;285 296,151 251;"
-			+ "151 251,329 385;195 430,329 385;151 251,285 385;106 340,151 385;106 430,195 430";
+		string moves = "240 254,94 450;142 352,240 450;142 401,289 498;386 303,289 450;386 303,142 254;386 303,289 352;"
+			+ "142 254,289 450;142 254,338 352;142 254,338 401;142 254,240 352;142 254,240 401;289 303,142 254;"
+			+ "142 254,338 401;191 450,338 401;142 254,289 401;94 352,142 401;94 450,191 450";
 		List<string> cmds = new List<string>(HostRun.StartLevel);
 		foreach (string move in moves.Split(';')) {
 			string[] ab = move.Split(',');
@@ -64,7 +64,7 @@ public class PlayTests
 		string[] counts = HostRun.Parts(output, "prefs INVENTORY");
 		Assert.Contains("\"Hammer\":3", counts[0]);
 		Assert.Contains("\"Hammer\":2", counts[1]);
-		Assert.Contains("Board/cell(Clone) r0 c3 240 251", shows[2]);
+		Assert.Contains("Board/cell(Clone) r0 c3 240 254", shows[2]);
 	}
 
 	// A booster at 0 opens Buy: the player version goes to billing, which refuses, and nothing is

@@ -10,12 +10,12 @@ public class SocialTests
 	const string BOB = "{\"id\":\"200\",\"name\":\"Bob Lee\",\"friends\":[{\"id\":\"100\",\"name\":\"Ann Smith\"}]}";
 
 	// The tutorial level 1 (Resources/tut/LS/level_01.txt) played the right way from its level intro:
-	// step 1 moves r2 c2 to r0 c2, step 2 shows the moves (tap on the mask), then r5 c1 to r3 c6.
+	// step 1 moves r2 c2 to r0 c2, step 2 shows the moves ("Continue", under the mask), then r5 c1 to r3 c6.
 	static readonly string[] TUTORIAL = {
 		"click Game/LevelIntro/ButtonPlay", "wait 5",
-		"tap 195 340", "wait 0.5", "tap 195 251", "wait 9",
-		"click Game/PanelMask", "wait 1",
-		"tap 151 474", "wait 0.5", "tap 374 385", "wait 6",
+		"tap 191 352", "wait 0.5", "tap 191 254", "wait 9",
+		"click ButtonTutorContinue", "wait 1",
+		"tap 142 498", "wait 0.5", "tap 386 401", "wait 6",
 	};
 
 	// the map's three intro pages, each turned by "Continue" (a finger on it lands on the shield above)
@@ -51,12 +51,12 @@ public class SocialTests
 			"click ButtonTutorContinue", "wait 1", "click ButtonTutorContinue", "wait 3",
 			"click Game/LevelIntro/ButtonPlay", "wait 5",
 			// wrong source: the ball at r0 c0 to the empty r3 c3
-			"tap 106 251", "wait 0.5", "tap 240 385", "wait 2", "show",
+			"tap 94 254", "wait 0.5", "tap 240 401", "wait 2", "show",
 			// right source, then a wrong target
-			"tap 195 340", "wait 0.5", "tap 240 385", "wait 2", "show",
-			"tap 195 251", "wait 9", "show",
-			"click Game/PanelMask", "wait 1",
-			"tap 151 474", "wait 0.5", "tap 374 385", "wait 6", "show");
+			"tap 191 352", "wait 0.5", "tap 240 401", "wait 2", "show",
+			"tap 191 254", "wait 9", "show",
+			"click ButtonTutorContinue", "wait 1",
+			"tap 142 498", "wait 0.5", "tap 386 401", "wait 6", "show");
 		string[] shows = HostRun.Parts(output, "show");
 		Assert.Equal(6, shows.Length);
 		Assert.Contains("LabelTutorText [dfLabel] \"Welcome, hero!", shows[0]);
@@ -69,10 +69,11 @@ public class SocialTests
 			Assert.DoesNotContain("r3 c3 ball", shows[i]);
 			Assert.Contains("LabelScore0 [dfLabel] \"0/6\"", shows[i]);
 		}
-		// the line is made; the info step waits for a tap on the mask
+		// the line is made; the info step waits for a tap on the mask, which "Continue" (under it) gets
 		Assert.Contains("LabelScore0 [dfLabel] \"3/6\"", shows[4]);
 		Assert.Contains("\"This shows the moves you have left. Tap to go on\"", shows[4]);
 		Assert.Contains("Game/PanelMask [dfPanel]", shows[4]);
+		Assert.Contains("Game/PanelTutorText/ButtonTutorContinue [dfButton]", shows[4]);
 		Assert.Contains("Game/PanelWin/LabelName [dfLabel] \"LEVEL 1\"", shows[5]);
 	}
 
