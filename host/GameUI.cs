@@ -175,7 +175,7 @@ public static partial class Scenes
 		dfPanel inv = Panel(p, "PanelInventory", 0, 640, W, 100);
 		dfPanel sub = Flow(Panel(inv, "PanelSubInventory", 0, -90, W, 90));
 		Ui<dfScrollbar>(inv, "Scrollbar", 0, 92, W, 8);
-		Flow(Ui<dfScrollPanel>(inv, "ScrollPanelInventory", 0, 0, W, 90));
+		Flow(Ui<dfScrollPanel>(inv, "ScrollPanelInventory", 0, 0, W, 90)).WrapLayout = false; // one row, scrolled sideways
 		dfPanel sel = Panel(inv, "PanelSelectedInventory", 0, 0, 90, 90);
 		dfButton selButton = Button(sel, "Button", "", 0, 0, 90, 90);
 		Sprite(selButton, "Sprite");

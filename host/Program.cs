@@ -93,7 +93,12 @@ public static class Program
 				Console.WriteLine("host: " + rest + " is not visible");
 				return;
 			}
-			TopAt(c).DoClick();
+			dfControl top = TopAt(c.GetAbsolutePosition() + (Vector3)(c.Size * 0.5f));
+			if (top == null) {
+				Console.WriteLine("host: nothing to touch at " + rest);
+				return;
+			}
+			top.DoClick();
 			Frames(1);
 			break;
 		}
@@ -113,6 +118,14 @@ public static class Program
 			const int steps = 5;
 			for (int i = 1; i <= steps; i++) {
 				MouseFrame(p1 + (p2 - p1) * (i / (float)steps), true);
+			}
+			// a drag that starts on a UI scroll panel scrolls it by the drag's distance
+			for (dfControl o = UIRoot() != null ? TopAt(UiPoint(p1)) : null; o != null; o = o.Parent) {
+				dfScrollPanel panel = o as dfScrollPanel;
+				if (panel != null) {
+					panel.ScrollPosition -= (Vector2)(UiPoint(p2) - UiPoint(p1));
+					break;
+				}
 			}
 			MouseFrame(p2, false);
 			break;
@@ -215,20 +228,37 @@ public static class Program
 		}
 	}
 
-	// What a finger on c's centre touches: the last visible control in `show` order (children over
-	// their parent, later siblings over earlier ones) whose rectangle holds that point.
-	static dfControl TopAt(dfControl c)
+	// What a finger on the UI point p touches: the last visible control in `show` order (children over
+	// their parent, later siblings over earlier ones) whose rectangle, and each of its scroll panels',
+	// holds that point; null for none.
+	static dfControl TopAt(Vector3 p)
 	{
-		Vector3 p = c.GetAbsolutePosition() + (Vector3)(c.Size * 0.5f);
+		dfControl top = null;
 		List<dfControl> all = new List<dfControl>();
 		Collect(UIRoot().transform, all);
 		foreach (dfControl o in all) {
-			Vector3 q = o.GetAbsolutePosition();
-			if (IsShown(o) && p.x >= q.x && p.y >= q.y && p.x < q.x + o.Width && p.y < q.y + o.Height) {
-				c = o;
+			bool reached = IsShown(o) && Holds(o, p);
+			for (dfControl s = o.Parent; s != null && reached; s = s.Parent) {
+				reached = !(s is dfScrollPanel) || Holds(s, p);
+			}
+			if (reached) {
+				top = o;
 			}
 		}
-		return c;
+		return top;
+	}
+
+	static bool Holds(dfControl o, Vector3 p)
+	{
+		Vector3 q = o.GetAbsolutePosition();
+		return p.x >= q.x && p.y >= q.y && p.x < q.x + o.Width && p.y < q.y + o.Height;
+	}
+
+	// the UI point (top-left origin, the UI's virtual units) of the screen pixel p (bottom-left origin)
+	static Vector3 UiPoint(Vector3 p)
+	{
+		float k = UIRoot().GetComponent<dfGUIManager>().FixedHeight / (float)Screen.height;
+		return new Vector3(p.x * k, (Screen.height - p.y) * k, 0);
 	}
 
 	// A path under "UI Root" (MapMenu/ButtonPlay), or the name of one visible control.

@@ -82,6 +82,20 @@ public class BoosterTests
 		Assert.Equal(2, HostRun.Stock(HostRun.After(output, "prefs INVENTORY"), "Hammer"));
 	}
 
+	// All seven boosters fill more than the bar's one row: the last, the Reducer, is off the bar until the
+	// bar is dragged. Set on the board (a tap on an empty cell), it makes the three colour-2 pythons in column 1 a hit.
+	[Fact]
+	public void BarDraggedToReachTheReducerThatShortensAChain()
+	{
+		string output = HostRun.AtLevel(7, 0, "{\"Hammer\":1,\"Bomb\":1,\"Lightning\":2,\"SuperBrush\":2,\"Swap\":2,\"Teleport\":2,\"Reducer\":2}")
+			.Run(HostRun.StartLevel, HostRun.BarItem(7), "drag 400 115 60 115", "wait 1", HostRun.BarItem(7), "wait 1",
+				"tap " + HostRun.Cell(9, 8, 8), "wait 4", "prefs INVENTORY", "show");
+		Assert.Contains("host: nothing to touch at Game/PanelInventory/ScrollPanelInventory/inventory_item(Clone)#7", output);
+		Assert.Equal(1, HostRun.Stock(HostRun.After(output, "prefs INVENTORY"), "Reducer"));
+		string shown = HostRun.After(output, "show");
+		Assert.Contains("Board/cell(Clone) r2 c1 94 303", shown);
+	}
+
 	// Out of moves on level 3, then Buy on the lose panel.
 	static string LoseThenBuy(int full)
 	{

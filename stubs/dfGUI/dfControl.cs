@@ -17,7 +17,7 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 {
 	public int zindex = -1;
 
-	bool m_isVisible = true;
+	internal bool m_isVisible = true;
 	bool m_autoLayout;
 	bool m_isEnabled = true;
 	bool m_isInteractive = true;
@@ -356,7 +356,8 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 	public void ResumeLayout() { ResetLayout(); }
 
 	// The scene's flow layout (AutoLayout of a dfScrollPanel or dfPanel): the visible children go left to
-	// right in Controls order, FlowPadding around each, on a new row where the width is used up.
+	// right in Controls order, FlowPadding around each, on a new row where the width is used up (unless a
+	// scroll panel keeps one row), less the scroll panel's scroll position.
 	public bool AutoLayout { get { return m_autoLayout; } set { m_autoLayout = value; } }
 
 	public void ResetLayout()
@@ -364,15 +365,16 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 		if (!m_autoLayout) return;
 		dfScrollPanel scroll = this as dfScrollPanel;
 		RectOffset pad = scroll != null ? scroll.FlowPadding : new RectOffset();
+		Vector2 from = scroll != null ? scroll.ScrollPosition : Vector2.zero;
 		float x = 0, y = 0, rowHeight = 0;
 		foreach (dfControl c in Controls) {
 			if (!c.m_isVisible) continue;
-			if (x > 0 && x + c.Width + pad.horizontal > Width) {
+			if (x > 0 && x + c.Width + pad.horizontal > Width && (scroll == null || scroll.WrapLayout)) {
 				x = 0;
 				y += rowHeight;
 				rowHeight = 0;
 			}
-			c.RelativePosition = new Vector3(x + pad.left, y + pad.top);
+			c.RelativePosition = new Vector3(x + pad.left - from.x, y + pad.top - from.y);
 			x += c.Width + pad.horizontal;
 			rowHeight = Mathf.Max(rowHeight, c.Height + pad.top + pad.bottom);
 		}

@@ -30,6 +30,7 @@ public class dfScrollPanel : dfControl
 	RectOffset m_flowPadding = new RectOffset();
 	dfScrollbar m_horzScrollbar;
 	Vector2 m_scrollPosition;
+	bool m_wrapLayout = true;
 
 	public event PropertyChangedEventHandler<Vector2> ScrollPositionChanged;
 
@@ -44,14 +45,43 @@ public class dfScrollPanel : dfControl
 		}
 		set { m_horzScrollbar = value; }
 	}
-	public void CenterChildControls() { }
-	public void ScrollIntoView(dfControl control) { }
-	public void Reset()
+	// the flow layout goes on in a new row where the width is used up, or stays in one row
+	public bool WrapLayout { get { return m_wrapLayout; } set { m_wrapLayout = value; } }
+
+	// How far the content is scrolled: the children stand at their place less this, and it goes no
+	// further than the last visible child's far edge (with its padding) allows.
+	public Vector2 ScrollPosition
 	{
-		if (m_scrollPosition == Vector2.zero) return;
-		m_scrollPosition = Vector2.zero;
-		if (ScrollPositionChanged != null) ScrollPositionChanged(this, m_scrollPosition);
+		get { return m_scrollPosition; }
+		set
+		{
+			float maxX = 0, maxY = 0;
+			foreach (dfControl c in Controls) {
+				if (!c.m_isVisible) continue;
+				maxX = Mathf.Max(maxX, c.RelativePosition.x + m_scrollPosition.x + c.Width + m_flowPadding.right - Width);
+				maxY = Mathf.Max(maxY, c.RelativePosition.y + m_scrollPosition.y + c.Height + m_flowPadding.bottom - Height);
+			}
+			value = new Vector2(Mathf.Clamp(value.x, 0, maxX), Mathf.Clamp(value.y, 0, maxY));
+			if (value == m_scrollPosition) return;
+			Vector3 delta = value - m_scrollPosition;
+			m_scrollPosition = value;
+			foreach (dfControl c in Controls) c.RelativePosition -= delta;
+			if (ScrollPositionChanged != null) ScrollPositionChanged(this, value);
+		}
 	}
+
+	public void CenterChildControls() { }
+
+	// scrolls just far enough that the child lies inside the panel
+	public void ScrollIntoView(dfControl control)
+	{
+		Vector2 at = (Vector2)control.RelativePosition + m_scrollPosition;
+		ScrollPosition = new Vector2(
+			Mathf.Max(Mathf.Min(m_scrollPosition.x, at.x), at.x + control.Width - Width),
+			Mathf.Max(Mathf.Min(m_scrollPosition.y, at.y), at.y + control.Height - Height));
+	}
+
+	public void Reset() { ScrollPosition = Vector2.zero; }
 }
 
 public class dfScrollbar : dfControl
