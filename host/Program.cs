@@ -251,7 +251,7 @@ public static class Program
 	static bool Holds(dfControl o, Vector3 p)
 	{
 		Vector3 q = o.GetAbsolutePosition();
-		return p.x >= q.x && p.y >= q.y && p.x < q.x + o.Width && p.y < q.y + o.Height;
+		return new Rect(q.x, q.y, o.Width, o.Height).Contains(p);
 	}
 
 	// the UI point (top-left origin, the UI's virtual units) of the screen pixel p (bottom-left origin)

@@ -121,7 +121,7 @@ public static partial class Scenes
 		return c;
 	}
 
-	// the inspector's AutoLayout: the children flow in rows (the booster bar, the shop, lists of friends)
+	// the inspector's AutoLayout: the children flow in rows (the shop, lists of friends; the booster bar keeps one)
 	static T Flow<T>(T c) where T : dfControl
 	{
 		c.AutoLayout = true;
