@@ -922,7 +922,7 @@ public class ArtefactModel: BallModel {
     /// <summary>
     /// Picks a colour from adjacent chain builders, skipping other chameleons so they don't copy
     /// each other. If there are none and isFree is true, it draws a random colour other than
-    /// avoidColorType. If numColors is 1 and avoidColorType is 0, that loop never ends. If there
+    /// avoidColorType. With one colour or fewer the draw gives only 0, so an avoided 0 is kept. If there
     /// are neighbours, the colour is changed only when isFree is true or the current colour matches
     /// none of them. Otherwise the result is avoidColorType.
     /// </summary>
@@ -945,7 +945,7 @@ public class ArtefactModel: BallModel {
         if (colorTypes.Count == 0) {
             if (isFree) {
                 // Random.Range with ints leaves out numColors, so the result is in 0..numColors-1.
-                for (; res == avoidColorType; res = UnityEngine.Random.Range(0, boardData.parameters.numColors)) {
+                for (; res == avoidColorType && (boardData.parameters.numColors > 1 || res != 0); res = UnityEngine.Random.Range(0, boardData.parameters.numColors)) {
                 }
             }
         } else if (isFree || !found) {
