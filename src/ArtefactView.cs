@@ -445,7 +445,7 @@ public class ArtefactView : BallView
 				}
 
 				// Rotate head.
-				if (Quaternion.Angle(transform.rotation, m_endRotation) > 10)
+				if (Quaternion.Angle(m_viewObject.transform.rotation, m_endRotation) > 10)
 				{
 					LeanTween.rotateZ(m_viewObject, angle, 1.0f).setDelay(delayHead).setEase(LeanTweenType.easeInQuad);
 				}
