@@ -201,7 +201,9 @@ public class BackOffice
                 GA.API.Design.NewEvent(string.Format("REPL:RUBY:{0:000}", level), stars);
                 return;
             }
+        }
 
+        {
             if (state == GameState.TUTOR_INTRO || state == GameState.INTRO)
             {
                 GA.API.Design.NewEvent(string.Format("FNL:LVL:INTRO:{0:000}", level), 1f);
