@@ -305,6 +305,9 @@ public class BallView : MonoBehaviour
 	protected virtual void DestroyThis() {
 		m_nextAnimationTime = Single.MaxValue;
 		if (m_viewObject != null) {
+			if (m_viewObject.activeSelf) {
+				s_animationCount--;
+			}
 			m_viewObject.transform.parent = null;
 		}
 		if (m_viewObjectStatic != null) {
@@ -771,7 +774,7 @@ public class BallView : MonoBehaviour
 	
 	protected virtual void EffectInvisible()
 	{
-		if (m_model.invisible)
+		if (m_model != null && m_model.invisible)
 		{
 			if (m_invisibleTime < 0)
 			{
@@ -821,14 +824,14 @@ public class BallView : MonoBehaviour
 	
 	protected virtual void SetShader(Shader shader)
 	{
-		if (m_viewObject.renderer != null) {
+		if (m_viewObject != null && m_viewObject.renderer != null) {
 			m_viewObject.renderer.material.shader = shader;
 		}
 	}
 	
 	protected virtual void SetAlpha(float alpha)
 	{
-		if (m_viewObject.renderer != null) {
+		if (m_viewObject != null && m_viewObject.renderer != null) {
 			Color color = m_viewObject.renderer.material.color;
 			color.a = alpha;
 			m_viewObject.renderer.material.color = color;
