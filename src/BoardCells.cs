@@ -701,6 +701,7 @@ public class BoardCells: MonoBehaviour
                     cellsForPlates.RemoveAt(ind);
                     cv.model.plate = true;
                     cv.ModelChanged();
+                    result = true;
                     --platesToAdd;
                 }
             }
