@@ -78,6 +78,7 @@ public class BoardDataFile
 			DirectoryInfo info = new DirectoryInfo(Path.Combine(path, "ColorLines"));
 			if (!info.Exists)
 				info.Create();
+			info.Refresh();
 				
 			// Checked again after Create so that a folder that still does not exist falls through
 			// to the per-app persistent data path.
@@ -660,7 +661,7 @@ public class BoardDataAsset : BoardDataFile
 				// Filters out the shared info asset, which sits in the same folder as the boards.
 				if (!asset.name.StartsWith("_info_"))
 				{
-	        		boards.Add(asset.name);
+	        		boards.Add(isFullName ? m_dirName + "/" + asset.name : asset.name);
 	        	}
 				Resources.UnloadAsset(asset);
 			}
@@ -685,6 +686,23 @@ public class BoardDataAsset : BoardDataFile
         
         return names;
    	}
+
+	public override HashSet<string> GetSavedTutorialFullNamesSet()
+	{
+		HashSet<string> names = new HashSet<string>();
+		string kindName = m_dirName + "/";
+		TextAsset[] assets = Resources.LoadAll<TextAsset>(GetTutorialDir());
+		if (assets != null && assets.Length > 0)
+		{
+			foreach (TextAsset asset in assets)
+			{
+				names.Add(kindName + asset.name);
+				Resources.UnloadAsset(asset);
+			}
+		}
+		
+		return names;
+	}
 
     public override bool LoadBoardData(string name)
     {
