@@ -291,14 +291,14 @@ public class CellView : MonoBehaviour {
             }
         }
         GameObject prefab = null;
-        // A new long effect is made on every call while the flag holds, and the field keeps only
-        // the newest, so calls while it is already on stack effects.
+        // A long effect is made only when none exists yet, so calls while it is already on reuse
+        // the one effect.
         if (m_model.highlightShapeLong) {
             prefab = highlightShapeLongEffectPrefab;
             if (prefab == null) {
                 prefab = highlightShapeEffectPrefab;
             }
-            if (prefab != null) {
+            if (prefab != null && m_highlightShapeLong == null) {
                 GameObject effect = Instantiate(prefab) as GameObject;
                 effect.transform.parent = transform;
                 effect.transform.localPosition = new Vector3(0, 0, -0.3f);
