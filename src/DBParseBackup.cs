@@ -70,6 +70,7 @@ public class DBParseBackup {
 
 					serverBackup.SetDict (dict);
 				} else {
+					m_backupObject = null;
 					serverBackup.SetDict (null);
 				}
 			}
