@@ -212,14 +212,13 @@ public class DFGameEvents : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The level intro is checked on its own, outside the else chain. With the intro visible,
-	/// Escape still goes on to the win/lose/mask/menu chain in the same call.
+	/// The level intro is checked first, as part of the else chain. With the intro visible,
+	/// Escape goes to the map and nothing else runs in the same call.
 	/// </summary>
 	public void OnKeyEscape() {
 		if(m_panelLevelIntro.IsVisible)
 			m_levelIntro.GoToMap();
-
-		if(m_panelWin.IsVisible)
+		else if(m_panelWin.IsVisible)
 			m_panelWin.GetComponent<DFPanelWin>().GoToMap();
 		else if(m_panelLoose.IsVisible)
 			m_panelLoose.GetComponent<DFPanelLoose>().OnKeyEscape();
