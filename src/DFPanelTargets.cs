@@ -214,7 +214,7 @@ public class DFPanelTargets : MonoBehaviour
 
 				string text = isRemainder ? ((values.totalMonsters-values.totalMonstersToCatch) + "/" +values.totalMonsters)
 					: "" +values.totalMonstersToCatch;
-				bool isGreen = isRemainder && values.totalMonsters == values.totalMonstersToCatch;
+				bool isGreen = isRemainder && values.totalMonstersToCatch == 0;
 				dfPanel targetPoint = MakeTargetPanel( ref startX, text, isGreen );
 
 
