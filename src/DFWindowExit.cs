@@ -61,8 +61,9 @@ public class DFWindowExit : MonoBehaviour
         if (m_mapController != null) m_mapController.EnableMap(false);
         
         LeanTween.cancel(m_panel.gameObject);
-        // The modal is pushed here and popped only after the hide fade completes.
-        dfGUIManager.PushModal(m_panel);
+        // The modal is pushed here (unless an interrupted hide left it on the stack) and popped only after the hide fade completes.
+        if (!m_isHiding) dfGUIManager.PushModal(m_panel);
+        m_isHiding = false;
         m_panel.Opacity = 0f;
         m_panel.Show();
         LeanTween.value(m_panel.gameObject, Helper.DFUpdateOpacity, m_panel.Opacity, 1f, 0.5f).setOnUpdateParam(m_panel);
