@@ -686,9 +686,9 @@ public class GUITutorial : MonoBehaviour
 			case EditorTutorialTool.TextTypes:
 				break;
 			}
-			// The tool is restored one frame later so the toolbar for this frame still shows the
-			// picker that was used.
-			StartCoroutine(ReturnTool());
+			// After a temporary picker the tool is restored one frame later so the toolbar for this
+			// frame still shows the picker that was used.
+			if(m_tool == EditorTutorialTool.Steps || m_tool == EditorTutorialTool.Inventory || m_tool == EditorTutorialTool.GameInfoElements || m_tool == EditorTutorialTool.TextTypes) StartCoroutine(ReturnTool());
 		}
 	}
 	
