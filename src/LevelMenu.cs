@@ -52,6 +52,13 @@ public class LevelMenu : MonoBehaviour
 		   || (m_editableLevels && m_editableLevelNames == null) || (!m_editableLevels && m_mainLevelNames == null))
 		{
 			m_needRefresh = false;
+			if( gameData.type != m_type || gameData.kind != m_kind )
+			{
+				m_mainLevelNames = null;
+				m_mainLevelLabels = null;
+				m_editableLevelNames = null;
+				m_editableLevelLabels = null;
+			}
 			m_type = gameData.type;
 			m_kind = gameData.kind;
 			if( m_editableLevels )
