@@ -36,9 +36,9 @@ public class LevelStars : MonoBehaviour
         if (m_star1 == null || m_star1.activeSelf == show) { return; }
 
         m_star1.SetActive(show);
-        m_star2.SetActive(show);
-        m_star3.SetActive(show);
-        m_star4.SetActive(show);
+        ShowStar(m_star2, show);
+        ShowStar(m_star3, show);
+        ShowStar(m_star4, show);
     }
 
     public void ShowStars(int count)
