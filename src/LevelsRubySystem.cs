@@ -154,7 +154,7 @@ public class LevelsRubySystem {
 	/// <summary>
 	/// Returns the star gain. A new level adds all its stars; an improved score or star count adds
 	/// only the difference, e.g. 2 stored and 3 earned adds 1. A better score with fewer stars
-	/// gives a negative difference, which is subtracted from free rubies.
+	/// keeps the stored stars and adds nothing.
 	/// </summary>
 	private int SaveLevel(int levelNum, int score, int stars) {
 		int addStars = 0;
@@ -171,10 +171,11 @@ public class LevelsRubySystem {
 		}
 		else if(score > levelScore.score || stars > levelScore.rubies) {
 			int currentStars = levelScore.rubies;
-			addStars = stars - currentStars;
+			int newStars = Mathf.Max(stars, currentStars);
+			addStars = newStars - currentStars;
 			
-			levelScore.UpdateScoreStars(score, stars);
-			AddStars(stars - currentStars);
+			levelScore.UpdateScoreStars(score, newStars);
+			AddStars(addStars);
 			SaveLevels();
 		}
 		else if(levelScore.score > 0) {
