@@ -169,6 +169,11 @@ public class LivesSystem : MonoBehaviour
             {
                 CommonSpace.instance.notifications.CancelLife();
                 m_newLifeDate = DateTime.MinValue;
+                if (m_lives >= m_maxGrowingLives)
+                {
+                    Save();
+                    return;
+                }
                 ++m_lives;
                 Save();
 
@@ -316,7 +321,7 @@ public class LivesSystem : MonoBehaviour
             return;
         }
 
-        if (m_lives >= m_maxGrowingLives || m_newLifeGrowIntervalSec <= 0)
+        if (m_lives >= m_maxGrowingLives || m_newLifeGrowIntervalSec <= 0 || m_newLifeDate == DateTime.MinValue)
         {
             OnLivesChanged();
             return;

@@ -120,6 +120,12 @@ public class MapTests
 		string grown = run.Run("wait 3", "show", "prefs LIVES");
 		Assert.Contains("MapMenu/PanelLives/LabelLives [dfLabel] \"3\"", grown);
 		Assert.StartsWith("{\"l\":3,", HostRun.Pref(grown, "LIVES"));
+
+		// a held life of a profile that grew one before (its interval kept, no life growing) waits its time too
+		string held = HostRun.WithPrefs("\"PASSED_LEVEL\":2", "\"LIVES\":" + HostRun.Json("{\"l\":2,\"i\":300,\"d\":\"01/01/0001 00:00:00\",\"lvl\":3}"))
+			.Run("wait 3", "show");
+		Assert.Contains("MapMenu/PanelLives/LabelLives [dfLabel] \"2\"", held);
+		Assert.Matches("MapMenu/PanelLives/LabelProgressLife \\[dfLabel\\] \"0[45]:[0-9][0-9]\"", held);
 	}
 
 	// In the background: the stored time passes while paused, and resuming credits the life.
