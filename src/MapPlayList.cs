@@ -157,9 +157,9 @@ public class MapPlayList {
 
 	public bool Delete(BoardDataFile bdf, string checkPointName, string fullLevelName) {
 		bool result = false;
-		if (fullLevelName != null && fullLevelName.Length > 0 && (!m_playList.ContainsKey(checkPointName) || m_playList[checkPointName] == fullLevelName)) {
-			// Shifts every later level one slot up and empties the last; IndexOf returns -1 for an
-			// unknown checkpoint, which would start at index -1.
+		if (fullLevelName != null && fullLevelName.Length > 0 && m_playList.ContainsKey(checkPointName) && m_playList[checkPointName] == fullLevelName) {
+			// Shifts every later level one slot up and empties the last; only known checkpoints
+			// reach this loop.
 			for (int i = m_playListKeys.IndexOf(checkPointName); i < m_playListKeys.Count; i++) {
 				if (i + 1 < m_playListKeys.Count) {
 					m_playList[m_playListKeys[i]] = m_playList[m_playListKeys[i + 1]];
@@ -182,6 +182,9 @@ public class MapPlayList {
 			// placed.
 			if (m_playListValuesSet.Contains(fullLevelName)) {
 				Remove(fullLevelName);
+			}
+			if (!m_playList.ContainsKey(checkPointName)) {
+				m_playListKeys.Add(checkPointName);
 			}
 			m_playList[checkPointName] = fullLevelName;
 			UpdateValues();
