@@ -54,8 +54,10 @@ public class MapPlayListNew {
 		int levelNum = 0;
 		if (checkPointName != null) {
 			int cpIdx = -1;
-			// A missing key leaves cpIdx at 0 (TryGetValue resets it), not -1.
-			m_mapCheckPointNameToIndex.TryGetValue(checkPointName, out cpIdx);
+			// A missing key leaves cpIdx at 0 (TryGetValue resets it), so it is set back to -1.
+			if (!m_mapCheckPointNameToIndex.TryGetValue(checkPointName, out cpIdx)) {
+				cpIdx = -1;
+			}
 			if (cpIdx >= 0) {
 				// With 10 checkpoints, cycle 2 and index 3 give 13, i.e. level 14.
 				int num = m_checkPointList.Count * (cycle - 1) + cpIdx;
@@ -165,7 +167,9 @@ public class MapPlayListNew {
 
 	public bool Set(BoardDataFile bdf, string fullLevelName, string newFullLevelName) {
 		bool isChanged = false;
-		Remove(newFullLevelName);
+		if (fullLevelName != newFullLevelName) {
+			Remove(newFullLevelName);
+		}
 		if (fullLevelName == null || fullLevelName.Length == 0) {
 			// An empty target appends the level to the end.
 			m_playList.Add(newFullLevelName);
