@@ -202,7 +202,7 @@ public class MenuController : MonoBehaviour {
 
 		// A negative m_stopIntroTime means the handoff is done, so this block runs at most once
 		// per Start.
-		if(m_stopIntroTime > 0 && Time.time <= m_stopIntroTime)
+		if(m_stopIntroTime > 0 && Time.time >= m_stopIntroTime)
 		{
 			m_stopIntroTime = -1.0f;
 
