@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -78,14 +79,14 @@ public class RubyFactorsData {
 				throw new System.ArgumentException("wrong data: " + s);
 			}
 			
-			// float.Parse uses the current culture, so the decimal separator in the string must
-			// match the device locale.
-			m_factor1 = float.Parse(strs[0]);
-			m_factor2 = float.Parse(strs[1]);
-			m_factor3 = float.Parse(strs[2]);
-			m_factor4 = float.Parse(strs[3]);
-			m_full = float.Parse(strs[4]);
-			m_count = int.Parse(strs[5]);
+			// Parsing uses the invariant culture, so the decimal separator in the string is always
+			// a dot, whatever the device locale.
+			m_factor1 = float.Parse(strs[0], CultureInfo.InvariantCulture);
+			m_factor2 = float.Parse(strs[1], CultureInfo.InvariantCulture);
+			m_factor3 = float.Parse(strs[2], CultureInfo.InvariantCulture);
+			m_factor4 = float.Parse(strs[3], CultureInfo.InvariantCulture);
+			m_full = float.Parse(strs[4], CultureInfo.InvariantCulture);
+			m_count = int.Parse(strs[5], CultureInfo.InvariantCulture);
 			
 		} catch(Exception e) {
 			// Resets all six fields, so a failure midway leaves no mix of parsed and default
