@@ -39,24 +39,40 @@ public class ServerBackup
     {
         // Stores the inner dictionary itself, so later changes to persistentData show up in the
         // next upload.
+        if (m_dict == null)
+        {
+            return;
+        }
         m_dict[key] = persistentData.dict;
         Save();
     }
 
     public void SaveBool(string key, bool value)
     {
+        if (m_dict == null)
+        {
+            return;
+        }
         m_dict[key] = value;
         Save();
     }
 
     public void SaveInt(string key, int value)
     {
+        if (m_dict == null)
+        {
+            return;
+        }
         m_dict[key] = value;
         Save();
     }
 
     public void SaveString(string key, string value)
     {
+        if (m_dict == null)
+        {
+            return;
+        }
         m_dict[key] = value;
         Save();
     }
@@ -64,6 +80,10 @@ public class ServerBackup
     public PersistentData GetPersistentData(string key)
     {
         object obj = null;
+        if (m_dict == null)
+        {
+            return null;
+        }
         m_dict.TryGetValue(key, out obj);
         // A stored value that is not an object becomes null here and makes the constructor throw.
         return obj == null ? null : new PersistentData(obj as IDictionary<string, object>);
@@ -72,7 +92,7 @@ public class ServerBackup
     public bool GetBool(string key, bool defaultValue)
     {
         object obj = null;
-        if (!m_dict.TryGetValue(key, out obj))
+        if (m_dict == null || !m_dict.TryGetValue(key, out obj))
         {
             return defaultValue;
         }
@@ -83,7 +103,7 @@ public class ServerBackup
     public int GetInt(string key, int defaultValue)
     {
         object obj = null;
-        if (!m_dict.TryGetValue(key, out obj))
+        if (m_dict == null || !m_dict.TryGetValue(key, out obj))
         {
             return defaultValue;
         }
@@ -95,7 +115,7 @@ public class ServerBackup
     public string GetString(string key, string defaultValue)
     {
         object obj = null;
-        if (!m_dict.TryGetValue(key, out obj))
+        if (m_dict == null || !m_dict.TryGetValue(key, out obj))
         {
             return defaultValue;
         }
