@@ -115,6 +115,7 @@ public class TutorialStep
     {
         if (m_dict == null)
         {
+            m_tutorText.Clear();
             inventory = null;
             figureKey = null;
             gameInfoElement = GameInfoElement.NoInfo;
