@@ -41,6 +41,7 @@ public class UnityPulse : MonoBehaviour
 
 	System.Action m_eventBeat;
 	bool m_active;
+	IEnumerator m_beat;
 
 
 	//--------------------------------------------------------------------------
@@ -89,7 +90,8 @@ public class UnityPulse : MonoBehaviour
 	{
 		Debug.Log("BeatStart");
 		m_active = true;
-		StartCoroutine(Beat());
+		m_beat = Beat();
+		StartCoroutine(m_beat);
 	}
 
 	//--------------------------------------------------------------------------
@@ -97,14 +99,17 @@ public class UnityPulse : MonoBehaviour
 	{
 		Debug.Log("BeatStop");
 		m_active = false;
-		StopCoroutine(Beat());
+		if (m_beat != null)
+		{
+			StopCoroutine(m_beat);
+			m_beat = null;
+		}
 	}
 
 	//--------------------------------------------------------------------------
 	IEnumerator Beat()
 	{
-		// The loop fires immediately on start, then every 30 seconds, and ends at the next check
-		// after m_active turns false.
+		// The loop fires immediately on start, then every 30 seconds, until BeatStop stops it.
 		while (m_active)
 		{
 			if(m_eventBeat != null)
