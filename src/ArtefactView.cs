@@ -559,7 +559,11 @@ public class ArtefactView : BallView
 	{
 		base.SetShader(shader);
 
-		ArtefactType a = (m_model as ArtefactModel).type;
+		ArtefactModel model = m_model as ArtefactModel;
+		// A deleted piece has no model left; only the base view is changed.
+		if (model == null)
+			return;
+		ArtefactType a = model.type;
 
 		// Multi-part pieces need every child renderer updated, not only the one handled by the
 		// base.
@@ -580,7 +584,10 @@ public class ArtefactView : BallView
 	{
 		base.SetAlpha(alpha);
 
-		ArtefactType a = (m_model as ArtefactModel).type;
+		ArtefactModel model = m_model as ArtefactModel;
+		if (model == null)
+			return;
+		ArtefactType a = model.type;
 
 		if ((a == ArtefactType.Brush) ||
         	(a == ArtefactType.Ball2) ||
