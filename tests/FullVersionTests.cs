@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // The full ("developer") version: main menu, level lists, shop, help mode, the level editor,
-// and the level text round trip (issue 8).
+// and the level text round trip.
 public class FullVersionTests
 {
 	// The full version past level 1, whose first start shows the map's intro over the map.
@@ -143,7 +143,7 @@ public class FullVersionTests
 		Assert.DoesNotContain("Board/cell(Clone) r5 c0 ", shows[2]);
 	}
 
-	// ------------------------------------------------------------------ issue 8, in-process
+	// ------------------------------------------------------------------ the level text round trip, in-process
 
 	class DirFile : BoardDataFile
 	{

@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// The map editor of the full version (issue 22): the editable map's playlist in the data folder
+// The map editor of the full version: the editable map's playlist in the data folder
 // (ColorLines/map/playlist.txt), the checkpoint menu (Set, Insert, Replace, Delete, Play) and the
 // editable map's play mode.
 public class MapEditorTests
