@@ -922,9 +922,9 @@ public class ArtefactModel: BallModel {
     /// <summary>
     /// Picks a colour from adjacent chain builders, skipping other chameleons so they don't copy
     /// each other. If there are none and isFree is true, it draws a random colour other than
-    /// avoidColorType. With one colour or fewer the draw gives only 0, so an avoided 0 is kept. If there
-    /// are neighbours, the colour is changed only when isFree is true or the current colour matches
-    /// none of them. Otherwise the result is avoidColorType.
+    /// avoidColorType. With one colour or fewer the draw gives only 0, so an avoided 0 is kept. If
+    /// there are neighbours, the colour is changed only when isFree is true or the current colour
+    /// matches none of them. Otherwise the result is avoidColorType.
     /// </summary>
     protected int FindNextChameleonColorType(BoardData boardData, BoardBalls boardBalls, int avoidColorType, bool isFree) {
         int res = avoidColorType;

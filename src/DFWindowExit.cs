@@ -61,7 +61,8 @@ public class DFWindowExit : MonoBehaviour
         if (m_mapController != null) m_mapController.EnableMap(false);
         
         LeanTween.cancel(m_panel.gameObject);
-        // The modal is pushed here (unless an interrupted hide left it on the stack) and popped only after the hide fade completes.
+        // The modal is pushed here (unless an interrupted hide left it on the stack) and popped only
+        // after the hide fade completes.
         if (!m_isHiding) dfGUIManager.PushModal(m_panel);
         m_isHiding = false;
         m_panel.Opacity = 0f;
