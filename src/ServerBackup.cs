@@ -39,42 +39,22 @@ public class ServerBackup
     {
         // Stores the inner dictionary itself, so later changes to persistentData show up in the
         // next upload.
-        if (m_dict == null)
-        {
-            return;
-        }
-        m_dict[key] = persistentData.dict;
-        Save();
+        Save(key, persistentData.dict);
     }
 
     public void SaveBool(string key, bool value)
     {
-        if (m_dict == null)
-        {
-            return;
-        }
-        m_dict[key] = value;
-        Save();
+        Save(key, value);
     }
 
     public void SaveInt(string key, int value)
     {
-        if (m_dict == null)
-        {
-            return;
-        }
-        m_dict[key] = value;
-        Save();
+        Save(key, value);
     }
 
     public void SaveString(string key, string value)
     {
-        if (m_dict == null)
-        {
-            return;
-        }
-        m_dict[key] = value;
-        Save();
+        Save(key, value);
     }
 
     public PersistentData GetPersistentData(string key)
@@ -122,6 +102,19 @@ public class ServerBackup
         return obj as string;
     }
 	
+    /// <summary>
+    /// Skipped, like Save, until Load has supplied a dictionary.
+    /// </summary>
+    void Save(string key, object value)
+    {
+        if (m_dict == null)
+        {
+            return;
+        }
+        m_dict[key] = value;
+        Save();
+    }
+
 	/// <summary>
 	/// Skipped until Load has supplied a dictionary through SetDict; errors are logged only, so a
 	/// failed upload is not retried.
