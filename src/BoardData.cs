@@ -690,17 +690,10 @@ public class BoardDataAsset : BoardDataFile
 	public override HashSet<string> GetSavedTutorialFullNamesSet()
 	{
 		HashSet<string> names = new HashSet<string>();
-		string kindName = m_dirName + "/";
-		TextAsset[] assets = Resources.LoadAll<TextAsset>(GetTutorialDir());
-		if (assets != null && assets.Length > 0)
+		foreach (string name in GetSavedTutorialNamesSet())
 		{
-			foreach (TextAsset asset in assets)
-			{
-				names.Add(kindName + asset.name);
-				Resources.UnloadAsset(asset);
-			}
+			names.Add(m_dirName + "/" + name);
 		}
-		
 		return names;
 	}
 
