@@ -1,5 +1,5 @@
-// GameScene: the objects the code looks up by tag and by "UI Root/..." path (JOBS.md §1.3, §1.4),
-// with blank placeholder prefabs for the inspector fields (§1.5). Creation order is Awake/Start order.
+// GameScene: the objects the code looks up by tag and by "UI Root/..." path,
+// with blank placeholder prefabs for the inspector fields. Creation order is Awake/Start order.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

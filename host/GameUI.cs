@@ -1,4 +1,4 @@
-// GameScene's "UI Root": every panel and child control of JOBS.md §1.3/§1.4 with its df control
+// GameScene's "UI Root": every panel and child control that the scripts look up, with its df control
 // and DF* script. Screen 480 x 800, virtual height 960 (Scenes.SCALE). Panels that start hidden are hidden
 // before their scripts are added, so no script hears it.
 using System;

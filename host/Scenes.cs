@@ -1,4 +1,4 @@
-// The scene composition: the preload scenes and GameScene as JOBS.md §1 gives it, built in code
+// The scene composition: the preload scenes and GameScene, built in code
 // (no scene file). Objects are created in the order their Awake and Start must run.
 using System;
 using UnityEngine;
