@@ -329,11 +329,11 @@ public class DFPanelWin : MonoBehaviour {
 			return;
 		}
 		
-		Hide();
-		
 		if (MenuController.instance.fader.isTransition){
 			return;
 		}
+		
+		Hide();
 		
 		CommonSpace.instance.gameController.StopFireworks();
 		MenuController.instance.fader.FadeOut (CommonSpace.instance.gameController.ShowMapOrLevelsMenu);
