@@ -50,9 +50,9 @@ public class EditorCellModel {
   public bool isLocking { get { return m_modifier == 3; } }
   public Direction direction { get { return m_direction; } set { m_direction = value; } }
   /// <summary>
-  /// True only when the direction is None.
+  /// True when the cell has a direction.
   /// </summary>
-  public bool isMoving { get { return m_direction == Direction.None; } }
+  public bool isMoving { get { return m_direction != Direction.None; } }
 
   /// <summary>
   /// Reads the modifier in place of the type when the cell is not a hole and a modifier is set.
