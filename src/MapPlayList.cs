@@ -9,8 +9,7 @@ public class MapPlayList {
 	private IDictionary<string, string> m_playList;
 	private HashSet<string> m_playListValuesSet;
 	/// <summary>
-	/// Filled only by Parse, so numbers reflect the loaded file and are not refreshed by
-	/// UpdateValues.
+	/// Filled by Parse and rebuilt by UpdateValues, so numbers follow the key list's order.
 	/// </summary>
 	private IDictionary<string, int> m_mapLevelNameToLevelNum;
 
@@ -94,6 +93,7 @@ public class MapPlayList {
 			}
 			if (hasNew) {
 				((List<string>)m_playListKeys).Sort(new CheckPointComparer());
+				UpdateValues();
 				Save(bdf);
 			}
 		}
@@ -225,6 +225,10 @@ public class MapPlayList {
 			if (kv.Value.Length > 0) {
 				m_playListValuesSet.Add(kv.Value);
 			}
+		}
+		m_mapLevelNameToLevelNum.Clear();
+		for (int i = 0; i < m_playListKeys.Count; i++) {
+			m_mapLevelNameToLevelNum[m_playList[m_playListKeys[i]]] = i + 1;
 		}
 	}
 
